@@ -1,0 +1,163 @@
+using UnityEngine;
+
+/// <summary>
+/// Plays a CPU controller: every tick it sets the controller's inputs and moveDirection for the
+/// player its team gave it, with the stick and buttons a human would use. Its whole memory is the
+/// public fields, which save states keep (CpuAISnapshot), so a loaded state plays on the same way.
+/// </summary>
+public class CPUAI
+{
+    public Vector3 m_target;            // where the controlled player runs while off the ball
+    public float nextTargetUpdate;      // seconds until m_target and the pass choice are renewed
+    public bool shouldPassTheBall;      // under pressure: pass (true) or keep dribbling
+    public float harassmentTimer;       // seconds spent on the heels of the opposing carrier
+    public float harrassmentLimit;      // a tackle is tried after that long
+    public float counterCloseToEnemy;   // seconds an opponent has been close to our carrier
+
+    private Team m_team;
+    private PlayerController m_pc;
+
+    private const float CLOSE_DISTANCE = 4f;        // an opponent this near puts the carrier under pressure
+    private const float PRESSURE_TIME = 0.4f;       // seconds under pressure before a pass
+    private const float HARASS_DISTANCE = 2.5f;     // near enough to the carrier to try a tackle
+    private const float SET_PIECE_DELAY = 1f;       // seconds before a CPU kicker takes a set piece
+    private const float RUN_SPEED = 8f;             // used to lead a loose ball
+
+    public CPUAI(Team team, PlayerController pc)
+    {
+        m_team = team;
+        m_pc = pc;
+        harrassmentLimit = 1f;
+    }
+
+    public void update()
+    {
+        m_pc.inputs = 0;
+        m_pc.inputsHeld = 0;
+        m_pc.moveDirection = Vector3.zero;
+
+        Game game = Game.Instance;
+        SoccerPlayer me = m_team.getAssignedPlayer(m_pc);
+        if (game == null || me == null) return;
+
+        float dt = Game.DT;
+        nextTargetUpdate -= dt;
+        bool renew = nextTargetUpdate <= 0f;
+        if (renew)
+        {
+            // The reaction delay and the pass choice come from the match's seeded random source.
+            nextTargetUpdate = DeterministicRandom.Range(0.2f, 0.5f);
+            shouldPassTheBall = DeterministicRandom.Range(0, 100) < 60;
+        }
+
+        Vector3 goal = m_team.opposite.getOwnGoalPosition();
+
+        switch (me.m_state)
+        {
+            case SoccerPlayer.PlayerState.THROWIN_IDLE:
+            case SoccerPlayer.PlayerState.CORNERKICK_IDLE:
+            case SoccerPlayer.PlayerState.GOALKICK_IDLE:
+            case SoccerPlayer.PlayerState.GK_IDLE_BALL:
+                // Aim upfield toward the middle of the pitch, then take the kick after a moment.
+                Vector3 aim = new Vector3(goal.x, 0f, 0f) - me.m_position;
+                aim.y = 0f;
+                m_pc.moveDirection = aim.normalized;
+                if (me.m_stateTimer > SET_PIECE_DELAY) press(PlayerController.Mask.A);
+                return;
+        }
+
+        SoccerPlayer owner = game.getBallOwner();
+        if (owner == me)
+        {
+            playWithBall(me, goal, dt);
+            return;
+        }
+        counterCloseToEnemy = 0f;
+
+        bool opponentHasBall = owner != null && owner.team != m_team;
+        if (renew)
+        {
+            if (opponentHasBall)
+            {
+                // Goal side of the carrier.
+                Vector3 toOwnGoal = m_team.getOwnGoalPosition() - owner.m_position;
+                toOwnGoal.y = 0f;
+                m_target = owner.m_position + toOwnGoal.normalized * 1.5f;
+            }
+            else if (owner == null)
+            {
+                // Run to where the loose ball will be.
+                float lead = Mathf.Clamp(flat(game.getBallPosition() - me.m_position).magnitude / RUN_SPEED, 0f, 1.5f);
+                m_target = game.getBallPosition(lead);
+            }
+            else
+            {
+                m_target = me.m_position;
+            }
+            m_target.y = 0f;
+        }
+
+        Vector3 toTarget = flat(m_target - me.m_position);
+        if (toTarget.magnitude > 0.5f) m_pc.moveDirection = toTarget.normalized;
+
+        if (opponentHasBall && flat(owner.m_position - me.m_position).magnitude < HARASS_DISTANCE)
+        {
+            m_pc.moveDirection = flat(owner.m_position - me.m_position).normalized;
+            harassmentTimer += dt;
+            if (harassmentTimer > harrassmentLimit)
+            {
+                press(PlayerController.Mask.A);     // tackle
+                harassmentTimer = 0f;
+                harrassmentLimit = DeterministicRandom.Range(0.5f, 1.5f);
+            }
+        }
+        else
+        {
+            harassmentTimer = 0f;
+        }
+    }
+
+    private void playWithBall(SoccerPlayer me, Vector3 goal, float dt)
+    {
+        harassmentTimer = 0f;
+        Vector3 toGoal = flat(goal - me.m_position);
+        Vector3 dir = toGoal.normalized;
+
+        SoccerPlayer enemy = m_team.opposite.getClosestPlayerFrom(me.m_position);
+        float enemyDistance = enemy != null ? flat(enemy.m_position - me.m_position).magnitude : float.MaxValue;
+        if (enemyDistance < CLOSE_DISTANCE)
+        {
+            // Veer away from the nearest opponent while keeping on toward the goal.
+            counterCloseToEnemy += dt;
+            dir = (dir + flat(me.m_position - enemy.m_position).normalized * 0.7f).normalized;
+        }
+        else
+        {
+            counterCloseToEnemy = 0f;
+        }
+        m_pc.moveDirection = dir;
+
+        if (toGoal.magnitude < Game.AUTO_SHOOT_RANGE)
+        {
+            m_pc.moveDirection = toGoal.normalized;
+            press(PlayerController.Mask.C);
+        }
+        else if (counterCloseToEnemy > PRESSURE_TIME && shouldPassTheBall)
+        {
+            press(PlayerController.Mask.A);
+            counterCloseToEnemy = 0f;
+        }
+    }
+
+    private void press(PlayerController.Mask mask)
+    {
+        m_pc.inputs |= (int)mask;
+        m_pc.inputsHeld |= (int)mask;
+    }
+
+    private static Vector3 flat(Vector3 v)
+    {
+        v.y = 0f;
+        return v;
+    }
+}
