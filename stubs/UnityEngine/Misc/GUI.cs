@@ -1,0 +1,32 @@
+// Stand-in for the Unity engine: IMGUI (styles are held; OnGUI output is not drawn).
+namespace UnityEngine
+{
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+
+    public class GUIStyleState { public Color textColor = Color.black; }
+
+    public class GUIStyle
+    {
+        public GUIStyleState normal = new GUIStyleState();
+        public int fontSize;
+        public FontStyle fontStyle;
+        public TextAnchor alignment;
+        public GUIStyle() { }
+        public GUIStyle(GUIStyle other)
+        {
+            normal = new GUIStyleState { textColor = other.normal.textColor };
+            fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment;
+        }
+    }
+
+    public sealed class GUISkin : Object { public GUIStyle label = new GUIStyle { normal = { textColor = Color.white } }; }
+
+    public static class GUI
+    {
+        static GUISkin s_skin;
+        public static GUISkin skin => s_skin ??= new GUISkin();
+        public static void Label(Rect position, string text) { }
+        public static void Label(Rect position, string text, GUIStyle style) { }
+    }
+}

@@ -1,0 +1,76 @@
+// Stand-in for the Unity engine: TextMeshPro widgets that hold what the game reads back (input text, dropdown options and value).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+namespace TMPro
+{
+    public class TMP_InputField : Selectable
+    {
+        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public RectTransform textViewport;
+        public TMP_Text textComponent;
+        public Graphic placeholder;
+        public LineType lineType;
+        public Color caretColor, selectionColor;
+        [SerializeField] string m_Text = "";
+        [SerializeField] int m_CharacterLimit;
+        public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); text = m_Text; } }
+        // The shown text and the placeholder follow the text, as the field's own redraw does.
+        public string text
+        {
+            get => m_Text;
+            set
+            {
+                value ??= "";
+                if (lineType == LineType.SingleLine) value = value.Replace("\n", "").Replace("\r", "");
+                if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
+                m_Text = value;
+                if (textComponent != null) textComponent.text = value;
+                if (placeholder != null) placeholder.enabled = value.Length == 0;
+            }
+        }
+        public bool isFocused { get; private set; }
+        public void ActivateInputField() { if (isActiveAndEnabled) isFocused = true; }
+        public void DeactivateInputField(bool clearSelection = false) { isFocused = false; }
+    }
+
+    public class TMP_Dropdown : Selectable
+    {
+        [Serializable]
+        public class OptionData
+        {
+            public string text;
+            public Sprite image;
+            public OptionData() { }
+            public OptionData(string text) { this.text = text; }
+        }
+        [Serializable] public class DropdownEvent : UnityEvent<int> { }
+        public TMP_Text captionText;
+        [SerializeField] List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField] int m_Value;
+        [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
+        public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
+        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        // As in TMP: no change and no callback for the same value or while there are no options.
+        public int value
+        {
+            get => m_Value;
+            set
+            {
+                if (value == m_Value || m_Options.Count == 0) return;
+                m_Value = Mathf.Clamp(value, 0, m_Options.Count - 1);
+                RefreshShownValue();
+                m_OnValueChanged.Invoke(m_Value);
+            }
+        }
+        public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
+        public void AddOptions(List<string> options) { foreach (string s in options) m_Options.Add(new OptionData(s)); RefreshShownValue(); }
+        public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
+        public void RefreshShownValue()
+        {
+            if (captionText != null) captionText.text = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text ?? "" : "";
+        }
+    }
+}
