@@ -1,0 +1,132 @@
+// Stand-in for the Unity engine: asset types (ScriptableObject, textures, sprites, materials, shaders, clips, fonts): plain holders.
+using System;
+using System.Collections.Generic;
+namespace UnityEngine
+{
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAFloat = 20 }
+    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+        public static ScriptableObject CreateInstance(Type type) { var o = (ScriptableObject)Activator.CreateInstance(type, true); o.name = ""; return o; }
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; } = 4;
+        public virtual int height { get; set; } = 4;
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+    }
+    public sealed class Texture2D : Texture
+    {
+        public Texture2D() { }
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { format = textureFormat; }
+        public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
+        public static Texture2D whiteTexture => new Texture2D { name = "UnityWhite" };
+        public static Texture2D blackTexture => new Texture2D { name = "UnityBlack" };
+        public void SetPixel(int x, int y, Color color) { }
+        public void SetPixels(Color[] colors) { }
+        public void SetPixels32(Color32[] colors) { }
+        public void Apply() { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
+    }
+
+    public sealed class Sprite : Object
+    {
+        public Texture2D texture { get; set; }
+        public Rect rect { get; set; } = new Rect(0, 0, 4, 4);
+        public Vector2 pivot { get; set; } = new Vector2(2, 2);
+        public float pixelsPerUnit { get; set; } = 100f;
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
+            => new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture?.name };
+    }
+
+    public sealed class Shader : Object
+    {
+        static readonly Dictionary<string, int> s_ids = new Dictionary<string, int>();
+        static readonly List<string> s_names = new List<string>();
+        public static Shader Find(string name) { var s = StandIn.Engine.Placeholder<Shader>(name); s.name = name; return s; }
+        public static int PropertyToID(string name)
+        {
+            if (!s_ids.TryGetValue(name, out int id)) { id = s_names.Count; s_ids[name] = id; s_names.Add(name); }
+            return id;
+        }
+        internal static string NameOf(int id) => s_names[id];
+        public static void SetGlobalFloat(string name, float value) { }
+        public static void SetGlobalColor(string name, Color value) { }
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<string, object> m_props = new Dictionary<string, object>();
+        readonly HashSet<string> m_keywords = new HashSet<string>();
+        public Shader shader { get; set; }
+        public int renderQueue { get; set; } = -1;
+        public bool enableInstancing { get; set; }
+        public Material() { }
+        public Material(Shader shader) { this.shader = shader; name = ""; }
+        public Material(Material source) { CopyPropertiesFromMaterial(source); shader = source.shader; renderQueue = source.renderQueue; name = source.name; }
+        internal override Object CloneAsset() => new Material(this);
+        public void CopyPropertiesFromMaterial(Material mat) { foreach (var kv in mat.m_props) m_props[kv.Key] = kv.Value; m_keywords.UnionWith(mat.m_keywords); }
+        T Get<T>(string n, T dflt) => m_props.TryGetValue(n, out var v) && v is T t ? t : dflt;
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public bool HasProperty(string name) => m_props.ContainsKey(name);
+        public bool HasProperty(int nameID) => HasProperty(Shader.NameOf(nameID));
+        public void SetFloat(string name, float value) => m_props[name] = value;
+        public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOf(nameID), value);
+        public float GetFloat(string name) => m_props.TryGetValue(name, out var v) ? Convert.ToSingle(v is Color || v is Vector4 || v is Texture ? 0f : v) : 0f;
+        public float GetFloat(int nameID) => GetFloat(Shader.NameOf(nameID));
+        public void SetInt(string name, int value) => m_props[name] = (float)value;
+        public void SetInt(int nameID, int value) => SetInt(Shader.NameOf(nameID), value);
+        public void SetInteger(string name, int value) => SetInt(name, value);
+        public int GetInt(string name) => (int)GetFloat(name);
+        public int GetInt(int nameID) => GetInt(Shader.NameOf(nameID));
+        public void SetColor(string name, Color value) => m_props[name] = value;
+        public void SetColor(int nameID, Color value) => SetColor(Shader.NameOf(nameID), value);
+        public Color GetColor(string name) => Get(name, new Color(0, 0, 0, 0));
+        public Color GetColor(int nameID) => GetColor(Shader.NameOf(nameID));
+        public void SetVector(string name, Vector4 value) => m_props[name] = value;
+        public void SetVector(int nameID, Vector4 value) => SetVector(Shader.NameOf(nameID), value);
+        public Vector4 GetVector(string name) => Get(name, default(Vector4));
+        public Vector4 GetVector(int nameID) => GetVector(Shader.NameOf(nameID));
+        public void SetTexture(string name, Texture value) => m_props[name] = value;
+        public void SetTexture(int nameID, Texture value) => SetTexture(Shader.NameOf(nameID), value);
+        public Texture GetTexture(string name) => Get<Texture>(name, null);
+        public Texture GetTexture(int nameID) => GetTexture(Shader.NameOf(nameID));
+        public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
+        public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
+    }
+
+    public sealed class AudioClip : Object
+    {
+        public int samples { get; private set; } = 44100;
+        public int channels { get; private set; } = 1;
+        public int frequency { get; private set; } = 44100;
+        public float length => (float)samples / frequency;
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+            => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+        public bool SetData(float[] data, int offsetSamples) => true;
+        public bool GetData(float[] data, int offsetSamples) => true;
+    }
+
+    public sealed class AnimationClip : Object
+    {
+        public float length { get; set; } = 1f;
+        public float frameRate { get; set; } = 60f;
+        public WrapMode wrapMode { get; set; }
+        public bool legacy { get; set; }
+    }
+
+    public sealed class Font : Object
+    {
+        public Font() { }
+        public Font(string name) { this.name = name; }
+    }
+}

@@ -1,0 +1,137 @@
+// Stand-in for the Unity engine: GameObject (active flags, components, Find, tags, layers, primitives).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+namespace UnityEngine
+{
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0, m_Type1, m_Type2;
+        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
+    }
+
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> m_comps = new List<Component>();
+        internal Transform m_transform;
+        internal bool m_active = true;
+        internal Engine.SceneData m_scene;
+        internal byte m_kind; // 0 live in a scene, 1 built by a loading scene (wakes when it is loaded), 2 asset (prefab)
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) : this(name, true) { }
+        public GameObject(string name, params Type[] components) : this(name, true) { foreach (var t in components) AddComponent(t); }
+        internal GameObject(string name, bool register, Transform transform = null)
+        {
+            this.name = name;
+            m_transform = transform ?? new Transform();
+            m_transform.m_go = this;
+            m_comps.Add(m_transform);
+            if (register) Engine.Register(this);
+        }
+
+        public Transform transform => m_transform;
+        public GameObject gameObject => this;
+        public int layer { get; set; }
+        public string tag { get; set; } = "Untagged";
+        public bool isStatic { get; set; }
+        public bool CompareTag(string tag) => this.tag == tag;
+        public Scene scene => new Scene(m_scene);
+        public bool activeSelf => m_active;
+        public bool activeInHierarchy => m_active && !m_dead && (m_transform.m_parent == null || m_transform.m_parent.m_go.activeInHierarchy);
+        [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
+
+        public void SetActive(bool value)
+        {
+            if (m_active == value) return;
+            bool was = activeInHierarchy;
+            m_active = value;
+            if (m_kind != 0 || was == activeInHierarchy) return;
+            if (value) Engine.ActivateTree(this); else Engine.DeactivateTree(this);
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        public Component AddComponent(Type type)
+        {
+            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                    if (t != null && t != type && GetComponent(t) == null) AddComponent(t);
+            if (typeof(Transform).IsAssignableFrom(type))
+            {
+                if (type == typeof(RectTransform) && !(m_transform is RectTransform)) m_transform.ReplaceWith(new RectTransform());
+                return m_transform;
+            }
+            var c = (Component)Activator.CreateInstance(type, true);
+            c.m_go = this;
+            m_comps.Add(c);
+            if (m_kind == 0 && activeInHierarchy) Engine.Wake(c);
+            return c;
+        }
+
+        public T GetComponent<T>() { foreach (var c in m_comps) if (c is T t && !c.m_dead) return t; return default; }
+        public Component GetComponent(Type type) { foreach (var c in m_comps) if (type.IsInstanceOfType(c) && !c.m_dead) return c; return null; }
+        public Component GetComponent(string type) => m_comps.FirstOrDefault(c => c.GetType().Name == type);
+        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
+        public T[] GetComponents<T>() => m_comps.Where(c => !c.m_dead).OfType<T>().ToArray();
+        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
+
+        IEnumerable<GameObject> Below(bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy) yield break;
+            yield return this;
+            foreach (var ch in m_transform.m_children.ToArray())
+                foreach (var g in ch.m_go.Below(includeInactive)) yield return g;
+        }
+        IEnumerable<GameObject> Above(bool includeInactive)
+        {
+            for (var t = m_transform; t != null; t = t.m_parent) if (includeInactive || t.m_go.activeInHierarchy) yield return t.m_go;
+        }
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) => Below(includeInactive).SelectMany(g => g.GetComponents<T>()).FirstOrDefault();
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => Below(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
+        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
+        public T GetComponentInParent<T>(bool includeInactive) => Above(includeInactive).SelectMany(g => g.GetComponents<T>()).FirstOrDefault();
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) => Above(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
+
+        // Active scene objects only; "A/B" is a path of names, a leading "/" anchors it at a root.
+        public static GameObject Find(string name)
+        {
+            var parts = name.TrimStart('/').Split('/');
+            foreach (var g in Engine.s_live.ToArray())
+            {
+                if (g.m_dead || g.m_kind != 0 || !g.activeInHierarchy || g.name != parts[parts.Length - 1]) continue;
+                var t = g.m_transform;
+                int i = parts.Length - 1;
+                while (i > 0 && t.m_parent != null && t.m_parent.m_go.name == parts[i - 1]) { t = t.m_parent; i--; }
+                if (i == 0 && (!name.StartsWith("/") || t.m_parent == null)) return g;
+            }
+            return null;
+        }
+        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
+        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
+        public static GameObject[] FindGameObjectsWithTag(string tag) => All<GameObject>(false).Where(g => g.tag == tag).ToArray();
+
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>().sharedMaterial = Engine.Placeholder<Material>("Default-Material");
+            switch (type)
+            {
+                case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
+                case PrimitiveType.Capsule: go.AddComponent<CapsuleCollider>(); break;
+                case PrimitiveType.Cube: go.AddComponent<BoxCollider>(); break;
+                default: go.AddComponent<MeshCollider>(); break;
+            }
+            return go;
+        }
+    }
+}
