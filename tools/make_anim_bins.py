@@ -1,94 +1,104 @@
 #!/usr/bin/env python3
 """Writes StreamingAssets/bones.bin and StreamingAssets/anim_meta.bin (formats: BakedBoneData.cs,
-AnimMeta.cs) for the clips the game plays, with simple poses: a standing skeleton, a stride for
-run loops, keeper hands held out for catches and dives."""
-import math, os, struct, sys
+AnimMeta.cs) for the clips SoccerPlayer plays, with plain poses: a standing skeleton, a stride for
+run loops, the kicking foot forward at the strike frame, and the keeper's hands and arms where the
+catches and dives need them. Run: python3 tools/make_anim_bins.py"""
+import math, os, struct
 
 FPS = 30.0
 # BakedBoneData.BONES as HumanBodyBones ints.
 BONES = [0, 7, 8, 54, 9, 10, 11, 13, 15, 17, 12, 14, 16, 18, 1, 3, 5, 19, 2, 4, 6, 20]
-# Standing pose, model root space (x right, y up, z forward), same order as BONES.
+# Standing pose in model root space (x right, y up, z forward), same order as BONES.
 POSE = [(0, .95, 0), (0, 1.05, 0), (0, 1.2, 0), (0, 1.35, 0), (0, 1.5, 0), (0, 1.62, 0),
         (-.05, 1.45, 0), (-.18, 1.45, 0), (-.2, 1.18, 0), (-.22, .92, .02),
         (.05, 1.45, 0), (.18, 1.45, 0), (.2, 1.18, 0), (.22, .92, .02),
         (-.1, .92, 0), (-.1, .5, 0), (-.1, .08, 0), (-.1, .02, .12),
         (.1, .92, 0), (.1, .5, 0), (.1, .08, 0), (.1, .02, .12)]
-L_HAND, R_HAND, L_FOOT, R_FOOT = 9, 13, 16, 20
+HEAD, L_UPPER, L_LOWER, L_HAND, R_UPPER, R_LOWER, R_HAND, L_FOOT, R_FOOT = 5, 7, 8, 9, 11, 12, 13, 16, 20
 
-# AnimMeta.AnimClass bits
-CLASS = {'Idle': 1, 'Run': 2, 'Kick': 4, 'Pass': 8, 'Cross': 16, 'Header': 32, 'Tackle': 64,
-         'Dive': 128, 'Control': 256, 'Fall': 512, 'StandUp': 1024, 'Wobble': 2048,
-         'Activation': 4096, 'GK': 8192, 'BoneBall': 16384, 'GkDefense': 32768,
-         'GkCatch': 65536, 'GkStatic': 131072}
+IDLE, RUN, KICK, PASS, CROSS, HEADER, TACKLE, DIVE, CONTROL, FALL, STANDUP, WOBBLE, ACTIVATION, GK, \
+    GK_DEFENSE, GK_CATCH = 1, 2, 4, 8, 16, 32, 64, 128, 256, 512, 1024, 2048, 4096, 8192, 32768, 65536
 
 
-def read_clips(path):
-    """Clip table, one a line: name frames loop(0/1) classes(a|b) [tag=frame ...]."""
-    clips = []
-    for line in open(path):
-        line = line.split('#')[0].split()
-        if not line:
-            continue
-        name, frames, loop, classes = line[0], int(line[1]), line[2] == '1', line[3]
-        cls = 0 if classes == '-' else sum(CLASS[c] for c in classes.split('|'))
-        tags = [(t.split('=')[0], int(t.split('=')[1])) for t in line[4:]]
-        clips.append((name, frames, loop, cls, tags))
-    return clips
+def hands(y, z, x=.15):
+    return {L_HAND: (-x, y, z), R_HAND: (x, y, z)}
 
 
-def hands_for(name):
-    """Where a keeper clip holds its hands (model space), or None."""
-    n = name.lower()
-    if 'catch' in n or 'gk_idle_ball' in n or 'clear_hand' in n:
-        return (-.12, 1.0, .35), (.12, 1.0, .35)
-    if 'dive' in n:
-        side = -1 if 'left' in n else 1
-        y = .4 if 'low' in n else (1.9 if 'high' in n else 1.1)
-        return (side * 1.3, y, .2), (side * 1.5, y, .2)
-    return None
+def dive(side, y):
+    return {L_HAND: (side * 1.9, y, .2), R_HAND: (side * 1.7, y + .2, .3),
+            L_LOWER: (side * 1.4, y, .2), R_LOWER: (side * 1.4, y, .2),
+            L_UPPER: (side * .9, y + .1, .1), R_UPPER: (side * .9, y + .1, .1)}
 
 
-def pose(name, loop, f, frames):
+# name, loop, length (s), AnimClass bits, BestStrike frame, held pose {bone: pos}, frame it is reached
+CLIPS = [
+    ('idle', 1, 1.0, IDLE, None, None, 0), ('run', 1, .6, RUN, None, None, 0),
+    ('run_ball', 1, .6, RUN, None, None, 0), ('ball_control', 0, .3, CONTROL, None, None, 0),
+    ('pass', 0, .5, KICK | PASS, 6, None, 0), ('cross', 0, .6, KICK | CROSS, 7, None, 0),
+    ('shoot', 0, .6, KICK, 8, None, 0), ('shoot_fury', 0, .8, KICK, 12, None, 0),
+    ('volley', 0, .6, KICK, 8, None, 0), ('header', 0, .6, HEADER, 8, {HEAD: (0, 1.55, .3)}, 8),
+    ('tackle', 0, .6, TACKLE, 8, None, 0), ('slide_tackle', 0, .8, TACKLE, 9, None, 0),
+    ('dodge', 0, .4, 0, None, None, 0), ('throwin_idle', 1, 1.0, 0, None, hands(2.1, .1, .1), 0),
+    ('throwin', 0, .5, PASS, 6, hands(2.1, .1, .1), 0), ('goalkick', 0, .6, KICK, 8, None, 0),
+    ('wobble', 0, .8, WOBBLE, None, None, 0), ('wobble_stomach', 0, .8, WOBBLE, None, None, 0),
+    ('wobble_waist', 0, .8, WOBBLE, None, None, 0), ('fall_backward', 0, .8, FALL, None, None, 0),
+    ('fall_forward', 0, .8, FALL, None, None, 0), ('standup_back', 0, .8, STANDUP, None, None, 0),
+    ('standup_stomach', 0, .8, STANDUP, None, None, 0), ('ejected', 0, 1.2, FALL, None, None, 0),
+    ('activation_fury', 0, 1.5, ACTIVATION, None, None, 0), ('super_shot', 0, 1.0, KICK, 15, None, 0),
+    ('gk_idle', 1, 1.0, GK | IDLE, None, hands(1.0, .3, .3), 0), ('gk_run', 1, .6, GK | RUN, None, None, 0),
+    ('gk_idle_ball', 1, 1.0, GK | IDLE, None, hands(1.2, .35, .12), 0),
+    ('gk_throw', 0, .7, GK | PASS, 10, None, 0), ('gk_punt', 0, .8, GK | KICK, 12, None, 0),
+    ('gk_forward_catch', 0, .6, GK | GK_DEFENSE | GK_CATCH, None, hands(.6, .5), 0),
+    ('gk_belly_catch', 0, .6, GK | GK_DEFENSE | GK_CATCH, None, hands(1.0, .4), 0),
+    ('gk_dive_left', 0, .9, GK | DIVE | GK_DEFENSE | GK_CATCH, None, dive(-1, .7), 5),
+    ('gk_dive_right', 0, .9, GK | DIVE | GK_DEFENSE | GK_CATCH, None, dive(1, .7), 5),
+    ('gk_dive_high_left', 0, .9, GK | DIVE | GK_DEFENSE | GK_CATCH, None, dive(-1, 1.8), 5),
+    ('gk_dive_high_right', 0, .9, GK | DIVE | GK_DEFENSE | GK_CATCH, None, dive(1, 1.8), 5),
+    ('editor', 1, 1.0, IDLE, None, None, 0),
+]
+
+
+def pose(name, loop, f, frames, strike, held, reach_at):
     p = [list(b) for b in POSE]
-    t = f / max(1, frames - 1)
-    n = name.lower()
-    if loop and ('run' in n or 'dribble' in n or 'walk' in n or 'move' in n):
-        s = math.sin(2 * math.pi * t)
+    if loop and 'run' in name:
+        s = math.sin(2 * math.pi * f / (frames - 1))
         for foot, k in ((L_FOOT, 1), (R_FOOT, -1)):
-            p[foot][1] = .08 + .2 * max(0.0, k * s)
-            p[foot][2] = .25 * k * s
-            p[foot + 1][1], p[foot + 1][2] = p[foot][1] - .06, p[foot][2] + .12
-    hands = hands_for(name)
-    if hands:
-        reach = min(1.0, t * 3)  # hands reach the pose in the first third of the clip
-        for bone, target in ((L_HAND, hands[0]), (R_HAND, hands[1])):
-            p[bone] = [a + (b - a) * reach for a, b in zip(p[bone], target)]
+            p[foot] = [p[foot][0], .08 + .2 * max(0.0, k * s), .25 * k * s]
+            p[foot + 1] = [p[foot][0], p[foot][1] - .06, p[foot][2] + .12]
+    if strike is not None and name not in ('header', 'throwin', 'gk_throw'):
+        k = max(0.0, 1 - abs(f - strike) / strike)  # right foot swings forward, furthest at the strike
+        p[R_FOOT] = [.1, .08 + k * (.8 if name == 'volley' else .1), k * .5]
+        p[R_FOOT + 1] = [.1, p[R_FOOT][1] - .06, p[R_FOOT][2] + .12]
+    if held:
+        t = 1.0 if reach_at == 0 else min(1.0, f / reach_at)
+        for bone, target in held.items():
+            p[bone] = [a + (b - a) * t for a, b in zip(p[bone], target)]
     return p
 
 
-def s(str_):
-    b = str_.encode('utf-8')
+def s(text):
+    b = text.encode('utf-8')
     return struct.pack('<i', len(b)) + b
 
 
-def write(clips, out):
-    bones = b'BONE' + struct.pack('<iii', 1, len(BONES), len(clips)) + struct.pack('<%di' % len(BONES), *BONES)
-    meta = b'AMDA' + struct.pack('<ii', 3, len(clips))
-    for name, frames, loop, cls, tags in clips:
+def main():
+    bones = b'BONE' + struct.pack('<iii', 1, len(BONES), len(CLIPS)) + struct.pack('<%di' % len(BONES), *BONES)
+    meta = b'AMDA' + struct.pack('<ii', 3, len(CLIPS))
+    for name, loop, length, cls, strike, held, reach_at in CLIPS:
+        frames = int(round(length * FPS)) + 1
         bones += s(name) + struct.pack('<fifB', FPS, frames, 1.0, loop)
         for f in range(frames):
-            for x, y, z in pose(name, loop, f, frames):
+            for x, y, z in pose(name, loop, f, frames, strike, held, reach_at):
                 bones += struct.pack('<7f', x, y, z, 0, 0, 0, 1)
-        meta += s(name) + struct.pack('<f?ii', 1.0, loop, frames, cls)
-        meta += struct.pack('<i', 0) + struct.pack('<i', len(tags))
+        tags = [] if strike is None else [('BestStrike', strike)]
+        meta += s(name) + struct.pack('<f?ii', 1.0, loop, frames, cls) + struct.pack('<ii', 0, len(tags))
         for tag, frame in tags:
             meta += s(tag) + struct.pack('<i?', frame, False)
-        meta += struct.pack('<??', False, False)
+        meta += struct.pack('<??', False, False)  # no root motion, no ball bone
+    out = os.path.join(os.path.dirname(os.path.abspath(__file__)), '..', 'StreamingAssets')
     os.makedirs(out, exist_ok=True)
     open(os.path.join(out, 'bones.bin'), 'wb').write(bones)
     open(os.path.join(out, 'anim_meta.bin'), 'wb').write(meta)
 
 
-if __name__ == '__main__':
-    here = os.path.dirname(os.path.abspath(__file__))
-    write(read_clips(os.path.join(here, 'clips.txt')), os.path.join(here, '..', 'StreamingAssets'))
+main()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.VFX;
@@ -97,7 +98,16 @@ static class PlayerPrefab
         aura.transform.SetParent(go.transform, false);
         aura.AddComponent<VisualEffect>();
 
-        go.AddComponent<SoccerPlayer>();
+        SoccerPlayer player = go.AddComponent<SoccerPlayer>();
+        GameObject debugCanvas = new GameObject("DebugCanvas", typeof(RectTransform));
+        debugCanvas.transform.SetParent(go.transform, false);
+        debugCanvas.transform.localPosition = new Vector3(0f, 2.2f, 0f);
+        player.debugCanvas = debugCanvas.AddComponent<Canvas>();
+        player.debugCanvas.renderMode = RenderMode.WorldSpace;
+        GameObject debugText = new GameObject("DebugText", typeof(RectTransform));
+        debugText.transform.SetParent(debugCanvas.transform, false);
+        player.debugText = debugText.AddComponent<TextMeshProUGUI>();
+        debugCanvas.SetActive(false);
         return go;
     }
 }

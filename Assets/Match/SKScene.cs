@@ -78,7 +78,7 @@ static class SKScene
         game.VEL_THROWIN_STRONG = new Vector2(15f, 7f);
         game.BALL_DRIBBLE_VELOCITY = new Vector2(1.2f, 0f);
         game.VEL_DRIBBLE = new Vector3(0f, 0f, 1.2f);
-        game.THROUGH_PASS_SHIFT = new Vector3(0f, 0f, 4f);
+        game.THROUGH_PASS_SHIFT = new Vector3(4f, 0f, 0f);
 
         game.PLAYER_ACCEL = 40f;
         game.PLAYER_SPEED = 8f;
@@ -100,7 +100,7 @@ static class SKScene
 
         game.GK_DIVE_THREAT_TIME = 0.6f;
         game.GK_STRAFE_SPEED = 6f;
-        game.GK_DIVE_DELTA_Z = 1.5f;
+        game.GK_DIVE_DELTA_Z = 0.8f;
 
         game.REBOUND_REDUCE = 0.5f;
         game.CROSS90_THRESOLD = 0.5f;
