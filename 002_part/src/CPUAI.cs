@@ -133,7 +133,8 @@ public class CPUAI
         }
         else
         {
-            counterCloseToEnemy = 0f;
+            // Pressure fades rather than vanishing, so slipping in and out of reach still adds up.
+            counterCloseToEnemy = Mathf.Max(0f, counterCloseToEnemy - dt);
         }
         m_pc.moveDirection = dir;
 
