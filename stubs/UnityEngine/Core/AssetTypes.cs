@@ -102,6 +102,7 @@ namespace UnityEngine
         public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
         public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
+        public int passCount => 1;
     }
 
     public sealed class AudioClip : Object
@@ -116,9 +117,32 @@ namespace UnityEngine
         public bool GetData(float[] data, int offsetSamples) => true;
     }
 
+    public struct Keyframe { public float time, value; public Keyframe(float time, float value) { this.time = time; this.value = value; } }
+    public class AnimationCurve
+    {
+        public Keyframe[] keys;
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+        public int length => keys.Length;
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+        public float Evaluate(float time)
+        {
+            if (keys.Length == 0) return 0f;
+            int i = 0;
+            while (i < keys.Length - 1 && keys[i + 1].time < time) i++;
+            if (i == keys.Length - 1 || time <= keys[i].time) return keys[i].value;
+            return Mathf.Lerp(keys[i].value, keys[i + 1].value, (time - keys[i].time) / (keys[i + 1].time - keys[i].time));
+        }
+    }
+
     public sealed class AnimationClip : Object
     {
-        public float length { get; set; } = 1f;
+        internal readonly List<(string path, Type type, string property, AnimationCurve curve)> m_curves = new List<(string, Type, string, AnimationCurve)>();
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            m_curves.Add((relativePath, type, propertyName, curve));
+            if (curve != null && curve.keys.Length > 0) length = Mathf.Max(length, curve.keys[curve.keys.Length - 1].time);
+        }
+        public float length { get; set; }
         public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }

@@ -72,8 +72,10 @@ namespace UnityEngine.StandIn
             if (t.IsArray) return Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
             return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
-                || t.IsDefined(typeof(SerializableAttribute), false) || (t.IsValueType && t.Namespace == "UnityEngine");
+                || ByValue(t) || (t.IsValueType && (t.Namespace == "UnityEngine" || ByValue(t)));
         }
+        // [Serializable] classes and structs of the game or the stand-in (not .NET's own collections).
+        internal static bool ByValue(Type t) => t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly && !t.IsSubclassOf(typeof(Delegate));
         static object Map(object v, Dictionary<object, object> map, bool serializedOnly, int depth)
         {
             switch (v)
@@ -91,7 +93,7 @@ namespace UnityEngine.StandIn
                     return nl;
             }
             var t = v.GetType();
-            if (t.IsValueType || depth > 8 || !t.IsDefined(typeof(SerializableAttribute), false) || t.IsSubclassOf(typeof(Delegate))) return v;
+            if (t.IsValueType || depth > 8 || !ByValue(t)) return v;
             var n = Activator.CreateInstance(t, true);
             for (var bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
                 foreach (var f in bt.GetFields(Fields))

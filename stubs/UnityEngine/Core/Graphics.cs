@@ -154,8 +154,9 @@ namespace TMPro
         public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
         public float outlineWidth { get; set; }
         public Color32 outlineColor { get; set; } = new Color32(0, 0, 0, 255);
-        public float preferredWidth => text.Length * fontSize * 0.5f;
-        public float preferredHeight => fontSize * 1.2f * (1 + text.Split('\n').Length - 1);
+        public float preferredWidth => GetPreferredValues(text).x;
+        public float preferredHeight => GetPreferredValues(text).y;
+        public Vector2 GetPreferredValues(string text) => new Vector2(text.Length * fontSize * 0.5f, fontSize * 1.2f * text.Split('\n').Length);
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
     }
     public class TextMeshProUGUI : TMP_Text { }
