@@ -5,14 +5,10 @@ using UnityEngine.UI;
 using UnityEngine.VFX;
 
 /// <summary>
-/// The Addressables the match loads: label "gameplay" (Assets.Preload) and label "stadium"
-/// (Game.LoadStadiumList, Game.LoadStadiumAddressable).
+/// The Addressables the match loads with label "gameplay" (Assets.Preload).
 /// </summary>
-static class GameplayPrefabs
+static partial class GameplayPrefabs
 {
-    /// <summary>Stadiums in StageSelect's button order: neotokyo, stadium, trainingField.</summary>
-    public static readonly string[] STADIUMS = { "Neo Tokyo", "Stadium", "Training Field" };
-
     [AssetRegistration]
     static void Register()
     {
@@ -24,11 +20,6 @@ static class GameplayPrefabs
         AssetRegistry.Addressable("Soccer Pitch", BuildSoccerPitch, "gameplay");
         AssetRegistry.Addressable("Cursor", BuildCursor, "gameplay");
         AssetRegistry.Addressable("Goal Net Material", () => new Material(Shader.Find("Universal Render Pipeline/Lit")) { name = "Goal Net Material" }, "gameplay");
-        foreach (string stadium in STADIUMS)
-        {
-            string name = stadium;
-            AssetRegistry.Addressable(name, () => BuildStadium(name), "stadium");
-        }
     }
 
     // ---- HUD ----
@@ -178,11 +169,6 @@ static class GameplayPrefabs
         GameObject go = Mesh("Soccer Pitch", PrimitiveType.Plane);
         go.AddComponent<SoccerPitch>();
         return go;
-    }
-
-    static GameObject BuildStadium(string name)
-    {
-        return new GameObject(name);
     }
 
     static GameObject Mesh(string name, PrimitiveType type)
