@@ -21,7 +21,6 @@ public class CPUAI
     private const float PRESSURE_TIME = 0.4f;       // seconds under pressure before a pass
     private const float HARASS_DISTANCE = 2.5f;     // near enough to the carrier to try a tackle
     private const float SET_PIECE_DELAY = 1f;       // seconds before a CPU kicker takes a set piece
-    private const float RUN_SPEED = 8f;             // used to lead a loose ball
 
     public CPUAI(Team team, PlayerController pc)
     {
@@ -87,7 +86,7 @@ public class CPUAI
             else if (owner == null)
             {
                 // Run to where the loose ball will be.
-                float lead = Mathf.Clamp(flat(game.getBallPosition() - me.m_position).magnitude / RUN_SPEED, 0f, 1.5f);
+                float lead = Mathf.Clamp(flat(game.getBallPosition() - me.m_position).magnitude / game.PLAYER_SPEED, 0f, 1.5f);
                 m_target = game.getBallPosition(lead);
             }
             else

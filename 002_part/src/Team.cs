@@ -274,7 +274,7 @@ public class Team
             {
                 Cursor cursor = cursors[slot];
                 cursor.gameObject.SetActive(true);
-                cursor.transform.position = p.transform.position;
+                cursor.transform.position = p.transform.position + m_game.CURSOR_SHIFT;
                 cursor.setPlayerController(kv.Key);
                 cursor.setText(kv.Key.driver == PlayerController.Driver.CPU ? "CPU" : (slot + 1) + "P");
                 Vector3 toGoal = opposite.getOwnGoalPosition() - p.m_position;
