@@ -24,11 +24,14 @@ def hands(y, z, x=.15):
     return {L_HAND: (-x, y, z), R_HAND: (x, y, z)}
 
 
-def dive(side, y):
-    return {L_HAND: (side * 1.9, y, .2), R_HAND: (side * 1.7, y + .2, .3),
-            L_LOWER: (side * 1.4, y, .2), R_LOWER: (side * 1.4, y, .2),
-            L_UPPER: (side * .9, y + .1, .1), R_UPPER: (side * .9, y + .1, .1)}
+def dive(side, upper, lower, hand):
+    """Both arms alike, stretched to the side of the dive (side -1 = the keeper's left)."""
+    return {b: (side * x, y, z) for bones, (x, y, z) in (((L_UPPER, R_UPPER), upper),
+            ((L_LOWER, R_LOWER), lower), ((L_HAND, R_HAND), hand)) for b in bones}
 
+
+LOW_DIVE = ((.6, 1.0, .2), (1.1, .75, .2), (1.8, .35, .25))
+HIGH_DIVE = ((.6, 1.3, .2), (1.1, 1.55, .2), (1.8, 2.0, .25))
 
 # name, loop, length (s), AnimClass bits, BestStrike frame, held pose {bone: pos}, frame it is reached
 CLIPS = [
@@ -50,10 +53,10 @@ CLIPS = [
     ('gk_throw', 0, .7, GK | PASS, 10, None, 0), ('gk_punt', 0, .8, GK | KICK, 12, None, 0),
     ('gk_forward_catch', 0, .6, GK | GK_DEFENSE | GK_CATCH, None, hands(.6, .5), 0),
     ('gk_belly_catch', 0, .6, GK | GK_DEFENSE | GK_CATCH, None, hands(1.0, .4), 0),
-    ('gk_dive_left', 0, .9, GK | DIVE | GK_DEFENSE | GK_CATCH, None, dive(-1, .7), 5),
-    ('gk_dive_right', 0, .9, GK | DIVE | GK_DEFENSE | GK_CATCH, None, dive(1, .7), 5),
-    ('gk_dive_high_left', 0, .9, GK | DIVE | GK_DEFENSE | GK_CATCH, None, dive(-1, 1.8), 5),
-    ('gk_dive_high_right', 0, .9, GK | DIVE | GK_DEFENSE | GK_CATCH, None, dive(1, 1.8), 5),
+    ('gk_dive_left', 0, .9, GK | DIVE | GK_DEFENSE | GK_CATCH, None, dive(-1, *LOW_DIVE), 5),
+    ('gk_dive_right', 0, .9, GK | DIVE | GK_DEFENSE | GK_CATCH, None, dive(1, *LOW_DIVE), 5),
+    ('gk_dive_high_left', 0, .9, GK | DIVE | GK_DEFENSE | GK_CATCH, None, dive(-1, *HIGH_DIVE), 5),
+    ('gk_dive_high_right', 0, .9, GK | DIVE | GK_DEFENSE | GK_CATCH, None, dive(1, *HIGH_DIVE), 5),
     ('editor', 1, 1.0, IDLE, None, None, 0),
 ]
 
