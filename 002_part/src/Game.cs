@@ -1746,7 +1746,7 @@ public partial class Game : MonoBehaviour
     public void initStadium()
     {
         // Cup: stadium rotates based on defeated teams (last entry is Practice, skip it)
-        string stadiumName = "Training Field"; // fallback
+        string stadiumName = SKMain.s_stadiumName ?? "Training Field"; // fallback
         if (SKMain.s_cupActive && STADIUM_NAMES != null && STADIUM_NAMES.Length > 1) {
             int playableCount = STADIUM_NAMES.Length;
             // Skip "Practice" at end

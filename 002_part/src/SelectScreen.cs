@@ -453,8 +453,6 @@ public class SelectScreen : MonoBehaviour
     private bool blink = false;
     void Update()
     {
-        if (!isCupMode())
-            hackInfiniteTime();
         updatePalettes();
 
         // Toggles each frame, so an unlocked selector flickers at half the frame rate.
@@ -504,10 +502,12 @@ public class SelectScreen : MonoBehaviour
         {
             // B on the team-selected player cancels back to idle so the player
             // can re-pick.
-            if (SFInput.teamHasInput(Team.ID.T1, PlayerController.Mask.B))
+            if (SFInput.groupHasInput(SFInput.Group.Arcade1P, PlayerController.Mask.B, false))
             {
                 player1Selected = false;
                 modeStage1 = ModeStage.Hidden;
+                // The CPU picks again after P1's next pick, so it never mirrors it.
+                if (isCpuMode() && !isCupMode()) player2Selected = false;
             }
             else if (modeStage1 == ModeStage.Picking)
             {
@@ -543,7 +543,7 @@ public class SelectScreen : MonoBehaviour
         }
         else
         {
-            // Later checks win: vertical beats horizontal, and ±2 moves one row in a grid four
+            // Later checks win: vertical beats horizontal, and ±2 moves one row in a grid two
             // slots wide.
             if (SFInput.groupHasInput(SFInput.Group.Arcade1P, PlayerController.Mask.Left, false)) moveP1 = -1;
             if (SFInput.groupHasInput(SFInput.Group.Arcade1P, PlayerController.Mask.Right, false)) moveP1 = 1;
@@ -568,7 +568,7 @@ public class SelectScreen : MonoBehaviour
         {
             if (player2Selected)
             {
-                if (SFInput.teamHasInput(Team.ID.T2, PlayerController.Mask.B))
+                if (SFInput.groupHasInput(SFInput.Group.Arcade2P, PlayerController.Mask.B, false))
                 {
                     player2Selected = false;
                     modeStage2 = ModeStage.Hidden;
@@ -667,7 +667,10 @@ public class SelectScreen : MonoBehaviour
         {
             SFSound.play(SFX.CursorValidate);
             player1Selected = true;
-            player2Selected = true;
+            // Against the CPU its pick below keeps mirror teams out; in the cup the opponent is
+            // drawn now if time ran out before its reveal.
+            if (!isCpuMode() || isCupMode()) player2Selected = true;
+            if (isCupMode() && SKMain.s_cupCurrentOpponent < 0) { SKMain.s_cupPlayerTeamIndex = currentPos1; SKMain.s_cupCurrentOpponent = currentPos2 = PickRandomNonDefeatedOpponent(); }
             if (ModeStageEnabled())
             {
                 if (modeStage1 != ModeStage.Done) { ApplyModeChoice(1); modeStage1 = ModeStage.Done; }
@@ -718,7 +721,7 @@ public class SelectScreen : MonoBehaviour
         }
 
         // Cup CpuCycle: spin through random opponents, then reveal the result.
-        if (isCupMode() && cupPhase == CupPhase.CpuCycle && player1Selected)
+        if (isCupMode() && cupPhase == CupPhase.CpuCycle && player1Selected && !player2Selected)
         {
             cupCycleTimer += Time.deltaTime;
             if (cupCycleTimer < CUP_CPU_CYCLE_DURATION)

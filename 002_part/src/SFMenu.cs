@@ -1,0 +1,48 @@
+/// <summary>
+/// The game's menu pages: the title's main menu with the modes the game has, and the options page.
+/// </summary>
+public class SFMenu : DynamicMenu
+{
+    public override void setupMenuPages()
+    {
+        base.setupMenuPages();
+        currentPageIndex = 0;
+
+        MenuPage main = addPage("Main");
+        main.add(new MenuItemBase("1P VS CPU", () => SKMain.Instance.startMode(SKMain.GameType.ARCADE_1P_VS_CPU, SKMain.MatchMode.PvCPU, false)));
+        main.add(new MenuItemBase("1P VS 2P", () => SKMain.Instance.startMode(SKMain.GameType.ARCADE_1P_VS_2P, SKMain.MatchMode.PvP, false)));
+        main.add(new MenuItemBase("PRACTICE", () => SKMain.Instance.startMode(SKMain.GameType.PRACTICE_MODE, SKMain.MatchMode.PvCPU, false)));
+        main.add(new MenuItemBase("CUP", () => SKMain.Instance.startMode(SKMain.GameType.ARCADE_1P_VS_CPU, SKMain.MatchMode.PvCPU, true)));
+        main.add(new MenuItemBase("HOW TO PLAY", () => SKMain.Instance.requestedState = SKMain.State.HowToPlay));
+        main.add(new MenuItemBase("OPTIONS", () => openPage("Options")));
+
+        addOptionsPage();
+    }
+
+    // The PlayerPrefs settings DisplaySettings.Apply and SFSound read.
+    void addOptionsPage()
+    {
+        string[] volumes = { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" };
+        MenuPage options = addPage("Options");
+        options.add(new MenuItemSelect("Resolution", DisplaySettings.GetResolutionOptions(), DisplaySettings.GetCurrentResolution(), v => DisplaySettings.Apply()));
+        options.add(new MenuItemSelect("Window Mode", new[] { "Fullscreen", "Windowed" }, DisplaySettings.GetCurrentWindowMode(), v => DisplaySettings.Apply()));
+        options.add(new MenuItemSelect("VSync", new[] { "On", "Off" }, "On", v => DisplaySettings.Apply()));
+        options.add(new MenuItemSelect("SFX Volume", volumes, "10", v => SFSound.setSFXVolume(int.Parse(v) / 10.0f)));
+        options.add(new MenuItemSelect("BGM Volume", volumes, "10", v => SFSound.setBGMVolume(int.Parse(v) / 10.0f)));
+    }
+
+    MenuPage addPage(string name)
+    {
+        MenuPage page = new MenuPage(this, name);
+        // Only the first page shows until switchActivePageTo.
+        page.container.SetActive(pages.Count == 0);
+        pages.Add(page);
+        return page;
+    }
+
+    void openPage(string name)
+    {
+        history.Push(pages[currentPageIndex].name);
+        switchActivePageTo(name);
+    }
+}
