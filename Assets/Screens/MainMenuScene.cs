@@ -1,12 +1,14 @@
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 
 /// <summary>
-/// Scene "MainMenu" (loaded by the boot scene, never unloaded: the screens load on top of it):
-/// SKMain with the playable teams, SFInput, SFSound, the curtain and the UI event system. Also
-/// SFSound's clips, blank, under the Addressables keys and labels it loads.
+/// Scene "MainMenu" (loaded by the boot scene and never unloaded: SKMain loads each screen on top
+/// of it): SKMain with the playable teams, SFInput, SFSound, the curtain and the UI event system.
+/// Scene "splashscreenarcade": SplashScript with its two sprite renderers. Also the blank art they
+/// load: the "hud" sprites and SFSound's clips (Addressables "sfx/<SFX>", "bgm/<BGM>").
 /// </summary>
 static class MainMenuScene
 {
@@ -14,6 +16,13 @@ static class MainMenuScene
     static void Register()
     {
         SceneRegistry.Register("MainMenu", Build);
+        SceneRegistry.Register("splashscreenarcade", BuildSplash);
+        // SplashScript takes the prompts by index: 11 INSERT COIN, 13 PRESS START.
+        for (int i = 0; i < 14; i++)
+        {
+            string name = i == 11 ? "insert coin" : i == 13 ? "press start" : "hud_" + i;
+            AssetRegistry.Resource("hud/" + name, () => Sprite.Create(new Texture2D(4, 4) { name = name }, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f)));
+        }
         foreach (SFX sfx in System.Enum.GetValues(typeof(SFX)))
         {
             string key = "sfx/" + sfx;
@@ -29,16 +38,50 @@ static class MainMenuScene
     static void Build()
     {
         new GameObject("SKMain").AddComponent<SKMain>().playableTeams = PlayableTeams.All;
-        new GameObject("SFInput").AddComponent<SFInput>();
         new GameObject("SFSound").AddComponent<SFSound>();
         new GameObject("EventSystem").AddComponent<EventSystem>();
 
         // Above the match HUD, below the replay overlays.
-        GameObject canvas = ScreenScenes.Canvas("Curtain", 1000);
+        GameObject canvas = CanvasRoot("Curtain", 1000);
         Curtain curtain = canvas.AddComponent<Curtain>();
-        Image image = ScreenScenes.UI<Image>("Curtain Image", canvas.transform);
+        Image image = UI<Image>("Curtain Image", canvas.transform);
         image.color = Color.black;
-        ScreenScenes.Stretch(image.rectTransform);
+        image.rectTransform.anchorMin = Vector2.zero;
+        image.rectTransform.anchorMax = Vector2.one;
+        image.rectTransform.sizeDelta = Vector2.zero;
         Inspector.Set(curtain, "image", image);
+    }
+
+    static void BuildSplash()
+    {
+        SplashScript splash = new GameObject("Splash").AddComponent<SplashScript>();
+        splash.rdr_credit = new GameObject("Credit").AddComponent<SpriteRenderer>();
+        splash.rdr_message = new GameObject("Message").AddComponent<SpriteRenderer>();
+    }
+
+    // ---- helpers for the screens' builders ----
+
+    public static GameObject CanvasRoot(string name, int sortingOrder)
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        Canvas canvas = go.AddComponent<Canvas>();
+        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+        canvas.sortingOrder = sortingOrder;
+        go.AddComponent<CanvasScaler>();
+        return go;
+    }
+
+    public static T UI<T>(string name, Transform parent) where T : Component
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return typeof(T) == typeof(RectTransform) ? go.GetComponent<T>() : go.AddComponent<T>();
+    }
+
+    public static TextMeshProUGUI Label(string name, Transform parent, string text)
+    {
+        TextMeshProUGUI t = UI<TextMeshProUGUI>(name, parent);
+        t.text = text;
+        return t;
     }
 }

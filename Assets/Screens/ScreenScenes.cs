@@ -2,17 +2,17 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
+using static MainMenuScene;
 
 /// <summary>
-/// The screens around the match, each a scene SKMain loads additively for its state: the splash,
-/// the title with its menu, team select, stage select, VS and how to play. Blank art.
+/// The screens around the match, each a scene SKMain loads additively for its state: the title
+/// with its menu, team select, stage select, VS and how to play. Blank art.
 /// </summary>
 static class ScreenScenes
 {
     [AssetRegistration]
     static void Register()
     {
-        SceneRegistry.Register("splashscreenarcade", BuildSplash);
         SceneRegistry.Register("titlescreen", BuildTitle);
         SceneRegistry.Register("selectscreen", BuildSelect);
         SceneRegistry.Register("stageselect", BuildStageSelect);
@@ -20,16 +20,9 @@ static class ScreenScenes
         SceneRegistry.Register("howtoplay", BuildHowToPlay);
     }
 
-    static void BuildSplash()
-    {
-        SplashScript splash = new GameObject("Splash").AddComponent<SplashScript>();
-        splash.rdr_credit = new GameObject("Credit").AddComponent<SpriteRenderer>();
-        splash.rdr_message = new GameObject("Message").AddComponent<SpriteRenderer>();
-    }
-
     static void BuildTitle()
     {
-        GameObject canvas = Canvas("Title", 0);
+        GameObject canvas = CanvasRoot("Title", 0);
         TitleScreen title = canvas.AddComponent<TitleScreen>();
         Image logo = UI<Image>("Logo", canvas.transform);
         logo.sprite = Sprite("title/logo");
@@ -41,7 +34,7 @@ static class ScreenScenes
 
     static void BuildSelect()
     {
-        GameObject canvas = Canvas("Select Screen", 0);
+        GameObject canvas = CanvasRoot("Select Screen", 0);
         SelectScreen select = canvas.AddComponent<SelectScreen>();
         // Two slots a row, as the cursor moves (Up/Down step two slots).
         for (int i = 0; i < select.positions.Length; i++)
@@ -57,18 +50,18 @@ static class ScreenScenes
         select.flag2 = UI<Image>("Flag P2", canvas.transform);
         select.sdPlayer1 = UI<Image>("SD P1", canvas.transform);
         select.sdPlayer2 = UI<Image>("SD P2", canvas.transform);
-        select.timer = Text("Timer", canvas.transform, "");
-        select.player1Name = Text("Ace P1", canvas.transform, "");
-        select.player2Name = Text("Ace P2", canvas.transform, "");
-        select.player1Team = Text("Team P1", canvas.transform, "");
-        select.player2Team = Text("Team P2", canvas.transform, "");
+        select.timer = Label("Timer", canvas.transform, "");
+        select.player1Name = Label("Ace P1", canvas.transform, "");
+        select.player2Name = Label("Ace P2", canvas.transform, "");
+        select.player1Team = Label("Team P1", canvas.transform, "");
+        select.player2Team = Label("Team P2", canvas.transform, "");
         select.selector1.sprite = Sprite("selectscreen/selector p1");
         select.selector2.sprite = Sprite("selectscreen/selector p2");
     }
 
     static void BuildStageSelect()
     {
-        GameObject canvas = Canvas("Stage Select", 0);
+        GameObject canvas = CanvasRoot("Stage Select", 0);
         StageSelect stageSelect = canvas.AddComponent<StageSelect>();
         // SKMain takes the picked button's name as the stadium to load.
         Button[] buttons = new Button[GameplayPrefabs.STADIUMS.Length];
@@ -79,7 +72,7 @@ static class ScreenScenes
             image.sprite = Sprite("stages/" + stadium);
             buttons[i] = image.gameObject.AddComponent<Button>();
             buttons[i].targetGraphic = image;
-            Text(stadium + " Label", image.transform, stadium.ToUpper());
+            Label(stadium + " Label", image.transform, stadium.ToUpper());
         }
         stageSelect.neotokyo = buttons[0];
         stageSelect.stadium = buttons[1];
@@ -88,7 +81,7 @@ static class ScreenScenes
 
     static void BuildVs()
     {
-        GameObject canvas = Canvas("VS Screen", 0);
+        GameObject canvas = CanvasRoot("VS Screen", 0);
         VsScript vs = canvas.AddComponent<VsScript>();
         RectTransform panel = UI<RectTransform>("Panel", canvas.transform);
         Animation animation = panel.gameObject.AddComponent<Animation>();
@@ -96,14 +89,14 @@ static class ScreenScenes
         animation.AddClip(Clip("vsScreenOut"), "vsScreenOut");
         vs.player1 = Card("P1", panel);
         vs.player2 = Card("P2", panel);
-        vs.stageName = Text("Stage Name", panel, "");
+        vs.stageName = Label("Stage Name", panel, "");
         vs.stageImage = UI<Image>("Stage Image", panel);
     }
 
     static VSPlayerData Card(string side, Transform panel)
     {
         return new VSPlayerData {
-            name = Text("Team " + side, panel, ""),
+            name = Label("Team " + side, panel, ""),
             portait = UI<Image>("Portrait " + side, panel),
             flag = UI<Image>("Flag " + side, panel),
         };
@@ -119,7 +112,7 @@ static class ScreenScenes
 
     static void BuildHowToPlay()
     {
-        GameObject canvas = Canvas("How To Play", 0);
+        GameObject canvas = CanvasRoot("How To Play", 0);
         canvas.AddComponent<HowToPlay>();
         // HowToPlay finds each image by name; the stick's are numbered as a keypad, 5 is neutral.
         for (int i = 1; i <= 9; i++)
@@ -129,39 +122,6 @@ static class ScreenScenes
             UI<Image>("Arcade Button " + button + " - Released", canvas.transform).sprite = Sprite("howtoplay/button released");
             UI<Image>("Arcade Button " + button + " - Pressed", canvas.transform).sprite = Sprite("howtoplay/button pressed");
         }
-    }
-
-    // ---- helpers ----
-
-    public static GameObject Canvas(string name, int sortingOrder)
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        Canvas canvas = go.AddComponent<Canvas>();
-        canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-        canvas.sortingOrder = sortingOrder;
-        go.AddComponent<CanvasScaler>();
-        return go;
-    }
-
-    public static T UI<T>(string name, Transform parent) where T : Component
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return typeof(T) == typeof(RectTransform) ? go.GetComponent<T>() : go.AddComponent<T>();
-    }
-
-    public static TextMeshProUGUI Text(string name, Transform parent, string text)
-    {
-        TextMeshProUGUI t = UI<TextMeshProUGUI>(name, parent);
-        t.text = text;
-        return t;
-    }
-
-    public static void Stretch(RectTransform rt)
-    {
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.sizeDelta = Vector2.zero;
     }
 
     static Sprite Sprite(string path)
