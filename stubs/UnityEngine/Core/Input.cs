@@ -138,31 +138,10 @@ namespace UnityEngine.InputSystem
         public KeyControl spaceKey => this[Key.Space];
         public KeyControl enterKey => this[Key.Enter];
         public KeyControl escapeKey => this[Key.Escape];
-        public KeyControl tabKey => this[Key.Tab];
-        public KeyControl backspaceKey => this[Key.Backspace];
         public KeyControl leftArrowKey => this[Key.LeftArrow];
         public KeyControl rightArrowKey => this[Key.RightArrow];
         public KeyControl upArrowKey => this[Key.UpArrow];
         public KeyControl downArrowKey => this[Key.DownArrow];
-        public KeyControl leftShiftKey => this[Key.LeftShift];
-        public KeyControl rightShiftKey => this[Key.RightShift];
-        public KeyControl leftCtrlKey => this[Key.LeftCtrl];
-        public KeyControl rightCtrlKey => this[Key.RightCtrl];
-        public KeyControl leftAltKey => this[Key.LeftAlt];
-        public KeyControl rightAltKey => this[Key.RightAlt];
-        public KeyControl aKey => this[Key.A]; public KeyControl bKey => this[Key.B]; public KeyControl cKey => this[Key.C]; public KeyControl dKey => this[Key.D];
-        public KeyControl eKey => this[Key.E]; public KeyControl fKey => this[Key.F]; public KeyControl gKey => this[Key.G]; public KeyControl hKey => this[Key.H];
-        public KeyControl iKey => this[Key.I]; public KeyControl jKey => this[Key.J]; public KeyControl kKey => this[Key.K]; public KeyControl lKey => this[Key.L];
-        public KeyControl mKey => this[Key.M]; public KeyControl nKey => this[Key.N]; public KeyControl oKey => this[Key.O]; public KeyControl pKey => this[Key.P];
-        public KeyControl qKey => this[Key.Q]; public KeyControl rKey => this[Key.R]; public KeyControl sKey => this[Key.S]; public KeyControl tKey => this[Key.T];
-        public KeyControl uKey => this[Key.U]; public KeyControl vKey => this[Key.V]; public KeyControl wKey => this[Key.W]; public KeyControl xKey => this[Key.X];
-        public KeyControl yKey => this[Key.Y]; public KeyControl zKey => this[Key.Z];
-        public KeyControl digit0Key => this[Key.Digit0]; public KeyControl digit1Key => this[Key.Digit1]; public KeyControl digit2Key => this[Key.Digit2];
-        public KeyControl digit3Key => this[Key.Digit3]; public KeyControl digit4Key => this[Key.Digit4]; public KeyControl digit5Key => this[Key.Digit5];
-        public KeyControl numpad0Key => this[Key.Numpad0]; public KeyControl numpad1Key => this[Key.Numpad1]; public KeyControl numpad2Key => this[Key.Numpad2];
-        public KeyControl numpad3Key => this[Key.Numpad3]; public KeyControl numpad4Key => this[Key.Numpad4]; public KeyControl numpad5Key => this[Key.Numpad5];
-        public KeyControl numpad6Key => this[Key.Numpad6]; public KeyControl numpad8Key => this[Key.Numpad8]; public KeyControl numpadEnterKey => this[Key.NumpadEnter];
-        public KeyControl f1Key => this[Key.F1]; public KeyControl f2Key => this[Key.F2]; public KeyControl f12Key => this[Key.F12];
     }
 
     public sealed class Gamepad : InputDevice
