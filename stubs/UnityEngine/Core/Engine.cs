@@ -200,10 +200,9 @@ namespace UnityEngine.StandIn
                 var b = c.m_owner;
                 if (b.m_dead || !b.m_go.activeInHierarchy) { c.m_done = true; s_routines.Remove(c); continue; }
                 if (c.m_endOfFrame != endOfFrame) continue;
-                bool ready = c.m_wait is Coroutine o ? o.m_done
+                bool ready = endOfFrame || (Time.frameCount > c.m_frame && (c.m_wait is Coroutine o ? o.m_done
                     : c.m_wait is AsyncOperation op ? op.isDone
-                    : c.m_until >= 0f ? Time.time >= c.m_until
-                    : endOfFrame || Time.frameCount > c.m_frame;
+                    : Time.time >= c.m_until));
                 if (ready) Step(c);
             }
         }
@@ -237,7 +236,7 @@ namespace UnityEngine.StandIn
             catch (Exception e) { Debug.LogException(e); }
             finally { s_loading = null; }
             d.loaded = true;
-            var mine = s_live.Where(g => g.m_scene == d && g.m_kind == 1).ToList();
+            var mine = s_live.Where(g => g.m_kind == 1).ToList();
             foreach (var g in mine) g.m_kind = 0;
             foreach (var g in mine) if (g.m_transform.m_parent == null && !g.m_dead) ActivateTree(g);
         }
