@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 /// Main flow, in scene "MainMenu": each state has a scene, loaded additively on entering the state
 /// and unloaded on leaving it. Drives the frame: SFInput outside the match, Game.GameUpdate in it.
 /// </summary>
-public class SKMain : MonoBehaviour
+public partial class SKMain : MonoBehaviour
 {
     public enum State
     {
@@ -160,15 +160,6 @@ public class SKMain : MonoBehaviour
             case State.VsScreen: return "vsscreen";
             default: return MATCH_SCENE;
         }
-    }
-
-    void Update()
-    {
-        if (loadingInProgress) return;
-        m_stateTimer += Time.unscaledDeltaTime;
-
-        if (requestedState != m_state)
-            changeState(requestedState);
     }
 
     void changeState(State newState)

@@ -502,7 +502,7 @@ public class SelectScreen : MonoBehaviour
         {
             // B on the team-selected player cancels back to idle so the player
             // can re-pick.
-            if (SFInput.groupHasInput(SFInput.Group.Arcade1P, PlayerController.Mask.B, false))
+            if (SFInput.teamHasInput(Team.ID.T1, PlayerController.Mask.B))
             {
                 player1Selected = false;
                 modeStage1 = ModeStage.Hidden;
@@ -568,7 +568,7 @@ public class SelectScreen : MonoBehaviour
         {
             if (player2Selected)
             {
-                if (SFInput.groupHasInput(SFInput.Group.Arcade2P, PlayerController.Mask.B, false))
+                if (SFInput.teamHasInput(Team.ID.T2, PlayerController.Mask.B))
                 {
                     player2Selected = false;
                     modeStage2 = ModeStage.Hidden;

@@ -1,0 +1,159 @@
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+// Jobs 3-8: the screens around the match, driven by keys and pads through SKMain from the splash.
+public class ScreensTests
+{
+    static bool Loading => (bool)typeof(SKMain).GetField("loadingInProgress", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SKMain.Instance);
+
+    static void Press(string control)
+    {
+        Keys.Tap(control);
+        Boot.Step(2);
+    }
+
+    static void Reach(SKMain.State state)
+    {
+        Assert.True(GameRun.StepUntil(() => SKMain.Instance != null && SKMain.Instance.m_state == state && !Loading, 2400));
+    }
+
+    // Splash, Start, title logo, Start: the main menu.
+    static void ToTitleMenu(bool freshData = true)
+    {
+        if (freshData) GameRun.Start();
+        else Boot.Start(typeof(GameBootstrap).Assembly, GameRun.DataDir);
+        Reach(SKMain.State.Intro);
+        Press("Return");
+        Reach(SKMain.State.TitleScreen);
+        Press("Return");
+        Assert.True(TitleScreen.Instance.isMenuShown());
+    }
+
+    static void Choose(int item)
+    {
+        for (int i = 0; i < item; i++) Press("DownArrow");
+        Press("A");
+    }
+
+    [Fact]
+    public void OnePlayerVsCpuGoesFromTheSplashToTheMatchWithThePickedTeamsAndStage()
+    {
+        ToTitleMenu();
+        Choose(0);
+        Reach(SKMain.State.SelectScreen);
+        Press("RightArrow");
+        Press("A");
+        int cpu = SelectScreen.currentPos2;
+        Assert.Equal(1, SelectScreen.currentPos1);
+        Assert.NotEqual(1, cpu);
+
+        Reach(SKMain.State.StageSelect);
+        Press("RightArrow");
+        Press("A");
+        Reach(SKMain.State.VsScreen);
+        Assert.Equal("BLUE", VsScript.Instance.player1.name.text);
+
+        Reach(SKMain.State.Ingame);
+        Assert.Equal("Stadium", Game.Instance.m_currentStadiumName);
+        Assert.Same(SKMain.Instance.playableTeams[1], Game.Instance.team1.scriptableObject);
+        Assert.Same(SKMain.Instance.playableTeams[cpu], Game.Instance.team2.scriptableObject);
+        Assert.Equal(SKMain.MatchMode.PvCPU, SKMain.s_matchMode);
+    }
+
+    [Fact]
+    public void OptionsPageSavesItsSettingAndBBacksOutOfEachPage()
+    {
+        ToTitleMenu();
+        SFMenu menu = Object.FindAnyObjectByType<SFMenu>();
+        Choose(5);
+        Assert.Equal("Options", menu.pages[menu.currentPageIndex].name);
+        for (int i = 0; i < 3; i++) Press("DownArrow");
+        Press("LeftArrow");
+        Assert.Equal("9", PlayerPrefs.GetString("SFX Volume"));
+        Press("S");
+        Assert.Equal("Main", menu.pages[menu.currentPageIndex].name);
+        Press("S");
+        Assert.False(TitleScreen.Instance.isMenuShown());
+
+        // Still set on the next start.
+        ToTitleMenu(freshData: false);
+        Choose(5);
+        menu = Object.FindAnyObjectByType<SFMenu>();
+        Assert.Equal("SFX Volume   < 9 >", menu.pages[menu.currentPageIndex].elements[3].text.text);
+    }
+
+    [Fact]
+    public void HowToPlayLightsTheStickAndButtonsFromTheKeys()
+    {
+        ToTitleMenu();
+        Choose(4);
+        Reach(SKMain.State.HowToPlay);
+        HowToPlay howTo = Object.FindAnyObjectByType<HowToPlay>();
+        Keys.Press("UpArrow");
+        Keys.Press("LeftArrow");
+        Keys.Press("A");
+        Boot.Step(2);
+        Assert.True(howTo.joystick[6].gameObject.activeSelf);   // 7: up-left
+        Assert.False(howTo.joystick[4].gameObject.activeSelf);  // 5: neutral
+        Assert.True(howTo.buttons[1].gameObject.activeSelf);    // A pressed
+        Assert.False(howTo.buttons[0].gameObject.activeSelf);
+        Assert.False(howTo.buttons[3].gameObject.activeSelf);   // B pressed
+        Keys.ReleaseAll();
+        Press("Return");
+        Reach(SKMain.State.TitleScreen);
+        Assert.True(TitleScreen.Instance.isMenuShown());
+    }
+
+    [Fact]
+    public void TeamSelectGridWrapsTwoSlotsARow()
+    {
+        ToTitleMenu();
+        Choose(1);
+        Reach(SKMain.State.SelectScreen);
+        Press("LeftArrow");
+        Assert.Equal(7, SelectScreen.currentPos1);
+        Press("DownArrow");
+        Assert.Equal(1, SelectScreen.currentPos1);
+        Press("UpArrow");
+        Assert.Equal(7, SelectScreen.currentPos1);
+    }
+
+    // Arcade BIOS (past the coin check): the controls popup holds the screen, so a pick can be
+    // cancelled after the CPU picked; a pad does it all.
+    [Fact]
+    public void APadPicksAndCancelsAndTheCpuNeverMirrorsItsPick()
+    {
+        ToTitleMenu();
+        SKMain.s_bios = SKMain.BIOS.Arcade;
+        Choose(0);
+        Reach(SKMain.State.SelectScreen);
+        Press("pad0.buttonSouth");
+        Assert.True(SelectScreen.player1Selected && SelectScreen.player2Selected);
+        int cpu = SelectScreen.currentPos2;
+        Press("pad0.buttonEast");
+        Assert.False(SelectScreen.player1Selected);
+
+        for (int i = 0; i < cpu; i++) Press("pad0.dpad.right");
+        Press("pad0.buttonSouth");
+        Assert.Equal(cpu, SelectScreen.currentPos1);
+        Assert.NotEqual(cpu, SelectScreen.currentPos2);
+        Press("pad0.buttonSouth");
+        Reach(SKMain.State.StageSelect);
+    }
+
+    [Fact]
+    public void CupSelectTimerRunsOutIntoThePlayersPickAndADrawnOpponent()
+    {
+        ToTitleMenu();
+        Choose(3);
+        Reach(SKMain.State.SelectScreen);
+        Assert.True(GameRun.StepUntil(() => SKMain.Instance.m_state == SKMain.State.VsScreen, 31 * 60));
+        Assert.Equal(SelectScreen.currentPos1, SKMain.s_cupPlayerTeamIndex);
+        Assert.Equal(SelectScreen.currentPos2, SKMain.s_cupCurrentOpponent);
+        Assert.NotEqual(SelectScreen.currentPos1, SelectScreen.currentPos2);
+        Reach(SKMain.State.VsScreen);
+        Assert.Equal("ROUND\n1", VsScript.Instance.stageName.text);
+    }
+}
