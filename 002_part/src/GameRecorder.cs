@@ -675,7 +675,7 @@ public static class GameRecorder
                 break;
             }
 
-            game.Tick(fixedUpdate: true);
+            game.Tick(force: true);
             // Tick may leave MasterTick set, so it is cleared after each step to keep the game
             // from running on its own.
             game.dipSwitches &= ~Game.DipSwitch.MasterTick;
@@ -1199,7 +1199,7 @@ public static class GameRecorder
     {
         if (s_currentFrame >= s_entryFrame) return;
         game.dipSwitches |= Game.DipSwitch.MasterTick;
-        game.Tick(fixedUpdate: true);
+        game.Tick(force: true);
         game.dipSwitches &= ~Game.DipSwitch.MasterTick;
         s_currentFrame = s_frameCount;
     }

@@ -244,9 +244,9 @@ public static class GameSnapshot
         game.m_state = (GameState)data.gameState;
         game.m_stateTimer = data.stateTimer;
         game.m_stateTimerUnscaled = data.stateTimerUnscaled;
-        // Flag9 is always OR'd in, so a restored game is marked as ongoing even if the saved flags
+        // MasterTick is always OR'd in, so a restored game is marked as ongoing even if the saved flags
         // lacked it.
-        game.dipSwitches = (DipSwitch)(data.dipSwitches | (int)DipSwitch.Flag9); // ensure ONGAME
+        game.dipSwitches = (DipSwitch)(data.dipSwitches | (int)DipSwitch.MasterTick); // ensure ONGAME
         // Restore substates
         if (data.subStates != null)
         {

@@ -40,7 +40,7 @@ public static class GKShotLog
     {
         // Power gate relies on the enum's declared order; reordering Ball.PowerLevel members
         // silently changes which kicks count as shots.
-        if ((int)power < (int)Ball.PowerLevel.Medium) return;    // taps aren't shots
+        if ((int)power < (int)Ball.PowerLevel.SHOOT) return;    // taps aren't shots
         if (vel.magnitude < 12f) return;                          // crosses/long balls aren't shots
         var gm = Game.Instance; if (gm == null) return;
         // A new shot while one is still open flushes the old record first, so each armed kick
