@@ -1356,10 +1356,10 @@ public class SoccerPlayer : MonoBehaviour
     {
         if (m_animPlayer != null && m_currentAnimName != "" && m_animPlayer.HasClip(m_currentAnimName))
             m_animPlayer.setAnimFrame(m_currentAnimName, animFrameIndex);
-        if (debugCanvas != null)
+        if (s_showAnimDebug && debugCanvas != null)
         {
-            debugCanvas.gameObject.SetActive(s_showAnimDebug);
-            if (s_showAnimDebug && debugText != null) debugText.text = $"{m_currentAnimName}-{animFrameIndex}";
+            debugCanvas.gameObject.SetActive(true);
+            debugText.text = $"{m_currentAnimName}-{animFrameIndex}";
         }
     }
 
