@@ -339,7 +339,7 @@ public static class GameRecorder
         // by a copy of itself.
         if (!IsReplay)
         {
-            ExportReplay();
+            ReplayUploader.Enqueue(ExportReplay());
         }
         // Clear recording buffers so the next match starts fresh.
         s_kfCount = 0; s_kfWriteIdx = 0;
@@ -463,7 +463,7 @@ public static class GameRecorder
         if (s_seeking) return;
         // Demo games and games destroyed while viewing are not exported.
         if (!isDemoGame && !IsActive)
-            ExportReplay();
+            ReplayUploader.Enqueue(ExportReplay());
         // Clear recording buffers so the next match starts fresh.
         s_kfCount = 0; s_kfWriteIdx = 0;
         s_inputCount = 0; s_inputWriteIdx = 0;
