@@ -35,8 +35,7 @@ public static class ReplayBrowser
             File.WriteAllBytes(path, request.downloadHandler.data);
             Debug.Log($"[ReplayBrowser] Saved replay {gameId} to {path}");
 
-            var replay = GameRecorder.LoadReplayFile(path);
-            if (replay != null) host.playReplay(replay);
+            host.playReplayFile(path);
         }
     }
 }

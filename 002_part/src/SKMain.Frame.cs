@@ -10,6 +10,7 @@ public partial class SKMain
     void Update()
     {
         if (m_sfInput == null) m_sfInput = FindAnyObjectByType<SFInput>();
+        ReplayUploader.Tick(this);
 
         // Game ticks input itself; everything else reads what is processed here.
         Game game = Game.Instance;
