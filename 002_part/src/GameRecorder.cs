@@ -461,8 +461,8 @@ public static class GameRecorder
     public static void OnGameDestroy(Game game, bool isDemoGame)
     {
         if (s_seeking) return;
-        // Demo games and games destroyed while viewing are not exported.
-        if (!isDemoGame && !IsActive)
+        // Demo games, games destroyed while viewing and loaded replays are not exported.
+        if (!isDemoGame && !IsActive && s_replaySourcePath == null)
             ExportReplay();
         // Clear recording buffers so the next match starts fresh.
         s_kfCount = 0; s_kfWriteIdx = 0;
@@ -474,7 +474,8 @@ public static class GameRecorder
         mode = Mode.Inactive;
         playState = PlayState.Paused;
         s_liveReplayPath = null;
-        s_replaySourcePath = null;
+        // A replay loaded for the next match keeps its source file.
+        if (!HasPendingReplay) s_replaySourcePath = null;
         SFInput.setSource(SFInput.InputSource.Hardware);
         ShowOverlay(false);
     }
@@ -720,6 +721,8 @@ public static class GameRecorder
 
     static void HandleInput(Game game)
     {
+        // The viewer reads the players' buttons itself: while it pauses, no game tick reads them.
+        UnityEngine.Object.FindAnyObjectByType<SFInput>()?.ProcessAllInputs(true);
         InjectMonkey();
 
         // Quit / Exit
@@ -1884,8 +1887,10 @@ public static class GameRecorder
             for (int i = 0; i < s_inputCount; i++)
                 WriteBinaryInput(bw, s_inputBuffer[(s_inputWriteIdx - s_inputCount + i + MAX_INPUT_FRAMES * 2) % MAX_INPUT_FRAMES]);
             foreach (var tag in s_tags) WriteBinaryTag(bw, tag);
-            WriteBinaryFooter(bw);
+            // The live file gets its footer at the match's end; recording appends after this.
+            if (s_replaySourcePath != null) WriteBinaryFooter(bw);
         }
+        s_lastFlushedInputs = s_totalInputsRecorded; s_lastFlushedKfs = s_totalKfsRecorded; s_lastFlushedTags = s_tags.Count;
 
         var info = new System.IO.FileInfo(path);
         Debug.Log($"[Rewind] Re-exported with tags: {path} ({info.Length / 1048576.0f:F2} MB, {s_tags.Count} tags, was {s_tagCountAtViewStart})");

@@ -33,6 +33,8 @@ public static class HeadlessReplay
                 Debug.Log("[HeadlessReplay] Detected -replay arg, starting headless replay...");
                 // Skips the menus so the game reaches a match without any input.
                 SKMain.s_straightToGame = true;
+                // Plays a recorded match and records none, so the newest file stays the one to play.
+                GameRecorder.s_recordingEnabled = false;
                 s_waiting = true;
                 s_replaying = false;
                 Application.targetFrameRate = -1; // uncapped frame rate
