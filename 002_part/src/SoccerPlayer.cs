@@ -325,9 +325,10 @@ public class SoccerPlayer : MonoBehaviour
             case PlayerState.THROWIN_IDLE:
             case PlayerState.CORNERKICK_IDLE:
             case PlayerState.GOALKICK_IDLE:
-                // The ball is dead: it lies still until the kick.
+                // The ball is dead: it lies still, nobody but the thrower holds it, until the kick.
                 m_speed = 0f;
                 Game.Instance.getBall().m_velocity = Vector3.zero;
+                if (p_newState != PlayerState.THROWIN_IDLE) Game.Instance.setBallOwner(null);
                 m_throwinTop = m_position.z > 0f;
                 m_rotY = 0f;
                 m_savedPosition = m_position;
@@ -394,8 +395,8 @@ public class SoccerPlayer : MonoBehaviour
     private void updateMoveToTarget()
     {
         PlayerController pc = activeController();
-        // The controlled player may leave its spot with the stick.
-        if (pc != null && flat(pc.moveDirection).sqrMagnitude > 0.01f)
+        // The controlled player may leave its spot with the stick, once the ball is live.
+        if (pc != null && !ballIsDead() && flat(pc.moveDirection).sqrMagnitude > 0.01f)
         {
             initState(PlayerState.MOVE);
             return;
@@ -540,9 +541,9 @@ public class SoccerPlayer : MonoBehaviour
         if (Mathf.Abs(side) > 4f) return;
 
         m_diveRight = side > 0f;
-        m_gkGenericDefenseAnim = "gk_dive_" + (threatPos.y > 1.4f ? "high_" : "") + (m_diveRight ? "right" : "left");
-        // The body lands so the outstretched hands (about 1.7 m) meet the ball.
-        m_targetPosition = m_position + right * (Mathf.Sign(side) * Mathf.Max(0f, Mathf.Abs(side) - 1.7f));
+        m_gkGenericDefenseAnim = "gk_dive_" + (threatPos.y > 1.2f ? "high_" : "") + (m_diveRight ? "right" : "left");
+        // The body lands so the outstretched arms (about 1.5 m out) meet the ball.
+        m_targetPosition = m_position + right * (Mathf.Sign(side) * Mathf.Max(0f, Mathf.Abs(side) - 1.5f));
         GKDiveLab.RecordDive(threatPos, threatTime, m_gkGenericDefenseAnim, m_position, m_teamId);
         initState(PlayerState.GK_GENERIC_DEFENSE);
     }
@@ -1073,14 +1074,24 @@ public class SoccerPlayer : MonoBehaviour
         SFSound.play(SFX.Pass);
     }
 
+    /// <summary>
+    /// During a throw-in, corner or goal kick the ball is dead: only its kicker touches it.
+    /// </summary>
+    private static bool ballIsDead()
+    {
+        Game.GameState gs = Game.Instance.m_state;
+        return gs == Game.GameState.THROW_IN || gs == Game.GameState.CORNER_KICK || gs == Game.GameState.GOAL_KICK;
+    }
+
     public bool canGrabBall()
     {
-        return m_ballGrabCooldown <= 0f
+        return !ballIsDead() && m_ballGrabCooldown <= 0f
             && (m_state == PlayerState.MOVE || m_state == PlayerState.RUN || m_state == PlayerState.MOVE_TO_TARGET || m_state == PlayerState.GK_MOVE);
     }
 
     public bool canBeHitByBall()
     {
+        if (ballIsDead()) return false;
         switch (m_state)
         {
             case PlayerState.FALL_BACKWARD:
@@ -1089,9 +1100,6 @@ public class SoccerPlayer : MonoBehaviour
             case PlayerState.STANDUP_STOMACH:
             case PlayerState.EJECTED:
             case PlayerState.DODGE:
-            case PlayerState.THROWIN_IDLE:
-            case PlayerState.CORNERKICK_IDLE:
-            case PlayerState.GOALKICK_IDLE:
                 return false;
         }
         return true;
@@ -1128,6 +1136,9 @@ public class SoccerPlayer : MonoBehaviour
             case PlayerState.GK_IDLE_BALL:
             case PlayerState.GK_CLEAR_HAND:
             case PlayerState.GK_CLEAR_FOOT:
+            case PlayerState.THROWIN_IDLE:
+            case PlayerState.CORNERKICK_IDLE:
+            case PlayerState.GOALKICK_IDLE:
                 return true;
             case PlayerState.GENERIC_ACTION:
                 return m_genericAction != null && (m_genericAction.invincibleToTackle || m_genericAction.invincibleToPunch);
