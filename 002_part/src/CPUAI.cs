@@ -139,7 +139,11 @@ public class CPUAI
 
         if (toGoal.magnitude < Game.AUTO_SHOOT_RANGE)
         {
-            m_pc.moveDirection = toGoal.normalized;
+            // Stick toward the post away from the keeper, as the shot's aim follows it.
+            SoccerPlayer keeper = m_team.opposite.getGoalKeeper();
+            float side = keeper != null && keeper.m_position.z > goal.z ? -1f : 1f;
+            Vector3 post = goal + new Vector3(0f, 0f, side * Game.Instance.GOAL_WIDTH * 0.4f);
+            m_pc.moveDirection = flat(post - me.m_position).normalized;
             press(PlayerController.Mask.C);
         }
         else if (counterCloseToEnemy > PRESSURE_TIME && shouldPassTheBall)
