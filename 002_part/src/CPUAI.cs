@@ -58,9 +58,7 @@ public class CPUAI
             case SoccerPlayer.PlayerState.GOALKICK_IDLE:
             case SoccerPlayer.PlayerState.GK_IDLE_BALL:
                 // Aim upfield toward the middle of the pitch, then take the kick after a moment.
-                Vector3 aim = new Vector3(goal.x, 0f, 0f) - me.m_position;
-                aim.y = 0f;
-                m_pc.moveDirection = aim.normalized;
+                m_pc.moveDirection = flat(new Vector3(goal.x, 0f, 0f) - me.m_position).normalized;
                 if (me.m_stateTimer > SET_PIECE_DELAY) press(PlayerController.Mask.A);
                 return;
         }
@@ -79,9 +77,7 @@ public class CPUAI
             if (opponentHasBall)
             {
                 // Goal side of the carrier.
-                Vector3 toOwnGoal = m_team.getOwnGoalPosition() - owner.m_position;
-                toOwnGoal.y = 0f;
-                m_target = owner.m_position + toOwnGoal.normalized * 1.5f;
+                m_target = owner.m_position + flat(m_team.getOwnGoalPosition() - owner.m_position).normalized * 1.5f;
             }
             else if (owner == null)
             {
