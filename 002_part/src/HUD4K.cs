@@ -73,12 +73,6 @@ public class HUD4K : MonoBehaviour, IHUD
 
     public void setPlayersForRadar(List<SoccerPlayer> players, float pitchLength, float pitchWidth)
     {
-        foreach (Image dot in m_radarDots)
-        {
-            if (dot != null) Destroy(dot.gameObject);
-        }
-        m_radarDots.Clear();
-
         m_radarPlayers = players;
         m_pitchLength = pitchLength;
         m_pitchWidth = pitchWidth;
