@@ -21,6 +21,9 @@ public class CPUAI
     private const float PRESSURE_TIME = 0.4f;       // seconds under pressure before a pass
     private const float HARASS_DISTANCE = 2.5f;     // near enough to the carrier to try a tackle
     private const float SET_PIECE_DELAY = 1f;       // seconds before a CPU kicker takes a set piece
+    private const float SHOT_RANGE = 18f;           // the CPU shoots from this near the goal, with a clear lane
+    private const float CLOSE_SHOT = 12f;           // nearer the goal than this the CPU shoots even into a crowd
+    private const float LANE_WIDTH = 1.5f;          // an opponent this near the shot's line blocks it
 
     public CPUAI(Team team, PlayerController pc)
     {
@@ -133,20 +136,59 @@ public class CPUAI
         }
         m_pc.moveDirection = dir;
 
-        if (toGoal.magnitude < Game.AUTO_SHOOT_RANGE)
+        // The post away from the keeper.
+        SoccerPlayer keeper = m_team.opposite.getGoalKeeper();
+        float side = keeper != null && keeper.m_position.z > goal.z ? -1f : 1f;
+        Vector3 post = goal + new Vector3(0f, 0f, side * Game.Instance.GOAL_WIDTH * 0.4f);
+        // From range the shot needs a clear lane; close in, it goes anyway.
+        if (toGoal.magnitude < SHOT_RANGE && (toGoal.magnitude < CLOSE_SHOT || laneIsClear(me.m_position, post)))
         {
-            // Stick toward the post away from the keeper, as the shot's aim follows it.
-            SoccerPlayer keeper = m_team.opposite.getGoalKeeper();
-            float side = keeper != null && keeper.m_position.z > goal.z ? -1f : 1f;
-            Vector3 post = goal + new Vector3(0f, 0f, side * Game.Instance.GOAL_WIDTH * 0.4f);
-            m_pc.moveDirection = flat(post - me.m_position).normalized;
+            // The stick's z moves the shot's aim across the goal mouth, a little toward that post.
+            m_pc.moveDirection = new Vector3(m_team.forward.x, 0f, side * 0.3f).normalized;
             press(PlayerController.Mask.C);
         }
         else if (counterCloseToEnemy > PRESSURE_TIME && shouldPassTheBall)
         {
+            // The stick picks the receiver: the teammate with most room.
+            SoccerPlayer mate = openTeammate(me);
+            if (mate != null) m_pc.moveDirection = flat(mate.m_position - me.m_position).normalized;
             press(PlayerController.Mask.A);
             counterCloseToEnemy = 0f;
         }
+    }
+
+    /// <summary>
+    /// The teammate upfield, 5 to 25 m away, whose nearest opponent is farthest.
+    /// </summary>
+    private SoccerPlayer openTeammate(SoccerPlayer me)
+    {
+        SoccerPlayer best = null;
+        float bestRoom = float.MinValue;
+        foreach (SoccerPlayer p in m_team.players)
+        {
+            Vector3 to = flat(p.m_position - me.m_position);
+            if (p == me || Vector3.Dot(to, m_team.forward) < 0f || to.magnitude < 5f || to.magnitude > 25f) continue;
+            SoccerPlayer marker = m_team.opposite.getClosestPlayerFrom(p.m_position);
+            float room = flat(marker.m_position - p.m_position).magnitude;
+            if (room > bestRoom) { bestRoom = room; best = p; }
+        }
+        return best;
+    }
+
+    /// <summary>
+    /// True when no outfield opponent stands within LANE_WIDTH of the line from a to b.
+    /// </summary>
+    private bool laneIsClear(Vector3 a, Vector3 b)
+    {
+        Vector3 ab = flat(b - a);
+        foreach (SoccerPlayer p in m_team.opposite.players)
+        {
+            if (p.m_isGoalKeeper) continue;
+            Vector3 ap = flat(p.m_position - a);
+            float t = Mathf.Clamp01(Vector3.Dot(ap, ab) / ab.sqrMagnitude);
+            if ((ap - ab * t).magnitude < LANE_WIDTH) return false;
+        }
+        return true;
     }
 
     private void press(PlayerController.Mask mask)

@@ -520,7 +520,10 @@ public class SoccerPlayer : MonoBehaviour
         Vector3 home = new Vector3(goal.x + inward * 1.5f, 0f,
             Mathf.Clamp(ball.z * 1.5f / depth, -Game.GK_MAX_OFFCENTER, Game.GK_MAX_OFFCENTER));
         float speed = game.GK_STRAFE_SPEED > 0f ? game.GK_STRAFE_SPEED : game.PLAYER_SPEED;
-        bool moving = glideTo(home, speed);
+        // Set for a shot in flight: no strafing until the dive.
+        bool shotInFlight = game.getBallOwner() == null && game.getBallPowerLevel() != Ball.PowerLevel.NORMAL
+            && game.getBallVelocity().magnitude > game.CATCH_UNTIL;
+        bool moving = !shotInFlight && glideTo(home, speed);
         turnTowards(ball - m_position);
         playLoop(moving ? "gk_run" : "gk_idle");
 
@@ -542,10 +545,33 @@ public class SoccerPlayer : MonoBehaviour
 
         m_diveRight = side > 0f;
         m_gkGenericDefenseAnim = "gk_dive_" + (threatPos.y > 1.2f ? "high_" : "") + (m_diveRight ? "right" : "left");
-        // The body lands so the outstretched arms (about 1.5 m out) meet the ball.
-        m_targetPosition = m_position + right * (Mathf.Sign(side) * Mathf.Max(0f, Mathf.Abs(side) - 1.5f));
+        // The body lands so the arms meet the ball where they are at its height (a ball near the body
+        // moves it back a little); a dive carries it 1 m at most.
+        float reach = armReachAt(m_gkGenericDefenseAnim, threatPos.y);
+        m_targetPosition = m_position + right * (Mathf.Sign(side) * Mathf.Clamp(Mathf.Abs(side) - reach, -1f, 1f));
         GKDiveLab.RecordDive(threatPos, threatTime, m_gkGenericDefenseAnim, m_position, m_teamId);
         initState(PlayerState.GK_GENERIC_DEFENSE);
+    }
+
+    /// <summary>
+    /// How far to the side the arms of a dive clip are at the given height, in its last frame.
+    /// </summary>
+    private static float armReachAt(string anim, float height)
+    {
+        float reach = 1.5f, nearest = float.MaxValue;
+        if (!BakedBoneData.TryGetClip(anim, out var clip)) return reach;
+        for (int i = 0; i + 1 < s_armSegments.Length; i += 2)
+        {
+            if (!BakedBoneData.TryGetBoneLocalPosition(anim, clip.frameCount - 1, s_armSegments[i], out Vector3 a)
+                || !BakedBoneData.TryGetBoneLocalPosition(anim, clip.frameCount - 1, s_armSegments[i + 1], out Vector3 b))
+                break;
+            for (float t = 0f; t <= 1f; t += 0.25f)
+            {
+                Vector3 p = Vector3.Lerp(a, b, t);
+                if (Mathf.Abs(p.y - height) < nearest) { nearest = Mathf.Abs(p.y - height); reach = Mathf.Abs(p.x); }
+            }
+        }
+        return reach;
     }
 
     private void updateKeeperWithBall()
@@ -614,13 +640,14 @@ public class SoccerPlayer : MonoBehaviour
                     m_crosshairShift.z = Mathf.Clamp(m_crosshairShift.z + pc.moveDirection.z * game.SPEED_CROSSHAIR_SHIFT * Game.DT,
                         -game.GOAL_WIDTH / 2f, game.GOAL_WIDTH / 2f);
             }
-            if (hasBall()) holdBall();
             if (m_animFrameCounter >= impactTick())
             {
                 m_projectileLaunched = true;
                 if (a.slowmotionUntilImpact) game.disableSlowMotion();
                 if (a.impactMaxDistance > 0f) doImpact(a);
             }
+            // After the kick, so the kicked ball is not pinned to the feet for its first frame.
+            if (hasBall()) holdBall();
         }
 
         if (a.airGlide) m_position += forward * a.airGlideSpeed * Game.DT;
@@ -705,7 +732,7 @@ public class SoccerPlayer : MonoBehaviour
         else if (a.target == SoccerAction.Target.TEAMATE && a.savedTargetPlayer != null)
         {
             if (v > 3f) h = Mathf.Clamp(dist * 19f / (2f * v), h * 0.5f, h * 1.5f);   // a lob lands on the receiver
-            else h = Mathf.Clamp(Mathf.Sqrt(14f * dist) + 3f, h, h * 2f);             // a ground pass still rolls at him (friction 7)
+            else h = Mathf.Min(Mathf.Sqrt(14f * dist + 64f), h * 2f);                 // a ground pass reaches him at about 8 (friction 7)
         }
         return dir * h + Vector3.up * v;
     }
@@ -716,8 +743,8 @@ public class SoccerPlayer : MonoBehaviour
         switch (a.target)
         {
             case SoccerAction.Target.GOAL:
-                // The goal the player faces, aimed at the crosshair
-                float gx = (forward.x >= 0f ? 1f : -1f) * Game.PITCH_SIZE.x / 2f;
+                // The goal the team attacks, aimed at the crosshair
+                float gx = game.getTargetGoalPosition(m_teamId).x;
                 return new Vector3(gx, 1f, a.ignoreCrosshair ? 0f : m_crosshairShift.z);
             case SoccerAction.Target.TEAMATE:
                 if (a.savedTargetPlayer == null) break;
@@ -731,13 +758,12 @@ public class SoccerPlayer : MonoBehaviour
     }
 
     /// <summary>
-    /// The side of the faced goal away from its keeper, where a shot aims before the stick moves it.
+    /// The side of the attacked goal away from its keeper, where a shot aims before the stick moves it.
     /// </summary>
     private float openSideOfGoal()
     {
         Game game = Game.Instance;
-        Team defending = forward.x >= 0f ? game.team2 : game.team1;
-        SoccerPlayer keeper = defending != null ? defending.getGoalKeeper() : null;
+        SoccerPlayer keeper = team.opposite != null ? team.opposite.getGoalKeeper() : null;
         float side = keeper != null && keeper.m_position.z > 0f ? -1f : 1f;
         return side * Mathf.Max(0f, game.GOAL_WIDTH / 2f - 1.2f);
     }
@@ -1075,12 +1101,13 @@ public class SoccerPlayer : MonoBehaviour
     }
 
     /// <summary>
-    /// During a throw-in, corner or goal kick the ball is dead: only its kicker touches it.
+    /// During a throw-in, corner, goal kick or keeper clearance the ball is dead: only its kicker touches it.
     /// </summary>
     private static bool ballIsDead()
     {
         Game.GameState gs = Game.Instance.m_state;
-        return gs == Game.GameState.THROW_IN || gs == Game.GameState.CORNER_KICK || gs == Game.GameState.GOAL_KICK;
+        return gs == Game.GameState.THROW_IN || gs == Game.GameState.CORNER_KICK || gs == Game.GameState.GOAL_KICK
+            || gs == Game.GameState.GOAL_CLEARANCE;
     }
 
     public bool canGrabBall()
