@@ -1232,6 +1232,8 @@ public partial class Game : MonoBehaviour
                     GoalDetectionTest.OnEventDetected(m_deadBall.lastEvent);
                 }
             }
+            // The HUD's big label shows what OnGUI draws.
+            m_hud.setBigLabel(m_practiceEventLabel ?? "");
             break;
 
             case GameState.THROW_IN:

@@ -1,5 +1,6 @@
 /// <summary>
-/// The game's menu pages: the title's main menu with the modes the game has, and the options page.
+/// The game's menu pages: the title's main menu with the modes the game has, and the options page;
+/// as the match's pause menu (Game.ingamePauseMenu), the pause page and the pages it opens.
 /// </summary>
 public class SFMenu : DynamicMenu
 {
@@ -7,6 +8,12 @@ public class SFMenu : DynamicMenu
     {
         base.setupMenuPages();
         currentPageIndex = 0;
+
+        if (Game.Instance != null && Game.Instance.ingamePauseMenu == this)
+        {
+            setupPausePages();
+            return;
+        }
 
         MenuPage main = addPage("Main");
         main.add(new MenuItemBase("1P VS CPU", () => SKMain.Instance.startMode(SKMain.GameType.ARCADE_1P_VS_CPU, SKMain.MatchMode.PvCPU, false)));
@@ -17,6 +24,41 @@ public class SFMenu : DynamicMenu
         main.add(new MenuItemBase("OPTIONS", () => openPage("Options")));
 
         addOptionsPage();
+    }
+
+    // Start and B also resume (Game, DynamicMenu); F1 opens the "Load State" page directly.
+    void setupPausePages()
+    {
+        MenuPage pause = addPage("Pause");
+        pause.add(new MenuItemBase("RESUME", () => Game.Instance.resumeFromPause()));
+        pause.add(new MenuItemBase("OPTIONS", () => openPage("Options")));
+        pause.add(new MenuItemBase("LOAD STATE", () => openPage("Load State")));
+        pause.add(new MenuItemBase("DEBUG", () => openPage("DEBUG")));
+        pause.add(new MenuItemBase("QUIT", () => { Game.Instance.resumeFromPause(); SKMain.Instance.requestedState = SKMain.State.TitleScreen; }));
+
+        addOptionsPage();
+        addLoadStatePage();
+        addDebugPage();
+    }
+
+    // The saved states, to load when play resumes.
+    void addLoadStatePage()
+    {
+        addPage("Load State");
+    }
+
+    // The debug commands and settings.
+    void addDebugPage()
+    {
+        addPage("DEBUG");
+    }
+
+    // Each time it shows, the menu opens on its first page.
+    void OnEnable()
+    {
+        if (pages.Count == 0) return;
+        history.Clear();
+        switchActivePageTo(pages[0].name);
     }
 
     // The PlayerPrefs settings DisplaySettings.Apply and SFSound read.

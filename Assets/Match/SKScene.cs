@@ -39,7 +39,7 @@ static class SKScene
         pauseCanvas.AddComponent<Canvas>().sortingOrder = 100;
         GameObject pause = new GameObject("PauseMenu", typeof(RectTransform));
         pause.transform.SetParent(pauseCanvas.transform, false);
-        DynamicMenu pauseMenu = pause.AddComponent<DynamicMenu>();
+        SFMenu pauseMenu = pause.AddComponent<SFMenu>();
         pause.SetActive(false);
 
         Game game = new GameObject("Game").AddComponent<Game>();
