@@ -33,15 +33,13 @@ public partial class SKMain
         switch (m_state)
         {
             case State.Intro:
-                // The arcade credit check: with INSERT COIN showing, Start does nothing.
-                bool insertCoin = s_bios == BIOS.Arcade && !s_freeplay && !(s_credits > 0);
-                if (!insertCoin && SFInput.arcadeAny(PlayerController.Mask.Start))
+                if (SFInput.arcadeAny(PlayerController.Mask.Start) && takeCredit())
                 {
-                    if (s_bios == BIOS.Arcade && !s_freeplay) s_credits--;
                     SplashScript.gameStarted = true;
                     SFSound.play(SFX.GameStart);
                     requestedState = State.TitleScreen;
                 }
+                updateAttract();
                 break;
 
             case State.TitleScreen:
@@ -51,6 +49,7 @@ public partial class SKMain
                     SFSound.play(SFX.CursorValidate);
                     TitleScreen.Instance.ShowMenu();
                 }
+                updateAttract();
                 break;
 
             case State.HowToPlay:
@@ -86,6 +85,50 @@ public partial class SKMain
                 else if (vs.state == VsScript.State.FadedOut)
                     requestedState = State.Ingame;
                 break;
+
+            case State.ContinuePopup:
+                // Over the lost cup match: continue against the same opponent, or back to the intro.
+                int left = CONTINUE_TIME - (int)m_stateTimer;
+                Game.Instance.m_hud.setBigLabel("CONTINUE? " + left);
+                if ((SFInput.arcadeAny(PlayerController.Mask.Start) || SFInput.arcade1P(PlayerController.Mask.A)) && takeCredit())
+                {
+                    SFSound.play(SFX.CursorValidate);
+                    s_cupContinueReturning = true;
+                    requestedState = State.SelectScreen;
+                }
+                else if (left <= 0 || SFInput.arcade1P(PlayerController.Mask.B))
+                    requestedState = State.Intro;
+                break;
+
+            case State.Congratulations:
+                Game.Instance.m_hud.setBigLabel("CONGRATULATIONS");
+                if (m_stateTimer > CONGRATULATIONS_TIME)
+                    requestedState = State.Intro;
+                break;
         }
+    }
+
+    /// <summary>The arcade credit check: false while INSERT COIN shows, else a credit is used (none on freeplay or console).</summary>
+    bool takeCredit()
+    {
+        if (s_bios != BIOS.Arcade || s_freeplay) return true;
+        if (!(s_credits > 0)) return false;
+        s_credits--;
+        return true;
+    }
+
+    /// <summary>Idle on the splash or the title: a CPU vs CPU demo of two random teams, which Game ends back on the intro.</summary>
+    void updateAttract()
+    {
+        if (SFInput.arcadeAny((PlayerController.Mask)~0, true)) m_stateTimer = 0;
+        if (m_stateTimer < ATTRACT_IDLE_TIME) return;
+        m_gameType = GameType.ARCADE_1P_VS_CPU;
+        s_matchMode = MatchMode.CPUvCPU;
+        s_cupActive = false;
+        s_stadiumName = null;
+        SelectScreen.currentPos1 = Random.Range(0, playableTeams.Length);
+        SelectScreen.currentPos2 = (SelectScreen.currentPos1 + Random.Range(1, playableTeams.Length)) % playableTeams.Length;
+        Game.s_pendingDemoGame = true;
+        requestedState = State.Ingame;
     }
 }

@@ -63,6 +63,11 @@ public partial class SKMain : MonoBehaviour
     const int CURTAIN_FRAMES = 18;
     // Seconds the VS screen stays up before it fades out.
     const float VS_SCREEN_TIME = 2f;
+    // Seconds with no input on the splash or the title before the attract demo.
+    const float ATTRACT_IDLE_TIME = 20f;
+    // Seconds the cup's continue offer counts down, and the cup's congratulations stay up.
+    const int CONTINUE_TIME = 10;
+    const float CONGRATULATIONS_TIME = 5f;
 
     public TeamSO[] playableTeams;
 
