@@ -978,7 +978,8 @@ public partial class Game : MonoBehaviour
                 var snapshot = SaveStateManager.Load(pendingSlot);
                 if (snapshot != null)
                 {
-                    GameSnapshot.Apply(this, snapshot);
+                    // The snapshot's state and timers stand.
+                    if (GameSnapshot.Apply(this, snapshot)) return;
                 }
             }
 

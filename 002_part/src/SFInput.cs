@@ -97,8 +97,7 @@ public class SFInput : MonoBehaviour
 
     public static PlayerController getPlayerControllerByIndex(int index)
     {
-        // No bounds check is made, so an index outside 0 to 7 throws.
-        return playerControls[index];
+        return index >= 0 && index < playerControls.Count ? playerControls[index] : null;
     }
 
     public static List<PlayerController> getPlayerControllers()

@@ -1,3 +1,5 @@
+using UnityEngine;
+
 /// <summary>
 /// The game's menu pages: the title's main menu with the modes the game has, and the options page;
 /// as the match's pause menu (Game.ingamePauseMenu), the pause page and the pages it opens.
@@ -44,7 +46,30 @@ public class SFMenu : DynamicMenu
     // The saved states, to load when play resumes.
     void addLoadStatePage()
     {
-        addPage("Load State");
+        MenuPage page = addPage("Load State");
+        page.container.AddComponent<SaveStateList>().page = page;
+    }
+
+    // Lists the saves, newest first, each time the Load State page shows; one entered is loaded as play resumes (Game, INGAME).
+    class SaveStateList : MonoBehaviour
+    {
+        public MenuPage page;
+
+        void OnEnable()
+        {
+            foreach (MenuItemBase e in page.elements) Destroy(e.text.gameObject);
+            page.elements.Clear();
+            page.selectedIndex = 0;
+            foreach (SaveInfo info in SaveStateManager.ListAll())
+            {
+                string slot = System.IO.Path.GetFileNameWithoutExtension(info.filePath);
+                page.add(new MenuItemBase(info.GetDisplayLabel(), () =>
+                {
+                    PlayerPrefs.SetString("SaveState_PendingLoad", slot);
+                    Game.Instance.initState(Game.GameState.INGAME);
+                }));
+            }
+        }
     }
 
     // The debug commands and settings.

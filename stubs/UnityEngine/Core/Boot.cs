@@ -66,13 +66,17 @@ namespace UnityEngine.StandIn
                 {
                     if (c is TMPro.TMP_Text t) Line(sb, "text", path, "\"" + t.text.Replace("\n", "\\n") + "\"");
                     else if (c is Text u) Line(sb, "text", path, "\"" + u.text.Replace("\n", "\\n") + "\"");
-                    else if (c is Image i) Line(sb, "image", path, (i.sprite != null ? i.sprite.name : "(no sprite)") + (i.fillAmount < 1f ? " fill " + i.fillAmount.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) : ""));
+                    else if (c is Image i) Line(sb, "image", path, (i.sprite != null ? i.sprite.name : "(no sprite)") + (i.fillAmount < 1f ? " fill " + F(i.fillAmount, "0.00") : "") + At(i.rectTransform.anchoredPosition));
                     else if (c is RawImage r) Line(sb, "image", path, r.texture != null ? r.texture.name : "(no texture)");
                 }
-                else if (c is SpriteRenderer s && s.enabled) Line(sb, "sprite", path, s.sprite != null ? s.sprite.name : "(no sprite)");
+                else if (c is SpriteRenderer s && s.enabled) Line(sb, "sprite", path, (s.sprite != null ? s.sprite.name : "(no sprite)") + At(s.transform.position));
             }
             foreach (var ch in g.m_transform.m_children.ToArray()) Print(ch.m_go, path + "/" + ch.m_go.name, sb);
         }
+        // Where it is: an image's anchored position in its parent, a sprite's world position.
+        static string At(Vector2 p) => " at (" + F(p.x, "0.0") + ", " + F(p.y, "0.0") + ")";
+        static string At(Vector3 p) => " at (" + F(p.x, "0.0") + ", " + F(p.y, "0.0") + ", " + F(p.z, "0.0") + ")";
+        static string F(float v, string format) => v.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
         static void Line(StringBuilder sb, string kind, string path, string what) => sb.Append("  ").Append(kind.PadRight(7)).Append(path).Append(": ").AppendLine(what);
     }
 }

@@ -32,8 +32,24 @@ namespace TMPro
             }
         }
         public bool isFocused { get; private set; }
-        public void ActivateInputField() { if (isActiveAndEnabled) isFocused = true; }
+        int m_FocusFrame;
+        public void ActivateInputField() { if (isActiveAndEnabled) { isFocused = true; m_FocusFrame = Time.frameCount; } }
         public void DeactivateInputField(bool clearSelection = false) { isFocused = false; }
+        // Typing: keys going down reach the focused field from the frame after it was activated, as in TMP.
+        void LateUpdate()
+        {
+            if (!isFocused || Time.frameCount == m_FocusFrame) return;
+            bool shift = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
+            for (KeyCode k = KeyCode.Backspace; k <= KeyCode.Z; k++)
+            {
+                if (!Input.GetKeyDown(k)) continue;
+                if (k == KeyCode.Backspace) { if (m_Text.Length > 0) text = m_Text.Substring(0, m_Text.Length - 1); }
+                else if (k == KeyCode.Return) { if (lineType == LineType.MultiLineNewline) text = m_Text + "\n"; }
+                else if (k >= KeyCode.A) text = m_Text + (shift ? char.ToUpperInvariant((char)k) : (char)k);
+                else if (k == KeyCode.Minus && shift) text = m_Text + "_";
+                else if (k == KeyCode.Space || k == KeyCode.Minus || k == KeyCode.Period || (k >= KeyCode.Alpha0 && k <= KeyCode.Alpha9)) text = m_Text + (char)k;
+            }
+        }
     }
 
     public class TMP_Dropdown : Selectable
