@@ -21,6 +21,7 @@ public partial class SKMain
             m_sfInput.ProcessAllInputs();
 
         if (loadingInProgress) return;
+        updatePlayerEditor();
         m_stateTimer += Time.unscaledDeltaTime;
         updateState();
 

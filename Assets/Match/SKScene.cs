@@ -116,6 +116,7 @@ static class SKScene
         game.CATCH_UNTIL = 12f;
         game.WOBBLE_UNTIL = 22f;
         game.CONTREPIED_SPEED_RATIO = 0.5f;
+        MatchTools.AddToMatch();
     }
 
     static CinemachineVirtualCamera VirtualCamera(string name, int priority, Vector3 followOffset)
