@@ -50,7 +50,22 @@ public class SFMenu : DynamicMenu
     // The debug commands and settings.
     void addDebugPage()
     {
-        addPage("DEBUG");
+        MenuPage debug = addPage("DEBUG");
+        string[] stadiums = new string[Game.STADIUM_NAMES.Length + 1];
+        stadiums[0] = "Off";
+        Game.STADIUM_NAMES.CopyTo(stadiums, 1);
+        debug.add(new MenuItemSelect("Stadium", stadiums, "Off", v => Game.Instance.applyStadiumOverride(v)));
+        // In the order of Game.SwitchListDisplay.
+        string[] switchList = { "Off", "Team 1", "Team 2", "Team 1 + Team 2" };
+        debug.add(new MenuItemSelect("Debug Switch List", switchList, "Off", v => Game.s_switchListDisplay = (Game.SwitchListDisplay)System.Array.IndexOf(switchList, v)));
+        // A on an entry executes it at once, or selects it for SoccerDebug.Run at each straight-to-game kickoff.
+        MenuItemSelect action = new MenuItemSelect("Entries", new[] { "Execute", "Select" }, "Execute", null);
+        debug.add(action);
+        foreach (string name in SoccerDebug.all.Keys)
+        {
+            string entry = name;
+            debug.add(new MenuItemBase(entry, () => { if (action.index == 0) SoccerDebug.Execute(entry); else SoccerDebug.Select(entry); }));
+        }
     }
 
     // Each time it shows, the menu opens on its first page.

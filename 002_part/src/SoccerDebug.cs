@@ -446,6 +446,8 @@ public static class SoccerDebug
         PlayerPrefs.SetString("Debug Switch List", "Team 1 + Team 2");
         PlayerPrefs.Save();
         Game.s_switchListDisplay = Game.SwitchListDisplay.Both;
+        // Already in PvP (as after its own restart, when Run repeats it at READY) it does not restart.
+        if (SKMain.s_matchMode == SKMain.MatchMode.PvP) return;
         SKMain.s_matchMode = SKMain.MatchMode.PvP;
         if (Game.Instance != null)
         {
