@@ -9,8 +9,18 @@ using UnityEngine.StandIn;
 using Xunit;
 
 // Jobs 18-21: match recording and instant replay, replay files, headless replay, the replay determinism test.
-public class ReplayTests
+public class ReplayTests : System.IDisposable
 {
+    Application.LogCallback m_logHandler;
+
+    // Leaves no replay playing for the next test.
+    public void Dispose()
+    {
+        Application.logMessageReceived -= m_logHandler;
+        GameRecorder.ResetForTest();
+        SFInput.ResetForTest();
+    }
+
     static string ReplayDir => Path.Combine(GameRun.DataDir, "replays");
 
     static void Press(string control)
@@ -56,10 +66,11 @@ public class ReplayTests
 
     static void ToMatchEnd() => Reach(() => SKMain.Instance.m_state != SKMain.State.Ingame, 8000);
 
-    static List<string> CaptureLog(LogType type)
+    List<string> CaptureLog(LogType type)
     {
         var log = new List<string>();
-        Application.logMessageReceived += (msg, trace, t) => { if (t == type) log.Add(msg); };
+        m_logHandler = (msg, trace, t) => { if (t == type) log.Add(msg); };
+        Application.logMessageReceived += m_logHandler;
         return log;
     }
 
