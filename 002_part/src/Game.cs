@@ -978,7 +978,8 @@ public partial class Game : MonoBehaviour
                 var snapshot = SaveStateManager.Load(pendingSlot);
                 if (snapshot != null)
                 {
-                    GameSnapshot.Apply(this, snapshot);
+                    // The snapshot's state and timers stand.
+                    if (GameSnapshot.Apply(this, snapshot)) return;
                 }
             }
 
@@ -1232,6 +1233,8 @@ public partial class Game : MonoBehaviour
                     GoalDetectionTest.OnEventDetected(m_deadBall.lastEvent);
                 }
             }
+            // The HUD's big label shows what OnGUI draws.
+            m_hud.setBigLabel(m_practiceEventLabel ?? "");
             break;
 
             case GameState.THROW_IN:
