@@ -33,13 +33,15 @@ public class ReplayTests : System.IDisposable
 
     static void ReachState(SKMain.State state) => Reach(() => SKMain.Instance != null && SKMain.Instance.m_state == state);
 
-    // From the splash: 1P VS CPU, the first team and stage, then the match until play is live.
+    // From the splash: 1P VS CPU, the first team and stage, then a match of 10 s of play until play is live.
     static void ToMatch()
     {
         GameRecorder.ResetForTest();
         ReplayDeterminismTest.ResetForTest();
         SFInput.ResetForTest();
         GameRun.Start();
+        // Uploads of the recorded files go to this machine (nothing listens there).
+        ReplayUploader.ServerURL = "http://127.0.0.1:9/dradavex/api/replays";
         ReachState(SKMain.State.Intro);
         Boot.Step(30);
         Press("Return");
@@ -53,10 +55,13 @@ public class ReplayTests : System.IDisposable
         ReachState(SKMain.State.StageSelect);
         Boot.Step(30);
         Press("A");
-        Reach(() => Game.Instance != null && Game.Instance.m_state == Game.GameState.INGAME && SoccerPlayer.s_controlsActive);
+        Reach(() => Game.Instance != null);
+        Assert.Equal(Game.GameState.INIT, Game.Instance.m_state);
+        Game.s_remainingTime = 10;
+        Reach(() => Game.Instance.m_state == Game.GameState.INGAME && SoccerPlayer.s_controlsActive);
     }
 
-    // A match played to its final whistle (the CPU against a player who does nothing): its file.
+    // A match played to its final whistle (player 1 presses A each half second): its file.
     static string RecordMatch()
     {
         ToMatch();
@@ -64,7 +69,15 @@ public class ReplayTests : System.IDisposable
         return Directory.GetFiles(ReplayDir).Single();
     }
 
-    static void ToMatchEnd() => Reach(() => SKMain.Instance.m_state != SKMain.State.Ingame, 8000);
+    static void ToMatchEnd()
+    {
+        for (int i = 0; i < 100 && SKMain.Instance.m_state == SKMain.State.Ingame; i++)
+        {
+            Keys.Tap("A");
+            Boot.Step(30);
+        }
+        Assert.NotEqual(SKMain.State.Ingame, SKMain.Instance.m_state);
+    }
 
     List<string> CaptureLog(LogType type)
     {
@@ -121,7 +134,7 @@ public class ReplayTests : System.IDisposable
         // All of the match loads back, past the instant replay, with both tags.
         Assert.True(SKMain.Instance.playReplayFile(file));
         Reach(() => GameRecorder.IsReplay);
-        Assert.True(GameRecorder.EntryFrame > entry + 600);
+        Assert.True(GameRecorder.EntryFrame > entry + 300);
         Assert.True(GameRecorder.HasTagOnFramePublic(tagged, GameRecorder.QuickTags[0]));
         Assert.Contains(GameRecorder.Tags, t => t.frame == tagged && t.audio?.Length >= 16000 / 2);
     }
