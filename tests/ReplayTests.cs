@@ -137,6 +137,10 @@ public class ReplayTests : System.IDisposable
         Assert.True(GameRecorder.EntryFrame > entry + 300);
         Assert.True(GameRecorder.HasTagOnFramePublic(tagged, GameRecorder.QuickTags[0]));
         Assert.Contains(GameRecorder.Tags, t => t.frame == tagged && t.audio?.Length >= 16000 / 2);
+        // R2 seeks to the next tag, where the voice tag plays.
+        Press("R");
+        Assert.Equal(tagged, GameRecorder.CurrentFrame);
+        Assert.True(GameObject.Find("RewindAudio").GetComponent<AudioSource>().isPlaying);
     }
 
     // Job 19: a replay file starts its own match (teams, mode, stadium), the viewer plays it to its
@@ -145,6 +149,7 @@ public class ReplayTests : System.IDisposable
     public void AReplayFileStartsItsMatchPlaysToItsEndAndStartLeavesToTheTitle()
     {
         string file = RecordMatch();
+        var written = File.GetLastWriteTimeUtc(file);
         int team1 = SelectScreen.currentPos1, team2 = SelectScreen.currentPos2;
         string stadium = SKMain.s_stadiumName;
         SelectScreen.currentPos1 = SelectScreen.currentPos2 = 4;
@@ -162,8 +167,10 @@ public class ReplayTests : System.IDisposable
 
         Press("Return");
         ReachState(SKMain.State.TitleScreen);
+        Reach(() => !UnityEngine.SceneManagement.SceneManager.GetSceneByName("SKScene").isLoaded);
         Assert.False(GameRecorder.IsActive);
-        Assert.Single(Directory.GetFiles(ReplayDir));
+        Assert.Equal(file, Directory.GetFiles(ReplayDir).Single());
+        Assert.Equal(written, File.GetLastWriteTimeUtc(file));
     }
 
     // Job 20: -replay plays the newest recorded match with no input and quits with 0, or with 2

@@ -461,8 +461,8 @@ public static class GameRecorder
     public static void OnGameDestroy(Game game, bool isDemoGame)
     {
         if (s_seeking) return;
-        // Demo games, games destroyed while viewing and loaded replays are not exported.
-        if (!isDemoGame && !IsActive && s_replaySourcePath == null)
+        // Demo games, games destroyed while viewing and a loaded replay being left are not exported.
+        if (!isDemoGame && !IsActive && (s_replaySourcePath == null || HasPendingReplay))
             ReplayUploader.Enqueue(ExportReplay());
         // Clear recording buffers so the next match starts fresh.
         s_kfCount = 0; s_kfWriteIdx = 0;
