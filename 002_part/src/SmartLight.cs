@@ -21,9 +21,7 @@ public class SmartLight : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // A unit vector, so the light always sits 1 unit from the target and the distance field
-        // changes nothing.
-        Vector3 desiredVector = new Vector3(1, 0, 0);
+        Vector3 desiredVector = new Vector3(distance, 0, 0);
         Quaternion rotation = Quaternion.AngleAxis(angle, Vector3.up);
         this.transform.position = target.position + rotation * desiredVector;
         // Aims deltaY above or below the target's centre.

@@ -54,11 +54,19 @@ static partial class GameplayPrefabs
         string p = name.ToLower();
         HUDPlayerData data = new HUDPlayerData();
         data.portrait = UIImage(root, "Portrait", "hud_portrait", new Vector2(side * 260, 0));
+        data.portrait.gameObject.AddComponent<HUDPortrait>();
         data.flag = UIImage(root, "Flag", "hud_flag", new Vector2(side * 180, 40));
         data.name = Text(root, "Name", new Vector2(side * 60, 40), "");
         data.respectRed = Bar(root, "LifeRed", "hud_life_red", new Vector2(0, 0), 1f);
         data.respectYellow = Bar(root, "LifeYellow", "hud_life_yellow", new Vector2(0, 0), 1f);
         data.powerSlider = Bar(root, "Power", "hud_power_fill", new Vector2(0, -40), 0f);
+        // The bar's glow, written into its material every frame.
+        data.powerSlider.material = PowerMaterial();
+        AutomaticShaderControl glow = data.powerSlider.gameObject.AddComponent<AutomaticShaderControl>();
+        glow.dynamicColorNames[0] = "_GlowColor";
+        glow.dynamicColor0 = new Color(2f, 1.2f, 0.2f);
+        glow.dynamicFloatNames[0] = "_GlowStrength";
+        glow.dynamicFloat0 = 1.5f;
         data.furyLevels = new Image[4];
         for (int i = 0; i < 4; i++)
         {
@@ -68,9 +76,23 @@ static partial class GameplayPrefabs
         for (int i = 0; i < 3; i++)
         {
             data.furyBlinks[i] = UIImage(root, "FuryBlink" + (i + 1), "hud_fury_blink" + (i + 1), new Vector2(-side * (150 - i * 40), -70));
+            // Pops in when its level is reached, then blinks.
+            UIGameFeelAnimator feel = data.furyBlinks[i].gameObject.AddComponent<UIGameFeelAnimator>();
+            feel.fadeMode = UIGameFeelAnimator.FadeMode.GraphicColorAlpha;
+            feel.idleAlphaPulse = true;
+            feel.idleAlphaMin = 0.3f;
+            feel.idleAlphaSpeed = 8f;
         }
         data.setPower(0);
         return data;
+    }
+
+    static Material PowerMaterial()
+    {
+        Material m = new Material(Shader.Find("UI/Default")) { name = "hud_power" };
+        m.SetColor("_GlowColor", Color.black);
+        m.SetFloat("_GlowStrength", 0f);
+        return m;
     }
 
     static Transform UI(Transform parent, string name, Vector2 pos)
@@ -135,6 +157,10 @@ static partial class GameplayPrefabs
         GameObject shaderBall = new GameObject("ShaderBall");
         shaderBall.transform.SetParent(go.transform, false);
         shaderBall.AddComponent<VisualEffect>();
+        // The impact frame effect, centred on the ball on screen.
+        GameObject impactFrame = new GameObject("ImpactFrame");
+        impactFrame.transform.SetParent(go.transform, false);
+        impactFrame.AddComponent<ImpactFramePosition>().vfxGraph = impactFrame.AddComponent<VisualEffect>();
         return go;
     }
 

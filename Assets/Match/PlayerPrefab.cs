@@ -6,7 +6,9 @@ using UnityEngine.VFX;
 
 /// <summary>
 /// Resources "3d/player/SoccerPlayer3D": SoccerPlayer with AnimPlayer and an Animator whose avatar
-/// maps the baked bones onto a "Bip001" skeleton, the "Skinning" groups and the aura effect.
+/// maps the baked bones onto a "Bip001" skeleton, the "Skinning" groups and the aura effect; the
+/// shirt number and flag (PlayerUniform), the aura's skin binding and the footstep effect. Also the
+/// aura effects of the elements and the goodies (hats, hair, armbands) Goodies puts on the bones.
 /// </summary>
 static class PlayerPrefab
 {
@@ -49,10 +51,28 @@ static class PlayerPrefab
         ("ALL_Gloves", new[] { "GloveL", "GloveR" }),
     };
 
+    // Goodies' prefab names and colour suffixes: Resources "Prefabs/goodies/<name><colour>".
+    static readonly string[] GOODIES = { "bandana", "brassard", "casquette", "casquetteenvers", "cheveux_dbz", "cheveux_courts_piques", "cheveux_longs", "cheveux_mi_longs", "cheveux_casquette" };
+    static readonly string[] GOODIES_COLORS = { "_blanc", "_bleu", "_brun", "_jaune", "_noir", "_rouge", "_vert", "" };
+
     [AssetRegistration]
     static void Register()
     {
         AssetRegistry.Resource("3d/player/SoccerPlayer3D", Build);
+        // ElementData's player auras: graphs exposing "PlayerSkinnedMesh" (BindPlayerVFXSkinnedMesh).
+        foreach (string element in new[] { "Neutral", "Bolt", "Evil", "Ice", "Fire" })
+        {
+            string name = "aura" + element;
+            AssetRegistry.Resource("fx/" + name, () => new VisualEffectAsset { name = name });
+        }
+        foreach (string goodie in GOODIES)
+        {
+            foreach (string color in GOODIES_COLORS)
+            {
+                string name = goodie + color;
+                AssetRegistry.Resource("Prefabs/goodies/" + name, () => new GameObject(name, typeof(Goodies)));
+            }
+        }
     }
 
     static GameObject Build()
@@ -90,15 +110,38 @@ static class PlayerPrefab
                 part.transform.SetParent(group, false);
                 SkinnedMeshRenderer smr = part.AddComponent<SkinnedMeshRenderer>();
                 smr.sharedMaterial = Resources.Load<Material>("Materials/Skinning/" + g.group + "/" + item + "/DefaultMaterial");
+                smr.sharedMesh = new Mesh { name = item };
                 smr.rootBone = bones["Bip001 Pelvis"];
+                if (g.group == "SGL_Tops" || g.group == "SGL_Pants")
+                {
+                    // The jersey shader's number and flag properties (PlayerUniform).
+                    foreach (string property in new[] { "_LeftNumber", "_RightNumber", "_SingleNumber", "_ShowFlag" })
+                        smr.sharedMaterial.SetFloat(property, 0f);
+                    smr.sharedMaterial.SetTexture("_FlagImage", null);
+                }
             }
         }
 
         GameObject aura = new GameObject("Aura");
         aura.transform.SetParent(go.transform, false);
-        aura.AddComponent<VisualEffect>();
+        VisualEffect auraVfx = aura.AddComponent<VisualEffect>();
+        auraVfx.visualEffectAsset = Resources.Load<VisualEffectAsset>("fx/auraNeutral");
+        GameObject footsteps = new GameObject("FootstepFX");
+        footsteps.transform.SetParent(go.transform, false);
 
         SoccerPlayer player = go.AddComponent<SoccerPlayer>();
+        go.AddComponent<PlayerUniform>().player = player;
+        BindPlayerVFXSkinnedMesh bind = go.AddComponent<BindPlayerVFXSkinnedMesh>();
+        Inspector.Set(bind, "vfx", auraVfx);
+        // SkinningConfig switches skins by showing and hiding the items, so the hidden ones stay.
+        Inspector.Set(bind, "destroyInactiveSkinningObjects", false);
+        FootBoneStepFX steps = go.AddComponent<FootBoneStepFX>();
+        steps.leftFoot = bones["Bip001 L Foot"];
+        steps.rightFoot = bones["Bip001 R Foot"];
+        steps.vfx = footsteps.AddComponent<VisualEffect>();
+        // The foot bones are the ankles, 0.08 above the sole at rest.
+        steps.touchThreshold = 0.1f;
+
         GameObject debugCanvas = new GameObject("DebugCanvas", typeof(RectTransform));
         debugCanvas.transform.SetParent(go.transform, false);
         debugCanvas.transform.localPosition = new Vector3(0f, 2.2f, 0f);

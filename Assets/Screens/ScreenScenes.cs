@@ -24,9 +24,18 @@ static class ScreenScenes
     {
         GameObject canvas = CanvasRoot("Title", 0);
         TitleScreen title = canvas.AddComponent<TitleScreen>();
-        Image logo = UI<Image>("Logo", canvas.transform);
-        logo.sprite = Sprite("title/logo");
+        // The logo glitches now and then and pops in whenever it shows, as the menu does.
+        RawImage logo = UI<RawImage>("Logo", canvas.transform);
+        logo.texture = Resources.Load<Texture2D>("title/logo");
+        logo.material = new Material(Shader.Find("UI/Glitch")) { name = "title/logo glitch" };
+        foreach (string property in new[] { "_GlitchAmount", "_GlitchHeight", "_RGBOffset", "_RGBBleed", "_GlitchStrength" })
+            logo.material.SetFloat(property, 0f);
+        logo.gameObject.AddComponent<RandomGlitchPulseUI>();
+        logo.gameObject.AddComponent<CanvasGroup>();
+        logo.gameObject.AddComponent<UIGameFeelAnimator>().animateRgbOffsetWithCrt = false;
         SFMenu menu = UI<SFMenu>("Main Menu", canvas.transform);
+        menu.gameObject.AddComponent<CanvasGroup>();
+        menu.gameObject.AddComponent<UIGameFeelAnimator>();
         menu.gameObject.SetActive(false);
         Inspector.Set(title, "logo", logo.gameObject);
         Inspector.Set(title, "mainMenu", menu.gameObject);
