@@ -114,6 +114,8 @@ public class ReplayCamera
     {
         if (m_camera != null) return;
         var go = new GameObject("ReplayCamera");
+        // Camera.main while the replay draws, for the screen-space effects (ImpactFramePosition).
+        go.tag = "MainCamera";
         m_camera = go.AddComponent<Camera>();
         m_camera.nearClipPlane = 0.1f;
         m_camera.farClipPlane = 200f;
