@@ -54,24 +54,24 @@ public class ToolsTests
         Press("LeftArrow");                   // Debug Switch List < Team 1 + Team 2 >
         Assert.Equal(Game.SwitchListDisplay.Both, Game.s_switchListDisplay);
 
-        int meter = SoccerDebug.all.Keys.ToList().IndexOf("Meter 300");
-        Press("DownArrow", 2 + meter);
-        Press("A");
-        Assert.Equal(300, game.team1.power);
-        Assert.Equal(Game.GameState.PAUSE, game.m_state);
-
-        Press("UpArrow", 1 + meter);
-        Press("RightArrow");                  // Entries < Select >
-        Press("DownArrow", 1 + meter);
-        game.team1.power = 0;
-        Press("A");
-        Assert.Same(SoccerDebug.all["Meter 300"], SoccerDebug.current);
-        Assert.Equal(0, game.team1.power);
-        SoccerDebug.current = null;
-
-        Press("Return");                      // resume: the switch list ranks show over the players
+        int slow = SoccerDebug.all.Keys.ToList().IndexOf("Slow Motion");
+        Press("DownArrow", 2 + slow);
+        Press("A");                           // executed on the resumed game
+        Boot.Step(10);
         Assert.Equal(Game.GameState.INGAME, game.m_state);
+        Assert.Equal(0.25f, Time.timeScale);
         Assert.Contains("Team2 Player10/DebugCanvas/DebugText: \"", Boot.Screen());
+
+        Boot.Step(15);
+        Press("Return");
+        Press("A");                           // the pages keep their rows: DEBUG, then Slow Motion
+        Press("UpArrow", 1 + slow);
+        Press("RightArrow");                  // Entries < Select >
+        Press("DownArrow", 1 + slow);
+        Press("A");
+        Assert.Same(SoccerDebug.all["Slow Motion"], SoccerDebug.current);
+        Assert.Equal(Game.GameState.PAUSE, game.m_state);
+        SoccerDebug.current = null;
     }
 
     // Run repeats the selected entry at each straight-to-game READY: the PvP restart happens once.

@@ -2432,7 +2432,6 @@ public partial class Game : MonoBehaviour
     }
     public void updateFreeze()
     {
-        // m_slowMotionEnabled is never set to true in the code shown.
         if (m_slowMotionEnabled == true) return; // don't touch timers while slow motion is active
 
         // Real time drains the freeze. Timescale 0.05 slows play twentyfold and fixedDeltaTime

@@ -83,13 +83,19 @@ public class SFMenu : DynamicMenu
         // In the order of Game.SwitchListDisplay.
         string[] switchList = { "Off", "Team 1", "Team 2", "Team 1 + Team 2" };
         debug.add(new MenuItemSelect("Debug Switch List", switchList, "Off", v => Game.s_switchListDisplay = (Game.SwitchListDisplay)System.Array.IndexOf(switchList, v)));
-        // A on an entry executes it at once, or selects it for SoccerDebug.Run at each straight-to-game kickoff.
+        // A on an entry executes it at once on the resumed game, or selects it for SoccerDebug.Run
+        // at each straight-to-game kickoff.
         MenuItemSelect action = new MenuItemSelect("Entries", new[] { "Execute", "Select" }, "Execute", null);
         debug.add(action);
         foreach (string name in SoccerDebug.all.Keys)
         {
             string entry = name;
-            debug.add(new MenuItemBase(entry, () => { if (action.index == 0) SoccerDebug.Execute(entry); else SoccerDebug.Select(entry); }));
+            debug.add(new MenuItemBase(entry, () =>
+            {
+                if (action.index == 1) { SoccerDebug.Select(entry); return; }
+                Game.Instance.resumeFromPause();
+                SoccerDebug.Execute(entry);
+            }));
         }
     }
 

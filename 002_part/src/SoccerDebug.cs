@@ -433,6 +433,7 @@ public static class SoccerDebug
         Time.timeScale = Time.timeScale == 1f ? 0.25f : 1f;
         // Copied so game code that reads Game.s_timeScale sees the same value.
         Game.s_timeScale = Time.timeScale;
+        Game.Instance.m_slowMotionEnabled = Time.timeScale != 1f;
     }
 
     static void SkipToKickoff()
