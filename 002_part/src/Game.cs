@@ -978,7 +978,8 @@ public partial class Game : MonoBehaviour
                 var snapshot = SaveStateManager.Load(pendingSlot);
                 if (snapshot != null)
                 {
-                    GameSnapshot.Apply(this, snapshot);
+                    // The snapshot's state and timers stand.
+                    if (GameSnapshot.Apply(this, snapshot)) return;
                 }
             }
 
@@ -1101,10 +1102,15 @@ public partial class Game : MonoBehaviour
                     p.transform.position = p.m_position;
                     p.initState(SoccerPlayer.PlayerState.WAITING);
                 }
+                else
+                {
+                    // A keeper still holding the last shot lets go of it
+                    p.initState(SoccerPlayer.PlayerState.GK_MOVE);
+                }
             }
 
             // Read held up/down directions of player 1
-            PlayerController practiceController = SFInput.getPlayerControllerByIndex(0);
+            PlayerController practiceController = SFInput.getFirstPCForTeam(Team.ID.T1);
             bool upHeld = practiceController.hasInputHeld(PlayerController.Mask.Up);
             bool downHeld = practiceController.hasInputHeld(PlayerController.Mask.Down);
             
@@ -1206,7 +1212,7 @@ public partial class Game : MonoBehaviour
             case GameState.PRACTICE_SHOOT:
             updateFreeze();
 
-            if (SFInput.getPlayerControllerByIndex(0).hasInput(PlayerController.Mask.Select))
+            if (SFInput.getFirstPCForTeam(Team.ID.T1).hasInput(PlayerController.Mask.Select))
             {
                 // Select restarts the practice layout and skips the rest of this frame.
                 initState(GameState.PRACTICE_SHOOT);
@@ -1232,6 +1238,8 @@ public partial class Game : MonoBehaviour
                     GoalDetectionTest.OnEventDetected(m_deadBall.lastEvent);
                 }
             }
+            // The HUD's big label shows what OnGUI draws.
+            m_hud.setBigLabel(m_practiceEventLabel ?? "");
             break;
 
             case GameState.THROW_IN:
@@ -2429,7 +2437,6 @@ public partial class Game : MonoBehaviour
     }
     public void updateFreeze()
     {
-        // m_slowMotionEnabled is never set to true in the code shown.
         if (m_slowMotionEnabled == true) return; // don't touch timers while slow motion is active
 
         // Real time drains the freeze. Timescale 0.05 slows play twentyfold and fixedDeltaTime

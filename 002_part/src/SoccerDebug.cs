@@ -433,6 +433,7 @@ public static class SoccerDebug
         Time.timeScale = Time.timeScale == 1f ? 0.25f : 1f;
         // Copied so game code that reads Game.s_timeScale sees the same value.
         Game.s_timeScale = Time.timeScale;
+        Game.Instance.m_slowMotionEnabled = Time.timeScale != 1f;
     }
 
     static void SkipToKickoff()
@@ -446,6 +447,8 @@ public static class SoccerDebug
         PlayerPrefs.SetString("Debug Switch List", "Team 1 + Team 2");
         PlayerPrefs.Save();
         Game.s_switchListDisplay = Game.SwitchListDisplay.Both;
+        // Already in PvP (as after its own restart, when Run repeats it at READY) it does not restart.
+        if (SKMain.s_matchMode == SKMain.MatchMode.PvP) return;
         SKMain.s_matchMode = SKMain.MatchMode.PvP;
         if (Game.Instance != null)
         {

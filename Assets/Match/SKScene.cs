@@ -39,7 +39,7 @@ static class SKScene
         pauseCanvas.AddComponent<Canvas>().sortingOrder = 100;
         GameObject pause = new GameObject("PauseMenu", typeof(RectTransform));
         pause.transform.SetParent(pauseCanvas.transform, false);
-        DynamicMenu pauseMenu = pause.AddComponent<DynamicMenu>();
+        SFMenu pauseMenu = pause.AddComponent<SFMenu>();
         pause.SetActive(false);
 
         Game game = new GameObject("Game").AddComponent<Game>();
@@ -116,6 +116,7 @@ static class SKScene
         game.CATCH_UNTIL = 12f;
         game.WOBBLE_UNTIL = 22f;
         game.CONTREPIED_SPEED_RATIO = 0.5f;
+        MatchTools.AddToMatch();
     }
 
     static CinemachineVirtualCamera VirtualCamera(string name, int priority, Vector3 followOffset)
