@@ -140,8 +140,9 @@ public class CPUAI
         SoccerPlayer keeper = m_team.opposite.getGoalKeeper();
         float side = keeper != null && keeper.m_position.z > goal.z ? -1f : 1f;
         Vector3 post = goal + new Vector3(0f, 0f, side * Game.Instance.GOAL_WIDTH * 0.4f);
-        // From range the shot needs a clear lane; close in, it goes anyway.
-        if (toGoal.magnitude < SHOT_RANGE && (toGoal.magnitude < CLOSE_SHOT || laneIsClear(me.m_position, post)))
+        // Facing the goal (a shot goes at the goal faced); from range the shot needs a clear lane, close in it goes anyway.
+        if (toGoal.magnitude < SHOT_RANGE && Vector3.Dot(me.forward, toGoal) > 0f
+            && (toGoal.magnitude < CLOSE_SHOT || laneIsClear(me.m_position, post)))
         {
             // The stick's z moves the shot's aim across the goal mouth, a little toward that post.
             m_pc.moveDirection = new Vector3(m_team.forward.x, 0f, side * 0.3f).normalized;

@@ -546,9 +546,9 @@ public class SoccerPlayer : MonoBehaviour
         m_diveRight = side > 0f;
         m_gkGenericDefenseAnim = "gk_dive_" + (threatPos.y > 1.2f ? "high_" : "") + (m_diveRight ? "right" : "left");
         // The body lands so the arms meet the ball where they are at its height (a ball near the body
-        // moves it back a little); a dive carries it 1 m at most.
+        // moves it back a little); a dive carries it 0.75 m at most.
         float reach = armReachAt(m_gkGenericDefenseAnim, threatPos.y);
-        m_targetPosition = m_position + right * (Mathf.Sign(side) * Mathf.Clamp(Mathf.Abs(side) - reach, -1f, 1f));
+        m_targetPosition = m_position + right * (Mathf.Sign(side) * Mathf.Clamp(Mathf.Abs(side) - reach, -1f, 0.75f));
         GKDiveLab.RecordDive(threatPos, threatTime, m_gkGenericDefenseAnim, m_position, m_teamId);
         initState(PlayerState.GK_GENERIC_DEFENSE);
     }
@@ -743,8 +743,8 @@ public class SoccerPlayer : MonoBehaviour
         switch (a.target)
         {
             case SoccerAction.Target.GOAL:
-                // The goal the team attacks, aimed at the crosshair
-                float gx = game.getTargetGoalPosition(m_teamId).x;
+                // The goal the player faces, aimed at the crosshair
+                float gx = (forward.x >= 0f ? 1f : -1f) * Game.PITCH_SIZE.x / 2f;
                 return new Vector3(gx, 1f, a.ignoreCrosshair ? 0f : m_crosshairShift.z);
             case SoccerAction.Target.TEAMATE:
                 if (a.savedTargetPlayer == null) break;
@@ -758,12 +758,13 @@ public class SoccerPlayer : MonoBehaviour
     }
 
     /// <summary>
-    /// The side of the attacked goal away from its keeper, where a shot aims before the stick moves it.
+    /// The side of the faced goal away from its keeper, where a shot aims before the stick moves it.
     /// </summary>
     private float openSideOfGoal()
     {
         Game game = Game.Instance;
-        SoccerPlayer keeper = team.opposite != null ? team.opposite.getGoalKeeper() : null;
+        Team defending = forward.x >= 0f ? game.team2 : game.team1;
+        SoccerPlayer keeper = defending != null ? defending.getGoalKeeper() : null;
         float side = keeper != null && keeper.m_position.z > 0f ? -1f : 1f;
         return side * Mathf.Max(0f, game.GOAL_WIDTH / 2f - 1.2f);
     }
