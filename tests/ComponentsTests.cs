@@ -14,9 +14,8 @@ public class ComponentsTests
 {
     static Game StartMatch()
     {
-        Game.ResetForTest();
-        Game.s_matchSeedOverride = 5;
         GameRun.Start();
+        Game.s_matchSeedOverride = 5;
         Assert.True(GameRun.StepUntil(() => SKMain.Instance != null, 600));
         SKMain.s_matchMode = SKMain.MatchMode.PvCPU;
         SKMain.Instance.requestedState = SKMain.State.Ingame;

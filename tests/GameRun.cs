@@ -5,7 +5,8 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Starts the game in-process with the player's boot code (UnityEngine.StandIn.Boot), in a fresh data folder.
+// Starts the game in-process with the player's boot code (UnityEngine.StandIn.Boot), in a fresh data folder
+// whose PlayerPrefs point the replay server at this machine (nothing listens there), with the game's statics reset.
 static class GameRun
 {
     public static string DataDir;
@@ -13,6 +14,18 @@ static class GameRun
     public static void Start(string scene = "Boot")
     {
         DataDir = Path.Combine(Path.GetTempPath(), "sf-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(DataDir);
+        File.WriteAllText(Path.Combine(DataDir, "PlayerPrefs.txt"), "s\tReplayServerURL\thttp://127.0.0.1:9/dradavex/api/replays\n");
+        Game.ResetForTest();
+        GameRecorder.ResetForTest();
+        SFInput.ResetForTest();
+        HeadlessReplay.ResetForTest();
+        DeterministicRandom.ResetForTest();
+        DeterminismTest.ResetForTest();
+        ReplayDeterminismTest.ResetForTest();
+        Haoh.ResetForTest();
+        SplashScript.ResetForTest();
+        SelectScreen.ResetForTest();
         Boot.Start(typeof(GameBootstrap).Assembly, DataDir, scene);
     }
 

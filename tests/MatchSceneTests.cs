@@ -7,9 +7,8 @@ public class MatchSceneTests
 {
     static Game StartMatch()
     {
-        Game.ResetForTest();
-        Game.s_matchSeedOverride = 3;
         GameRun.Start();
+        Game.s_matchSeedOverride = 3;
         Assert.True(GameRun.StepUntil(() => SKMain.Instance != null, 600));
         SKMain.s_matchMode = SKMain.MatchMode.PvCPU;
         SKMain.Instance.requestedState = SKMain.State.Ingame;

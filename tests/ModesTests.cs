@@ -28,9 +28,8 @@ public class ModesTests
 
     static void Boot0()
     {
-        Game.ResetForTest();
-        Game.s_matchSeedOverride = 3;
         GameRun.Start();
+        Game.s_matchSeedOverride = 3;
         Assert.True(GameRun.StepUntil(() => SKMain.Instance != null, 600));
         Reach(SKMain.State.Intro);
     }

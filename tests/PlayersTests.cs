@@ -10,7 +10,6 @@ public class PlayersTests
     static Game StartMatch()
     {
         GameRun.Start();
-        Game.ResetForTest();
         Game.s_matchSeedOverride = 7;
         SKMain.s_straightToGame = true;
         Assert.True(GameRun.StepUntil(() => Game.Instance != null && Game.Instance.m_state == Game.GameState.INGAME, 1200));

@@ -26,14 +26,6 @@ public class ReplayServerTests : IDisposable
     public void Dispose()
     {
         m_server?.StopAsync().Wait();
-        ResetStatics();
-    }
-
-    // The recorder's live file and a played replay's viewer and input source outlive a boot.
-    static void ResetStatics()
-    {
-        GameRecorder.ResetForTest();
-        SFInput.ResetForTest();
     }
 
     void StartServer() => m_server = ReplayServer.Start(m_port, m_serverDir, ReplayUploader.UploadSecret, ReplayUploader.ReadSecret);
@@ -55,7 +47,6 @@ public class ReplayServerTests : IDisposable
     // Boots, plays a short match to its final whistle and returns the replay file it left.
     string PlayMatch()
     {
-        ResetStatics();
         GameRun.Start();
         ReplayUploader.ServerURL = $"http://127.0.0.1:{m_port}{ReplayServer.BasePath}";
         SKMain.s_straightToGame = true;

@@ -13,12 +13,9 @@ public class ReplayTests : System.IDisposable
 {
     Application.LogCallback m_logHandler;
 
-    // Leaves no replay playing for the next test.
     public void Dispose()
     {
         Application.logMessageReceived -= m_logHandler;
-        GameRecorder.ResetForTest();
-        SFInput.ResetForTest();
     }
 
     static string ReplayDir => Path.Combine(GameRun.DataDir, "replays");
@@ -36,12 +33,7 @@ public class ReplayTests : System.IDisposable
     // From the splash: 1P VS CPU, the first team and stage, then a match of 10 s of play until play is live.
     static void ToMatch()
     {
-        GameRecorder.ResetForTest();
-        ReplayDeterminismTest.ResetForTest();
-        SFInput.ResetForTest();
         GameRun.Start();
-        // Uploads of the recorded files go to this machine (nothing listens there).
-        ReplayUploader.ServerURL = "http://127.0.0.1:9/dradavex/api/replays";
         ReachState(SKMain.State.Intro);
         Boot.Step(30);
         Press("Return");
@@ -136,7 +128,7 @@ public class ReplayTests : System.IDisposable
         Reach(() => GameRecorder.IsReplay);
         Assert.True(GameRecorder.EntryFrame > entry + 300);
         Assert.True(GameRecorder.HasTagOnFramePublic(tagged, GameRecorder.QuickTags[0]));
-        Assert.Contains(GameRecorder.Tags, t => t.frame == tagged && t.audio?.Length >= 16000 / 2);
+        Assert.Contains(GameRecorder.Tags, t => t.frame == tagged && t.audio?.Length >= 16000 / 2 && t.audio.Any(s => s != 0f));
         // R2 seeks to the next tag, where the voice tag plays.
         Press("R");
         Assert.Equal(tagged, GameRecorder.CurrentFrame);
@@ -189,11 +181,11 @@ public class ReplayTests : System.IDisposable
         Assert.Equal(2, RunPlayer(empty).code);
     }
 
+    // The built player (stubs/Player, referenced by the tests so it is built beside them).
     static (int code, string output) RunPlayer(string data)
     {
-        string root = System.AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "stubs", "Player", "Player.csproj"))) root = Path.GetDirectoryName(root);
-        var start = new ProcessStartInfo("dotnet", $"run --project \"{Path.Combine(root, "stubs", "Player")}\" -- --frames 10000 --data \"{data}\" -replay")
+        string dll = Path.Combine(System.AppContext.BaseDirectory, "Player.dll");
+        var start = new ProcessStartInfo("dotnet", $"\"{dll}\" --frames 10000 --data \"{data}\" -replay")
             { RedirectStandardOutput = true, UseShellExecute = false };
         using var player = Process.Start(start);
         string output = player.StandardOutput.ReadToEnd();

@@ -14,9 +14,8 @@ public class ToolsTests
 {
     static Game StartMatch(Game.GameState state = Game.GameState.INGAME)
     {
-        Game.ResetForTest();
-        Game.s_matchSeedOverride = 3;
         GameRun.Start();
+        Game.s_matchSeedOverride = 3;
         Assert.True(GameRun.StepUntil(() => SKMain.Instance != null, 600));
         SKMain.Instance.requestedState = SKMain.State.Ingame;
         Assert.True(GameRun.StepUntil(() => Game.Instance != null && Game.Instance.m_state == state, 1200));
@@ -79,7 +78,6 @@ public class ToolsTests
     public void SelectedPvpEntryRestartsTheStraightToGameMatchOnce()
     {
         SoccerDebug.Select("1P vs 2P + Switch Priority");
-        Game.ResetForTest();
         GameRun.Start();
         SKMain.s_straightToGame = true;
         bool playing = GameRun.StepUntil(() => Game.Instance != null && Game.Instance.m_state == Game.GameState.INGAME && Game.Instance.m_stateTimer > 1f, 1200);

@@ -113,8 +113,19 @@ namespace UnityEngine
         public float length => (float)samples / frequency;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
             => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
-        public bool SetData(float[] data, int offsetSamples) => true;
-        public bool GetData(float[] data, int offsetSamples) => true;
+        // The samples, interleaved; a read or write past the end wraps to the start, as in Unity.
+        float[] m_data;
+        float[] Data => m_data ??= new float[samples * channels];
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            for (int i = 0; i < data.Length; i++) Data[(offsetSamples * channels + i) % Data.Length] = data[i];
+            return true;
+        }
+        public bool GetData(float[] data, int offsetSamples)
+        {
+            for (int i = 0; i < data.Length; i++) data[i] = Data[(offsetSamples * channels + i) % Data.Length];
+            return true;
+        }
     }
 
     public struct Keyframe { public float time, value; public Keyframe(float time, float value) { this.time = time; this.value = value; } }
