@@ -88,4 +88,14 @@ static partial class MainMenuScene
         t.text = text;
         return t;
     }
+
+    // Covers its parent.
+    public static T Stretch<T>(T ui) where T : Component
+    {
+        RectTransform rect = (RectTransform)ui.transform;
+        rect.anchorMin = Vector2.zero;
+        rect.anchorMax = Vector2.one;
+        rect.sizeDelta = Vector2.zero;
+        return ui;
+    }
 }

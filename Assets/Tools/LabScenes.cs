@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using static MainMenuScene;
@@ -48,9 +49,11 @@ static class LabScenes
 
     static void BuildFieldMonitorLab()
     {
+        new GameObject("EventSystem").AddComponent<EventSystem>();
         GameObject canvas = CanvasRoot("Field Monitor", 0);
+        canvas.AddComponent<GraphicRaycaster>();
         FieldMonitor monitor = canvas.AddComponent<FieldMonitor>();
-        monitor.panel = UI<RectTransform>("Panel", canvas.transform).gameObject;
+        monitor.panel = Stretch(UI<RectTransform>("Panel", canvas.transform)).gameObject;
         monitor.buttonPrefab = Resources.Load<GameObject>("Prefabs/UI/TabButton");
         monitor.sliderPrefab = Resources.Load<GameObject>("Prefabs/UI/Slider");
         TestValues values = new GameObject("TestValues").AddComponent<TestValues>();
@@ -63,9 +66,10 @@ static class LabScenes
     static GameObject BuildTabButton()
     {
         GameObject go = new GameObject("TabButton", typeof(RectTransform));
+        ((RectTransform)go.transform).sizeDelta = new Vector2(160f, 30f);
         go.AddComponent<Image>();
         go.AddComponent<Button>();
-        Label("Text", go.transform, "");
+        Stretch(Label("Text", go.transform, ""));
         return go;
     }
 
@@ -74,7 +78,7 @@ static class LabScenes
         GameObject go = new GameObject("Slider", typeof(RectTransform));
         ((RectTransform)go.transform).sizeDelta = new Vector2(300f, 30f);
         go.AddComponent<Slider>();
-        Label("Label", go.transform, "");
+        Stretch(Label("Label", go.transform, ""));
         return go;
     }
 }

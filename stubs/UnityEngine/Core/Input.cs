@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: legacy Input and the Input System's Keyboard/Gamepad, fed from the key source (Keys).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine.InputSystem;
 namespace UnityEngine
@@ -57,6 +58,7 @@ namespace UnityEngine.StandIn
     {
         internal static HashSet<string> s_held = Set(), s_cur = Set(), s_prev = Set();
         static readonly List<(int frame, string control, bool down)> s_script = new List<(int, string, bool)>();
+        static readonly List<(int frame, Vector3 position)> s_moves = new List<(int, Vector3)>();
         static HashSet<string> Set() => new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         public static Vector3 MousePosition { get; set; }
 
@@ -72,14 +74,16 @@ namespace UnityEngine.StandIn
             s_script.Add((frame, control, true));
             s_script.Add((frame + Math.Max(1, frames), control, false));
         }
-        // Key script lines: "<frame> <control> [frames held]"; '#' starts a comment.
+        // Key script lines: "<frame> <control> [frames held]" or "<frame> mouse <x> <y>" (the pointer, in pixels
+        // from the screen's bottom left); '#' starts a comment.
         public static void Script(IEnumerable<string> lines)
         {
             foreach (var raw in lines)
             {
                 var p = raw.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                 if (p.Length < 2) continue;
-                At(int.Parse(p[0]), p[1], p.Length > 2 ? int.Parse(p[2]) : 1);
+                if (p[1].Equals("mouse", StringComparison.OrdinalIgnoreCase)) s_moves.Add((int.Parse(p[0]), new Vector3(float.Parse(p[2], CultureInfo.InvariantCulture), float.Parse(p[3], CultureInfo.InvariantCulture))));
+                else At(int.Parse(p[0]), p[1], p.Length > 2 ? int.Parse(p[2]) : 1);
             }
         }
         static string Norm(string c)
@@ -92,12 +96,14 @@ namespace UnityEngine.StandIn
             Gamepad.Ensure(n);
             return pad + "." + (Gamepad.s_alias.TryGetValue(ctl, out var a) ? a : ctl);
         }
-        internal static void Reset() { s_held.Clear(); s_cur.Clear(); s_prev.Clear(); s_script.Clear(); MousePosition = Vector3.zero; Gamepad.s_all.Clear(); Gamepad.current = null; }
+        internal static void Reset() { s_held.Clear(); s_cur.Clear(); s_prev.Clear(); s_script.Clear(); s_moves.Clear(); MousePosition = Vector3.zero; Gamepad.s_all.Clear(); Gamepad.current = null; }
         internal static void Frame()
         {
             int f = Time.frameCount;
             foreach (var e in s_script.Where(e => e.frame == f).OrderBy(e => e.down)) if (e.down) s_held.Add(e.control); else s_held.Remove(e.control);
             s_script.RemoveAll(e => e.frame <= f);
+            foreach (var m in s_moves.Where(m => m.frame == f)) MousePosition = m.position;
+            s_moves.RemoveAll(m => m.frame <= f);
             s_prev = s_cur; s_cur = new HashSet<string>(s_held, StringComparer.OrdinalIgnoreCase);
             foreach (var k in s_cur) if (!s_prev.Contains(k) && k.StartsWith("pad")) Gamepad.current = Gamepad.s_all[int.Parse(k.Substring(3, k.IndexOf('.') - 3))];
         }

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: TextMeshPro widgets that hold what the game reads back (input text, dropdown options and value).
+// Stand-in for the Unity engine: TextMeshPro widgets that hold what the game reads back (input text, dropdown options and value);
+// a dropdown clicked shows its options as a list below it, an item clicked sets its value.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -87,6 +88,51 @@ namespace TMPro
         public void RefreshShownValue()
         {
             if (captionText != null) captionText.text = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text ?? "" : "";
+        }
+
+        // As TMP builds it: "Dropdown List", a canvas sorted above the others, with one toggle item an option,
+        // as tall as the dropdown, laid out below it.
+        GameObject m_List;
+        internal override void OnPointerClick() { if (m_List != null) Hide(); else Show(); }
+        public void Show()
+        {
+            if (m_List != null || !isActiveAndEnabled || m_Options.Count == 0) return;
+            float height = ((RectTransform)transform).rect.height;
+            m_List = new GameObject("Dropdown List", typeof(RectTransform));
+            m_List.transform.SetParent(transform, false);
+            Place(m_List, new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, height * m_Options.Count), Vector2.zero);
+            Canvas canvas = m_List.AddComponent<Canvas>();
+            canvas.overrideSorting = true;
+            canvas.sortingOrder = 30000;
+            m_List.AddComponent<GraphicRaycaster>();
+            for (int i = 0; i < m_Options.Count; i++)
+            {
+                GameObject item = new GameObject("Item " + i + ": " + m_Options[i].text, typeof(RectTransform));
+                item.transform.SetParent(m_List.transform, false);
+                Place(item, new Vector2(0f, 1f), new Vector2(1f, 1f), new Vector2(0f, height), new Vector2(0f, -i * height));
+                TextMeshProUGUI label = new GameObject("Item Label", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+                label.transform.SetParent(item.transform, false);
+                Place(label.gameObject, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
+                label.text = m_Options[i].text;
+                Toggle toggle = item.AddComponent<Toggle>();
+                toggle.isOn = i == m_Value;
+                int index = i;
+                toggle.onValueChanged.AddListener(on => { value = index; Hide(); });
+            }
+        }
+        public void Hide()
+        {
+            if (m_List != null) Destroy(m_List);
+            m_List = null;
+        }
+        static void Place(GameObject go, Vector2 anchorMin, Vector2 anchorMax, Vector2 sizeDelta, Vector2 anchoredPosition)
+        {
+            RectTransform rt = (RectTransform)go.transform;
+            rt.anchorMin = anchorMin;
+            rt.anchorMax = anchorMax;
+            rt.pivot = new Vector2(0.5f, 1f);
+            rt.sizeDelta = sizeDelta;
+            rt.anchoredPosition = anchoredPosition;
         }
     }
 }

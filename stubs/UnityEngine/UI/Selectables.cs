@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: uGUI selectables (Button, Toggle, Slider) that hold values and invoke their events.
+// Stand-in for the Unity engine: uGUI selectables (Button, Toggle, Slider) that hold values, invoke their events and
+// take the event system's pointer (a Button clicked invokes onClick, a Toggle flips, a Slider follows the pointer).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -12,6 +13,8 @@ namespace UnityEngine.UI
             if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
             EventSystem.current.SetSelectedGameObject(gameObject);
         }
+        internal virtual void OnPointerClick() { }
+        internal virtual void OnPointerDrag(Vector2 pointer) { }
     }
 
     public class Button : Selectable
@@ -19,6 +22,7 @@ namespace UnityEngine.UI
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
         public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        internal override void OnPointerClick() => m_OnClick.Invoke();
     }
 
     public class Toggle : Selectable
@@ -31,6 +35,7 @@ namespace UnityEngine.UI
             get => m_IsOn;
             set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
         }
+        internal override void OnPointerClick() => isOn = !isOn;
     }
 
     public class Slider : Selectable
@@ -43,6 +48,11 @@ namespace UnityEngine.UI
         public float minValue { get => m_MinValue; set { if (m_MinValue != value) { m_MinValue = value; Set(m_Value); } } }
         public float maxValue { get => m_MaxValue; set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value); } } }
         public float value { get => m_Value; set => Set(value); }
+        internal override void OnPointerDrag(Vector2 pointer)
+        {
+            Rect r = EventSystem.ScreenRect((RectTransform)transform);
+            value = Mathf.Lerp(m_MinValue, m_MaxValue, Mathf.InverseLerp(r.xMin, r.xMax, pointer.x));
+        }
         void Set(float input)
         {
             float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
