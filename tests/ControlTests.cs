@@ -10,6 +10,7 @@ public class ControlTests
     static Game StartMatch(SKMain.MatchMode mode)
     {
         GameRun.Start();
+        Game.s_matchSeedOverride = 7;
         Assert.True(GameRun.StepUntil(() => SKMain.Instance != null, 600));
         SKMain.s_matchMode = mode;
         SKMain.Instance.requestedState = SKMain.State.Ingame;
@@ -77,7 +78,6 @@ public class ControlTests
     [Fact]
     public void CpuRunsToALooseBallAndPassesUnderPressure()
     {
-        Game.s_matchSeedOverride = 7;
         Game game = StartMatch(SKMain.MatchMode.CPUvCPU);
         Team cpu = game.team2;
         PlayerController pc = SFInput.getFirstPCForTeam(Team.ID.T2);
