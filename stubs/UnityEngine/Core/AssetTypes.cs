@@ -80,7 +80,7 @@ namespace UnityEngine
         public bool HasProperty(int nameID) => HasProperty(Shader.NameOf(nameID));
         public void SetFloat(string name, float value) => m_props[name] = value;
         public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOf(nameID), value);
-        public float GetFloat(string name) => m_props.TryGetValue(name, out var v) ? Convert.ToSingle(v is Color || v is Vector4 || v is Texture ? 0f : v) : 0f;
+        public float GetFloat(string name) => m_props.TryGetValue(name, out var v) ? Convert.ToSingle(v is Color || v is Texture ? 0f : v) : 0f;
         public float GetFloat(int nameID) => GetFloat(Shader.NameOf(nameID));
         public void SetInt(string name, int value) => m_props[name] = (float)value;
         public void SetInt(int nameID, int value) => SetInt(Shader.NameOf(nameID), value);
@@ -91,10 +91,6 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value) => SetColor(Shader.NameOf(nameID), value);
         public Color GetColor(string name) => Get(name, new Color(0, 0, 0, 0));
         public Color GetColor(int nameID) => GetColor(Shader.NameOf(nameID));
-        public void SetVector(string name, Vector4 value) => m_props[name] = value;
-        public void SetVector(int nameID, Vector4 value) => SetVector(Shader.NameOf(nameID), value);
-        public Vector4 GetVector(string name) => Get(name, default(Vector4));
-        public Vector4 GetVector(int nameID) => GetVector(Shader.NameOf(nameID));
         public void SetTexture(string name, Texture value) => m_props[name] = value;
         public void SetTexture(int nameID, Texture value) => SetTexture(Shader.NameOf(nameID), value);
         public Texture GetTexture(string name) => Get<Texture>(name, null);

@@ -149,7 +149,6 @@ namespace TMPro
         public bool richText { get; set; } = true;
         public float characterSpacing { get; set; }
         public float lineSpacing { get; set; }
-        public Vector4 margin { get; set; }
         public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
         public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
         public float outlineWidth { get; set; }

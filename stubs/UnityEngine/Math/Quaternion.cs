@@ -140,10 +140,7 @@ namespace UnityEngine
             if (mag < Mathf.Epsilon) return identity;
             return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
-        public void Normalize() { this = Normalize(this); }
-        public Quaternion normalized => Normalize(this);
 
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             float s = Dot(a, b) < 0F ? -1F : 1F, u = 1F - t;
@@ -158,12 +155,6 @@ namespace UnityEngine
             double angle = Math.Acos(dot), sinInv = 1.0 / Math.Sin(angle);
             float wa = (float)(Math.Sin((1.0 - t) * angle) * sinInv), wb = (float)(Math.Sin(t * angle) * sinInv);
             return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
-        }
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0.0f) return to;
-            return SlerpUnclamped(from, to, Math.Min(1.0f, maxDegreesDelta / angle));
         }
 
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs) => new Quaternion(

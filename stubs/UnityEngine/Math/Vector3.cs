@@ -13,21 +13,14 @@ namespace UnityEngine
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public Vector3(float x, float y) { this.x = x; this.y = y; z = 0F; }
 
-        public float this[int index]
-        {
-            get { switch (index) { case 0: return x; case 1: return y; case 2: return z; default: throw new IndexOutOfRangeException("Invalid Vector3 index!"); } }
-            set { switch (index) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; default: throw new IndexOutOfRangeException("Invalid Vector3 index!"); } }
-        }
 
         public static Vector3 zero => new Vector3(0F, 0F, 0F);
         public static Vector3 one => new Vector3(1F, 1F, 1F);
         public static Vector3 forward => new Vector3(0F, 0F, 1F);
-        public static Vector3 back => new Vector3(0F, 0F, -1F);
         public static Vector3 up => new Vector3(0F, 1F, 0F);
         public static Vector3 down => new Vector3(0F, -1F, 0F);
         public static Vector3 left => new Vector3(-1F, 0F, 0F);
         public static Vector3 right => new Vector3(1F, 0F, 0F);
-        public static Vector3 positiveInfinity => new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
         public static Vector3 negativeInfinity => new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
@@ -73,8 +66,6 @@ namespace UnityEngine
             return new Vector3(-n.y * k2, n.x * k2, 0F);
         }
         public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) { float factor = -2F * Dot(inNormal, inDirection); return new Vector3(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y, factor * inNormal.z + inDirection.z); }
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal) { float sqrMag = Dot(onNormal, onNormal); if (sqrMag < Mathf.Epsilon) return zero; return onNormal * (Dot(vector, onNormal) / sqrMag); }
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) { float sqrMag = Dot(planeNormal, planeNormal); if (sqrMag < Mathf.Epsilon) return vector; return vector - planeNormal * (Dot(vector, planeNormal) / sqrMag); }
         public static float Angle(Vector3 from, Vector3 to)
         {
             float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
@@ -83,13 +74,6 @@ namespace UnityEngine
             return (float)Math.Acos(dot) * Mathf.Rad2Deg;
         }
         public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis) => Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-        {
-            float sqrmag = vector.sqrMagnitude;
-            if (sqrmag <= maxLength * maxLength) return vector;
-            float mag = (float)Math.Sqrt(sqrmag);
-            return new Vector3(vector.x / mag * maxLength, vector.y / mag * maxLength, vector.z / mag * maxLength);
-        }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);

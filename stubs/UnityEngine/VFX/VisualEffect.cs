@@ -26,7 +26,6 @@ namespace UnityEngine.VFX
         public void SetFloat(string name, float f) => Set(name, f);
         public void SetVector2(string name, Vector2 v) => Set(name, v);
         public void SetVector3(string name, Vector3 v) => Set(name, v);
-        public void SetVector4(string name, Vector4 v) => Set(name, v);
         public void SetTexture(string name, Texture t) => Set(name, t);
         public void SetMesh(string name, Mesh m) => Set(name, m);
         public void SetSkinnedMeshRenderer(string name, SkinnedMeshRenderer r) => Set(name, r);
@@ -36,14 +35,12 @@ namespace UnityEngine.VFX
         public float GetFloat(string name) => Get<float>(name);
         public Vector2 GetVector2(string name) => Get<Vector2>(name);
         public Vector3 GetVector3(string name) => Get<Vector3>(name);
-        public Vector4 GetVector4(string name) => Get<Vector4>(name);
         public Texture GetTexture(string name) => Get<Texture>(name);
         public bool HasBool(string name) => Has<bool>(name);
         public bool HasInt(string name) => Has<int>(name);
         public bool HasFloat(string name) => Has<float>(name);
         public bool HasVector2(string name) => Has<Vector2>(name);
         public bool HasVector3(string name) => Has<Vector3>(name);
-        public bool HasVector4(string name) => Has<Vector4>(name);
         public bool HasTexture(string name) => Has<Texture>(name);
         public bool HasMesh(string name) => Has<Mesh>(name);
         public bool HasSkinnedMeshRenderer(string name) => Has<SkinnedMeshRenderer>(name);
