@@ -12,22 +12,17 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime => Engine.s_inFixed ? fixedDeltaTime : Frame * timeScale;
         public static float unscaledDeltaTime => Frame;
-        public static float smoothDeltaTime => deltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedUnscaledDeltaTime => timeScale > 0f ? fixedDeltaTime / timeScale : fixedDeltaTime;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static int frameCount { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float fixedTime => time;
         public static float realtimeSinceStartup => unscaledTime;
-        public static double realtimeSinceStartupAsDouble => unscaledTime;
-        public static float timeSinceLevelLoad => time;
         internal static void Advance() { frameCount++; time += Frame * timeScale; unscaledTime += Frame; }
         internal static void Reset() { timeScale = 1f; fixedDeltaTime = 0.02f; frameCount = 0; time = unscaledTime = 0f; }
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, LinuxPlayer = 13 }
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Application
@@ -37,17 +32,8 @@ namespace UnityEngine
         public static string persistentDataPath { get; internal set; } = Path.GetFullPath("PlayerData");
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         public static string dataPath => Path.Combine(Directory.GetCurrentDirectory(), "Assets");
-        public static string temporaryCachePath => Path.Combine(persistentDataPath, "Cache");
         public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
-        public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static string version => "1.0";
-        public static string productName => "Game";
-        public static string unityVersion => "6000.0.0f1";
-        public static void Quit() => Quit(0);
         public static void Quit(int exitCode) { if (Boot.ExitCode == null) Boot.ExitCode = exitCode; }
         internal static void Log(LogType type, string msg, string trace = "")
         {
@@ -58,23 +44,14 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
         public static void Log(object message) => Application.Log(LogType.Log, message?.ToString() ?? "Null");
         public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Application.Log(LogType.Warning, message?.ToString() ?? "Null");
         public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Application.Log(LogType.Error, message?.ToString() ?? "Null");
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => Application.Log(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
-        public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void Assert(bool condition) { if (!condition) Application.Log(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Application.Log(LogType.Assert, message?.ToString()); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f, bool depthTest = true) { }
-        public static void Break() { }
     }
 
     public static class PlayerPrefs
@@ -92,24 +69,20 @@ namespace UnityEngine
                 var p = line.Split('\t');
                 if (p.Length < 3) continue;
                 string k = Unesc(p[1]), v = Unesc(p[2]);
-                s_prefs[k] = p[0] == "i" ? int.Parse(v) : p[0] == "f" ? float.Parse(v, System.Globalization.CultureInfo.InvariantCulture) : (object)v;
+                s_prefs[k] = p[0] == "i" ? int.Parse(v) : (object)v;
             }
         }
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);
-            File.WriteAllLines(FilePath, s_prefs.Select(kv => (kv.Value is int ? "i" : kv.Value is float ? "f" : "s") + "\t" + Esc(kv.Key) + "\t"
-                + Esc(kv.Value is float f ? f.ToString("R", System.Globalization.CultureInfo.InvariantCulture) : kv.Value.ToString())));
+            File.WriteAllLines(FilePath, s_prefs.Select(kv => (kv.Value is int ? "i" : "s") + "\t" + Esc(kv.Key) + "\t" + Esc(kv.Value.ToString())));
         }
         static void Set(string key, object value) { s_prefs[key] = value; Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
         public static int GetInt(string key, int defaultValue = 0) => s_prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => s_prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => s_prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => s_prefs.ContainsKey(key);
         public static void DeleteKey(string key) { if (s_prefs.Remove(key)) Save(); }
-        public static void DeleteAll() { s_prefs.Clear(); Save(); }
     }
 }

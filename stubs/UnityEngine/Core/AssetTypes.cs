@@ -3,10 +3,8 @@ using System;
 using System.Collections.Generic;
 namespace UnityEngine
 {
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAFloat = 20 }
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
+    public enum FilterMode { Bilinear = 1 }
+    public enum TextureFormat { RGBA32 = 4 }
 
     public class ScriptableObject : Object
     {
@@ -19,7 +17,6 @@ namespace UnityEngine
         public virtual int width { get; set; } = 4;
         public virtual int height { get; set; } = 4;
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
     public sealed class Texture2D : Texture
     {
@@ -27,13 +24,9 @@ namespace UnityEngine
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { format = textureFormat; }
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-        public static Texture2D whiteTexture => new Texture2D { name = "UnityWhite" };
-        public static Texture2D blackTexture => new Texture2D { name = "UnityBlack" };
         public void SetPixel(int x, int y, Color color) { }
-        public void SetPixels(Color[] colors) { }
         public void SetPixels32(Color32[] colors) { }
         public void Apply() { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
     }
 
     public sealed class Sprite : Object
@@ -57,8 +50,6 @@ namespace UnityEngine
             return id;
         }
         internal static string NameOf(int id) => s_names[id];
-        public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalColor(string name, Color value) { }
     }
 
     public class Material : Object
@@ -67,7 +58,6 @@ namespace UnityEngine
         readonly HashSet<string> m_keywords = new HashSet<string>();
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
-        public bool enableInstancing { get; set; }
         public Material() { }
         public Material(Shader shader) { this.shader = shader; name = ""; }
         public Material(Material source) { CopyPropertiesFromMaterial(source); shader = source.shader; renderQueue = source.renderQueue; name = source.name; }
@@ -81,23 +71,13 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => m_props[name] = value;
         public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOf(nameID), value);
         public float GetFloat(string name) => m_props.TryGetValue(name, out var v) ? Convert.ToSingle(v is Color || v is Texture ? 0f : v) : 0f;
-        public float GetFloat(int nameID) => GetFloat(Shader.NameOf(nameID));
         public void SetInt(string name, int value) => m_props[name] = (float)value;
-        public void SetInt(int nameID, int value) => SetInt(Shader.NameOf(nameID), value);
-        public void SetInteger(string name, int value) => SetInt(name, value);
         public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => GetInt(Shader.NameOf(nameID));
         public void SetColor(string name, Color value) => m_props[name] = value;
-        public void SetColor(int nameID, Color value) => SetColor(Shader.NameOf(nameID), value);
         public Color GetColor(string name) => Get(name, new Color(0, 0, 0, 0));
-        public Color GetColor(int nameID) => GetColor(Shader.NameOf(nameID));
         public void SetTexture(string name, Texture value) => m_props[name] = value;
         public void SetTexture(int nameID, Texture value) => SetTexture(Shader.NameOf(nameID), value);
         public Texture GetTexture(string name) => Get<Texture>(name, null);
-        public Texture GetTexture(int nameID) => GetTexture(Shader.NameOf(nameID));
-        public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
         public int passCount => 1;
     }
 
@@ -129,16 +109,7 @@ namespace UnityEngine
     {
         public Keyframe[] keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-        public int length => keys.Length;
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        public float Evaluate(float time)
-        {
-            if (keys.Length == 0) return 0f;
-            int i = 0;
-            while (i < keys.Length - 1 && keys[i + 1].time < time) i++;
-            if (i == keys.Length - 1 || time <= keys[i].time) return keys[i].value;
-            return Mathf.Lerp(keys[i].value, keys[i + 1].value, (time - keys[i].time) / (keys[i + 1].time - keys[i].time));
-        }
     }
 
     public sealed class AnimationClip : Object
@@ -150,14 +121,10 @@ namespace UnityEngine
             if (curve != null && curve.keys.Length > 0) length = Mathf.Max(length, curve.keys[curve.keys.Length - 1].time);
         }
         public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
-        public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
     }
 
     public sealed class Font : Object
     {
-        public Font() { }
-        public Font(string name) { this.name = name; }
     }
 }

@@ -12,8 +12,7 @@ namespace UnityEngine.StandIn
     public static class SceneRegistry
     {
         internal static readonly Dictionary<string, Action> s_builders = new Dictionary<string, Action>();
-        internal static readonly List<string> s_order = new List<string>();
-        public static void Register(string name, Action builder) { if (!s_order.Contains(name)) s_order.Add(name); s_builders[name] = builder; }
+        public static void Register(string name, Action builder) => s_builders[name] = builder;
     }
 
     public static class AssetRegistry
@@ -22,7 +21,6 @@ namespace UnityEngine.StandIn
         {
             public string key; public string[] labels; public Func<Object> factory; Object m_asset; bool m_built;
             public string PrimaryKey => key;
-            public string InternalId => key;
             public Type ResourceType => Get()?.GetType() ?? typeof(Object);
             // Runs the factory once; what it builds is an asset (no scene, no callbacks).
             public Object Get()
@@ -44,7 +42,7 @@ namespace UnityEngine.StandIn
             list.RemoveAll(e => e.key == key);
             list.Add(new Entry { key = key, factory = factory, labels = labels });
         }
-        internal static void Clear() { SceneRegistry.s_builders.Clear(); SceneRegistry.s_order.Clear(); s_resources.Clear(); s_addressables.Clear(); }
+        internal static void Clear() { SceneRegistry.s_builders.Clear(); s_resources.Clear(); s_addressables.Clear(); }
         // An asset as type t: itself, or the component t on a prefab's root.
         internal static Object As(Object o, Type t) => o == null ? null : t.IsInstanceOfType(o) ? o : o is GameObject g && typeof(Component).IsAssignableFrom(t) ? g.GetComponent(t) : null;
     }
@@ -88,19 +86,17 @@ namespace UnityEngine
         }
         // Everything registered at that path or in that folder, in registration order.
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static Object[] LoadAll(string path, Type systemTypeInstance)
             => AssetRegistry.s_resources.Where(e => path == "" || e.key == path || e.key.StartsWith(path.TrimEnd('/') + "/"))
                 .Select(e => AssetRegistry.As(e.Get(), systemTypeInstance)).Where(o => o != null).ToArray();
         public static T GetBuiltinResource<T>(string path) where T : Object => (T)Engine.Placeholder(typeof(T), path);
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Done(); return op; }
-        public static void UnloadAsset(Object assetToUnload) { }
     }
 }
 
 namespace UnityEngine.ResourceManagement.ResourceLocations
 {
-    public interface IResourceLocation { string PrimaryKey { get; } string InternalId { get; } Type ResourceType { get; } }
+    public interface IResourceLocation { string PrimaryKey { get; } }
 }
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
@@ -113,26 +109,15 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal AsyncOperationHandle(object result, bool failed) { m_result = result; m_failed = failed; m_valid = true; }
         public TObject Result => m_result is TObject t ? t : default;
         public AsyncOperationStatus Status => !m_valid ? AsyncOperationStatus.None : m_failed ? AsyncOperationStatus.Failed : AsyncOperationStatus.Succeeded;
-        public bool IsDone => m_valid;
-        public float PercentComplete => 1f;
-        public Exception OperationException => m_failed ? new Exception("Operation failed") : null;
-        public bool IsValid() => m_valid;
         public TObject WaitForCompletion() => Result;
         public event Action<AsyncOperationHandle<TObject>> Completed { add => value(this); remove { } }
-        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> h) => new AsyncOperationHandle(h.m_result, h.m_failed, h.m_valid);
+        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> h) => new AsyncOperationHandle(h.m_result);
     }
     public struct AsyncOperationHandle
     {
-        readonly object m_result; readonly bool m_valid, m_failed;
-        internal AsyncOperationHandle(object result, bool failed, bool valid) { m_result = result; m_failed = failed; m_valid = valid; }
+        readonly object m_result;
+        internal AsyncOperationHandle(object result) { m_result = result; }
         public object Result => m_result;
-        public AsyncOperationStatus Status => !m_valid ? AsyncOperationStatus.None : m_failed ? AsyncOperationStatus.Failed : AsyncOperationStatus.Succeeded;
-        public bool IsDone => m_valid;
-        public float PercentComplete => 1f;
-        public bool IsValid() => m_valid;
-        public object WaitForCompletion() => m_result;
-        public event Action<AsyncOperationHandle> Completed { add => value(this); remove { } }
-        public AsyncOperationHandle<T> Convert<T>() => new AsyncOperationHandle<T>(m_result, m_failed);
     }
 }
 
@@ -169,14 +154,6 @@ namespace UnityEngine.AddressableAssets
             var h = LoadAssetAsync<GameObject>(key);
             return h.Result == null ? h : Ok<GameObject>(Object.Instantiate(h.Result, parent, instantiateInWorldSpace));
         }
-        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Vector3 position, Quaternion rotation, Transform parent = null, bool trackHandle = true)
-        {
-            var h = LoadAssetAsync<GameObject>(key);
-            return h.Result == null ? h : Ok<GameObject>(Object.Instantiate(h.Result, position, rotation, parent));
-        }
         public static bool ReleaseInstance(GameObject instance) { if (instance == null) return false; Object.Destroy(instance); return true; }
-        public static bool ReleaseInstance(AsyncOperationHandle handle) => ReleaseInstance(handle.Result as GameObject);
-        public static void Release<TObject>(TObject obj) { }
-        public static void Release(AsyncOperationHandle handle) { }
     }
 }

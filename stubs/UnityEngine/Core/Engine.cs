@@ -9,7 +9,7 @@ namespace UnityEngine.StandIn
 {
     internal static class Engine
     {
-        internal sealed class SceneData { public string name; public int buildIndex; public bool loaded; }
+        internal sealed class SceneData { public string name; public bool loaded; }
         internal sealed class SceneOp : AsyncOperation { public string name; public LoadSceneMode mode; public SceneData unload; }
 #pragma warning disable CS0649
         sealed class Msgs { public MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy; }
@@ -23,7 +23,7 @@ namespace UnityEngine.StandIn
         static readonly List<(Object obj, float time)> s_destroy = new List<(Object, float)>();
         static readonly Dictionary<Type, Msgs> s_msgs = new Dictionary<Type, Msgs>();
         static readonly Dictionary<(Type, string), Object> s_placeholders = new Dictionary<(Type, string), Object>();
-        internal static readonly SceneData s_ddol = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
+        internal static readonly SceneData s_ddol = new SceneData { name = "DontDestroyOnLoad", loaded = true };
         internal static SceneData s_active, s_loading;
         internal static int s_assetDepth;
         internal static bool s_inFixed;
@@ -178,11 +178,10 @@ namespace UnityEngine.StandIn
                 catch (Exception ex) { Debug.LogException(ex); break; }
                 if (c.m_done) return;
                 if (!moved) { c.m_stack.Pop(); continue; }
-                c.m_frame = Time.frameCount; c.m_until = -1f; c.m_wait = null; c.m_endOfFrame = false;
+                c.m_frame = Time.frameCount; c.m_until = -1f; c.m_wait = null;
                 switch (e.Current)
                 {
                     case WaitForSeconds w: c.m_until = Time.time + w.m_Seconds; return;
-                    case WaitForEndOfFrame _: c.m_endOfFrame = true; return;
                     case Coroutine o: c.m_wait = o; return;
                     case AsyncOperation op: c.m_wait = op; return;
                     case IEnumerator n: c.m_stack.Push(n); continue;
@@ -192,17 +191,16 @@ namespace UnityEngine.StandIn
             c.m_done = true;
             s_routines.Remove(c);
         }
-        static void RunRoutines(bool endOfFrame)
+        static void RunRoutines()
         {
             foreach (var c in s_routines.ToArray())
             {
                 if (c.m_done) continue;
                 var b = c.m_owner;
                 if (b.m_dead || !b.m_go.activeInHierarchy) { c.m_done = true; s_routines.Remove(c); continue; }
-                if (c.m_endOfFrame != endOfFrame) continue;
-                bool ready = endOfFrame || (Time.frameCount > c.m_frame && (c.m_wait is Coroutine o ? o.m_done
+                bool ready = Time.frameCount > c.m_frame && (c.m_wait is Coroutine o ? o.m_done
                     : c.m_wait is AsyncOperation op ? op.isDone
-                    : Time.time >= c.m_until));
+                    : Time.time >= c.m_until);
                 if (ready) Step(c);
             }
         }
@@ -227,7 +225,7 @@ namespace UnityEngine.StandIn
         {
             if (!SceneRegistry.s_builders.TryGetValue(name, out var build)) { Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings"); return; }
             if (mode == LoadSceneMode.Single) foreach (var s in s_scenes.ToArray()) Unload(s);
-            var d = new SceneData { name = name, buildIndex = SceneRegistry.s_order.IndexOf(name) };
+            var d = new SceneData { name = name };
             s_scenes.Add(d);
             if (mode == LoadSceneMode.Single || s_active == null) s_active = d;
             foreach (var g in s_live) if (g.m_scene == null) g.m_scene = d;
@@ -265,9 +263,8 @@ namespace UnityEngine.StandIn
             }
             if (s_fixedAcc >= Time.fixedDeltaTime) s_fixedAcc = 0f;
             foreach (var b in s_behaviours.ToArray()) if (b.m_started && b.m_onEnabled && !b.m_dead) Call(b, MsgsOf(b.GetType()).Update);
-            RunRoutines(false);
+            RunRoutines();
             foreach (var b in s_behaviours.ToArray()) if (b.m_started && b.m_onEnabled && !b.m_dead) Call(b, MsgsOf(b.GetType()).LateUpdate);
-            RunRoutines(true);
             var due = s_destroy.Where(d => d.time <= Time.time).ToList();
             s_destroy.RemoveAll(d => d.time <= Time.time);
             foreach (var d in due) DestroyNow(d.obj);

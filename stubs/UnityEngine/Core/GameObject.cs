@@ -10,10 +10,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
 
     public sealed class GameObject : Object
@@ -24,7 +22,6 @@ namespace UnityEngine
         internal Engine.SceneData m_scene;
         internal byte m_kind; // 0 live in a scene, 1 built by a loading scene (wakes when it is loaded), 2 asset (prefab)
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
         public GameObject(string name, params Type[] components) : this(name, true) { foreach (var t in components) AddComponent(t); }
         internal GameObject(string name, bool register, Transform transform = null)
@@ -37,15 +34,12 @@ namespace UnityEngine
         }
 
         public Transform transform => m_transform;
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
         public bool CompareTag(string tag) => this.tag == tag;
         public Scene scene => new Scene(m_scene);
         public bool activeSelf => m_active;
         public bool activeInHierarchy => m_active && !m_dead && (m_transform.m_parent == null || m_transform.m_parent.m_go.activeInHierarchy);
-        [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
 
         public void SetActive(bool value)
         {
@@ -60,8 +54,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (t != null && t != type && GetComponent(t) == null) AddComponent(t);
+                if (r.m_Type0 != type && GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
             if (typeof(Transform).IsAssignableFrom(type))
             {
                 if (type == typeof(RectTransform) && !(m_transform is RectTransform)) m_transform.ReplaceWith(new RectTransform());
@@ -76,7 +69,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { foreach (var c in m_comps) if (c is T t && !c.m_dead) return t; return default; }
         public Component GetComponent(Type type) { foreach (var c in m_comps) if (type.IsInstanceOfType(c) && !c.m_dead) return c; return null; }
-        public Component GetComponent(string type) => m_comps.FirstOrDefault(c => c.GetType().Name == type);
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => m_comps.Where(c => !c.m_dead).OfType<T>().ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
@@ -97,7 +89,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Below(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => Above(includeInactive).SelectMany(g => g.GetComponents<T>()).FirstOrDefault();
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => Above(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
 
@@ -116,7 +107,6 @@ namespace UnityEngine
             return null;
         }
         public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => All<GameObject>(false).Where(g => g.tag == tag).ToArray();
 
         public static GameObject CreatePrimitive(PrimitiveType type)

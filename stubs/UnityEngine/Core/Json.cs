@@ -73,11 +73,6 @@ namespace UnityEngine
             using var doc = JsonDocument.Parse(json);
             return Read(doc.RootElement, type, null);
         }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            using var doc = JsonDocument.Parse(json);
-            Read(doc.RootElement, objectToOverwrite.GetType(), objectToOverwrite);
-        }
         static object Read(JsonElement e, Type t, object into)
         {
             if (t == typeof(string)) return e.ValueKind == JsonValueKind.String ? e.GetString() : e.ToString();

@@ -11,26 +11,18 @@ namespace UnityEngine.SceneManagement
         internal readonly Engine.SceneData d;
         internal Scene(Engine.SceneData data) { d = data; }
         public string name => d?.name;
-        public string path => d == null ? "" : "Assets/Scenes/" + d.name + ".unity";
-        public int buildIndex => d?.buildIndex ?? -1;
         public bool isLoaded => d != null && d.loaded;
         public int handle => d == null ? 0 : d.GetHashCode();
-        public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => d != null;
         public GameObject[] GetRootGameObjects() { var s = d; return Engine.s_live.Where(g => !g.m_dead && g.m_scene == s && g.m_transform.m_parent == null).ToArray(); }
         public bool Equals(Scene o) => d == o.d;
         public override bool Equals(object o) => o is Scene s && Equals(s);
         public override int GetHashCode() => handle;
-        public static bool operator ==(Scene a, Scene b) => a.d == b.d;
-        public static bool operator !=(Scene a, Scene b) => a.d != b.d;
     }
 
     public static class SceneManager
     {
-        public static int sceneCount => Engine.s_scenes.Count;
-        public static int loadedSceneCount => Engine.s_scenes.Count(d => d.loaded);
         public static Scene GetActiveScene() => new Scene(Engine.s_active);
-        public static Scene GetSceneAt(int index) => new Scene(Engine.s_scenes[index]);
         public static Scene GetSceneByName(string name) => new Scene(Engine.s_scenes.FirstOrDefault(d => d.name == name));
         public static bool SetActiveScene(Scene scene)
         {
@@ -40,7 +32,6 @@ namespace UnityEngine.SceneManagement
             return true;
         }
         // Unity loads a scene asked for with LoadScene at the next frame; LoadSceneAsync over a few frames.
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Queue(sceneName, mode, 0.9f);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Queue(sceneName, mode, 0f);
         static AsyncOperation Queue(string name, LoadSceneMode mode, float progress)
         {
@@ -57,6 +48,5 @@ namespace UnityEngine.SceneManagement
             if (!scene.isLoaded) { Debug.LogError("Scene to unload is invalid"); return null; }
             return Engine.QueueScene(new Engine.SceneOp { name = scene.name, unload = scene.d });
         }
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { if (go.m_transform.m_parent == null && scene.isLoaded) Engine.SetScene(go, scene.d); }
     }
 }
