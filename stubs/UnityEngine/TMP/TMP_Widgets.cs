@@ -9,7 +9,7 @@ namespace TMPro
 {
     public class TMP_InputField : Selectable
     {
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public enum LineType { SingleLine = 0, MultiLineNewline = 2 }
         public RectTransform textViewport;
         public TMP_Text textComponent;
         public Graphic placeholder;
@@ -59,7 +59,6 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public Sprite image;
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
@@ -82,9 +81,7 @@ namespace TMPro
                 m_OnValueChanged.Invoke(m_Value);
             }
         }
-        public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
         public void AddOptions(List<string> options) { foreach (string s in options) m_Options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
         public void RefreshShownValue()
         {
             if (captionText != null) captionText.text = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text ?? "" : "";

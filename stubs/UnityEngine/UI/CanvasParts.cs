@@ -15,7 +15,7 @@ namespace UnityEngine.UI
     public class Outline : Shadow { }
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScaleMode { ScaleWithScreenSize = 1 }
         public ScaleMode uiScaleMode;
         public Vector2 referenceResolution = new Vector2(800f, 600f);
         public float matchWidthOrHeight;
