@@ -6,14 +6,7 @@ namespace UnityEngine
     {
         Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck, Head,
         LeftShoulder, RightShoulder, LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm, LeftHand, RightHand,
-        LeftToes, RightToes, LeftEye, RightEye, Jaw,
-        LeftThumbProximal, LeftThumbIntermediate, LeftThumbDistal, LeftIndexProximal, LeftIndexIntermediate, LeftIndexDistal,
-        LeftMiddleProximal, LeftMiddleIntermediate, LeftMiddleDistal, LeftRingProximal, LeftRingIntermediate, LeftRingDistal,
-        LeftLittleProximal, LeftLittleIntermediate, LeftLittleDistal,
-        RightThumbProximal, RightThumbIntermediate, RightThumbDistal, RightIndexProximal, RightIndexIntermediate, RightIndexDistal,
-        RightMiddleProximal, RightMiddleIntermediate, RightMiddleDistal, RightRingProximal, RightRingIntermediate, RightRingDistal,
-        RightLittleProximal, RightLittleIntermediate, RightLittleDistal,
-        UpperChest, LastBone,
+        LeftToes, RightToes, UpperChest = 54, LastBone,
     }
 
     public sealed class Animation : Behaviour
@@ -35,7 +28,6 @@ namespace UnityEngine
             for (int i = m_Clips.Length - 1; i >= 0; i--) if (m_Names[i] == name) return m_Clips[i];
             return clip != null && clip.name == name ? clip : null;
         }
-        public bool Play() => clip != null && Play(clip.name);
         public bool Play(string animation)
         {
             AnimationClip c = GetClip(animation);
@@ -44,7 +36,6 @@ namespace UnityEngine
             m_End = Time.time + c.length;
             return true;
         }
-        public void Stop() { m_Playing = null; }
         public bool isPlaying => m_Playing != null && Time.time < m_End;
         public bool IsPlaying(string name) => isPlaying && m_Playing == name;
     }

@@ -6,17 +6,17 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f, pitch = 1f;
         public bool loop;
-        float m_End = float.NegativeInfinity, m_OneShotEnd = float.NegativeInfinity, m_PausedAt;
-        bool m_Playing, m_Paused;
+        float m_End = float.NegativeInfinity, m_OneShotEnd = float.NegativeInfinity;
+        bool m_Playing;
 
         static float now => Time.unscaledTime;
         float Length(AudioClip c) => c == null ? 0f : c.length / Mathf.Max(Mathf.Abs(pitch), 0.01f);
 
-        public bool isPlaying => !m_Paused && ((m_Playing && (loop || now < m_End)) || now < m_OneShotEnd);
+        public bool isPlaying => (m_Playing && (loop || now < m_End)) || now < m_OneShotEnd;
         public void Play()
         {
             if (clip == null) return;
-            m_Playing = true; m_Paused = false;
+            m_Playing = true;
             m_End = now + Length(clip);
         }
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
@@ -25,20 +25,11 @@ namespace UnityEngine
             if (clip == null) return;
             m_OneShotEnd = Mathf.Max(m_OneShotEnd, now + Length(clip));
         }
-        public void Stop() { m_Playing = false; m_Paused = false; m_OneShotEnd = float.NegativeInfinity; }
-        public void Pause() { if (!m_Paused && isPlaying) { m_Paused = true; m_PausedAt = now; } }
-        public void UnPause()
-        {
-            if (!m_Paused) return;
-            m_Paused = false;
-            m_End += now - m_PausedAt;
-            m_OneShotEnd += now - m_PausedAt;
-        }
+        public void Stop() { m_Playing = false; m_OneShotEnd = float.NegativeInfinity; }
     }
 
     public sealed class AudioListener : Behaviour
     {
         public static float volume = 1f;
-        public static bool pause;
     }
 }

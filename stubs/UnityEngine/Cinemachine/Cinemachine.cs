@@ -21,7 +21,7 @@ namespace Cinemachine
     [Serializable]
     public struct CinemachineBlendDefinition
     {
-        public enum Style { Cut, EaseInOut, EaseIn, EaseOut, HardIn, HardOut, Linear, Custom }
+        public enum Style { Cut, EaseInOut, EaseOut = 3 }
         public Style m_Style;
         public float m_Time;
         public CinemachineBlendDefinition(Style style, float time) { m_Style = style; m_Time = time; }
@@ -29,15 +29,11 @@ namespace Cinemachine
 
     public interface ICinemachineCamera
     {
-        string Name { get; }
-        int Priority { get; set; }
-        CameraState State { get; }
-        GameObject VirtualCameraGameObject { get; }
     }
 
     public sealed class CinemachineCore
     {
-        public enum Stage { Body, Aim, Noise, Finalize }
+        public enum Stage { Body, Aim }
         public static CinemachineCore Instance { get; } = new CinemachineCore();
         public CinemachineBrain FindPotentialTargetBrain(CinemachineVirtualCameraBase vcam)
         {
@@ -53,8 +49,6 @@ namespace Cinemachine
         internal int m_ActivationId;
         public int m_Priority = 10;
         public int Priority { get => m_Priority; set => m_Priority = value; }
-        public string Name => name;
-        public GameObject VirtualCameraGameObject => gameObject;
         public abstract Transform LookAt { get; set; }
         public abstract Transform Follow { get; set; }
         public CameraState State { get; protected set; }
@@ -88,13 +82,12 @@ namespace Cinemachine
 
     public abstract class CinemachineExtension : MonoBehaviour
     {
-        public CinemachineVirtualCameraBase VirtualCamera => GetComponent<CinemachineVirtualCameraBase>();
         protected internal abstract void PostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime);
     }
 
     public class CinemachineConfiner : CinemachineExtension
     {
-        public enum Mode { Confine2D, Confine3D }
+        public enum Mode { Confine3D = 1 }
         public Mode m_ConfineMode;
         public Collider m_BoundingVolume;
         public float m_Damping;

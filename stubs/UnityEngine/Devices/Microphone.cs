@@ -56,12 +56,6 @@ namespace UnityEngine
             r.recording = false;
         }
 
-        public static bool IsRecording(string deviceName)
-        {
-            Recording r = Find(deviceName);
-            if (r != null) Fill(r);
-            return r != null && r.recording;
-        }
 
         public static int GetPosition(string deviceName)
         {

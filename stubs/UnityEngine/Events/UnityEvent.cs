@@ -13,17 +13,14 @@ namespace UnityEngine.Events
         [NonSerialized] List<Delegate> m_Calls;
         protected List<Delegate> calls => m_Calls ??= new List<Delegate>();
         protected void Add(Delegate d) { if (d != null) calls.Add(d); }
-        protected void Remove(Delegate d) { calls.Remove(d); }
         protected Delegate[] Snapshot() => calls.ToArray();
         public void RemoveAllListeners() { calls.Clear(); }
-        public int GetPersistentEventCount() => 0;
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke() { foreach (UnityAction a in Snapshot()) a(); }
     }
 
@@ -31,7 +28,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in Snapshot()) a(arg0); }
     }
 }

@@ -2,9 +2,9 @@
 using UnityEngine.Rendering;
 namespace UnityEngine
 {
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Rectangle = 3, Disc = 4 }
-    public enum LightShadows { None, Hard, Soft }
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
+    public enum LightType { Spot = 0, Directional = 1, Point = 2 }
+    public enum LightShadows { Soft = 2 }
+    public enum FogMode { ExponentialSquared = 3 }
 
     public sealed class Camera : Behaviour
     {

@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine: IMGUI (styles are held; OnGUI output is not drawn).
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAnchor { UpperLeft = 0, MiddleLeft = 3, MiddleRight = 5, LowerRight = 8 }
+    public enum FontStyle { Bold = 1 }
 
     public class GUIStyleState { public Color textColor = Color.black; }
 
@@ -26,7 +26,6 @@ namespace UnityEngine
     {
         static GUISkin s_skin;
         public static GUISkin skin => s_skin ??= new GUISkin();
-        public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
     }
 }

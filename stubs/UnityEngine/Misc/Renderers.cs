@@ -5,7 +5,7 @@ namespace UnityEngine
 
     public sealed class Mesh : Object { }
 
-    public sealed class MeshFilter : Component { public Mesh sharedMesh; }
+    public sealed class MeshFilter : Component { }
 
     public class MeshRenderer : Renderer { }
 
@@ -33,13 +33,9 @@ namespace UnityEngine
             public float duration { get => m_System.m_Duration; set => m_System.m_Duration = value; }
         }
         [SerializeField] float m_Duration = 5f;
-        bool m_Playing;
         public MainModule main => new MainModule(this);
-        public bool isPlaying => m_Playing;
-        public void Play() => Play(true);
-        public void Play(bool withChildren) { foreach (ParticleSystem ps in Systems(withChildren)) ps.m_Playing = true; }
-        public void Stop() => Stop(true);
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { foreach (ParticleSystem ps in Systems(withChildren)) ps.m_Playing = false; }
-        ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
+        public void Play() { }
+        public void Play(bool withChildren) { }
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { }
     }
 }

@@ -2,7 +2,7 @@
 using System.IO;
 namespace UnityEngine
 {
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+    public enum FullScreenMode { FullScreenWindow = 1, Windowed = 3 }
 
     public struct Resolution
     {

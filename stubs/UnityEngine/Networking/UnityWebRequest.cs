@@ -63,7 +63,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { Success = 1, ConnectionError = 2, ProtocolError = 3 }
         public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
         static readonly HttpClient s_client = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 

@@ -1,8 +1,7 @@
 // Stand-in for the Unity engine: physics settings, colliders and rigidbodies (holders; the game moves the ball itself).
 namespace UnityEngine
 {
-    public enum PhysicsMaterialCombine { Average = 0, Minimum = 2, Multiply = 1, Maximum = 3 }
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum PhysicsMaterialCombine { Average = 0, Minimum = 2 }
 
     public static class Physics
     {
@@ -14,25 +13,22 @@ namespace UnityEngine
     {
         public float bounciness, dynamicFriction = 0.6f, staticFriction = 0.6f;
         public PhysicsMaterialCombine frictionCombine, bounceCombine;
-        public PhysicsMaterial() { }
         public PhysicsMaterial(string name) { this.name = name; }
     }
 
     public class Collider : Component
     {
-        public bool enabled = true, isTrigger;
+        public bool isTrigger;
         public PhysicsMaterial sharedMaterial;
-        public PhysicsMaterial material { get => sharedMaterial; set => sharedMaterial = value; }
     }
     public class BoxCollider : Collider { public Vector3 center, size = Vector3.one; }
-    public class SphereCollider : Collider { public Vector3 center; public float radius = 0.5f; }
+    public class SphereCollider : Collider { public float radius = 0.5f; }
     public class CapsuleCollider : Collider { public Vector3 center; public float radius = 0.5f, height = 2f; public int direction = 1; }
-    public class MeshCollider : Collider { public Mesh sharedMesh; }
+    public class MeshCollider : Collider { }
 
     public class Rigidbody : Component
     {
         public Vector3 linearVelocity;
-        public bool useGravity = true, isKinematic;
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
+        public bool useGravity = true;
     }
 }

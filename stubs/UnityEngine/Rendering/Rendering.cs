@@ -2,10 +2,10 @@
 using System;
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
-    public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
-    public enum RenderQueue { Background = 1000, Geometry = 2000, AlphaTest = 2450, GeometryLast = 2500, Transparent = 3000, Overlay = 4000 }
+    public enum ShadowCastingMode { Off, On }
+    public enum AmbientMode { Skybox = 0, Flat = 3 }
+    public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
+    public enum RenderQueue { Transparent = 3000 }
 
     public class VolumeProfile : ScriptableObject { }
 
@@ -15,7 +15,7 @@ namespace UnityEngine
 {
     public sealed class GraphicsBuffer : IDisposable
     {
-        [Flags] public enum Target { Vertex = 1, Index = 2, CopySource = 4, CopyDestination = 8, Structured = 16, Raw = 32, Append = 64, Counter = 128, IndirectArguments = 256, Constant = 512 }
+        [Flags] public enum Target { Structured = 16 }
         public int count { get; }
         public int stride { get; }
         Array m_Data;

@@ -23,26 +23,14 @@ namespace UnityEngine.VFX
 
         public void SetBool(string name, bool b) => Set(name, b);
         public void SetInt(string name, int i) => Set(name, i);
-        public void SetFloat(string name, float f) => Set(name, f);
         public void SetVector2(string name, Vector2 v) => Set(name, v);
         public void SetVector3(string name, Vector3 v) => Set(name, v);
-        public void SetTexture(string name, Texture t) => Set(name, t);
-        public void SetMesh(string name, Mesh m) => Set(name, m);
         public void SetSkinnedMeshRenderer(string name, SkinnedMeshRenderer r) => Set(name, r);
         public void SetGraphicsBuffer(string name, GraphicsBuffer g) => Set(name, g);
         public bool GetBool(string name) => Get<bool>(name);
         public int GetInt(string name) => Get<int>(name);
-        public float GetFloat(string name) => Get<float>(name);
         public Vector2 GetVector2(string name) => Get<Vector2>(name);
         public Vector3 GetVector3(string name) => Get<Vector3>(name);
-        public Texture GetTexture(string name) => Get<Texture>(name);
-        public bool HasBool(string name) => Has<bool>(name);
-        public bool HasInt(string name) => Has<int>(name);
-        public bool HasFloat(string name) => Has<float>(name);
-        public bool HasVector2(string name) => Has<Vector2>(name);
-        public bool HasVector3(string name) => Has<Vector3>(name);
-        public bool HasTexture(string name) => Has<Texture>(name);
-        public bool HasMesh(string name) => Has<Mesh>(name);
         public bool HasSkinnedMeshRenderer(string name) => Has<SkinnedMeshRenderer>(name);
         public bool HasGraphicsBuffer(string name) => Has<GraphicsBuffer>(name);
     }
