@@ -20,7 +20,7 @@ namespace UnityEngine
     }
     public sealed class Texture2D : Texture
     {
-        public Texture2D() { }
+        internal Texture2D() { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { format = textureFormat; }
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
@@ -72,7 +72,6 @@ namespace UnityEngine
         public void SetFloat(int nameID, float value) => SetFloat(Shader.NameOf(nameID), value);
         public float GetFloat(string name) => m_props.TryGetValue(name, out var v) ? Convert.ToSingle(v is Color || v is Texture ? 0f : v) : 0f;
         public void SetInt(string name, int value) => m_props[name] = (float)value;
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => m_props[name] = value;
         public Color GetColor(string name) => Get(name, new Color(0, 0, 0, 0));
         public void SetTexture(string name, Texture value) => m_props[name] = value;

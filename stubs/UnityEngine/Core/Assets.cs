@@ -111,14 +111,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationStatus Status => !m_valid ? AsyncOperationStatus.None : m_failed ? AsyncOperationStatus.Failed : AsyncOperationStatus.Succeeded;
         public TObject WaitForCompletion() => Result;
         public event Action<AsyncOperationHandle<TObject>> Completed { add => value(this); remove { } }
-        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> h) => new AsyncOperationHandle(h.m_result);
+        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> h) => new AsyncOperationHandle();
     }
-    public struct AsyncOperationHandle
-    {
-        readonly object m_result;
-        internal AsyncOperationHandle(object result) { m_result = result; }
-        public object Result => m_result;
-    }
+    public struct AsyncOperationHandle { }
 }
 
 namespace UnityEngine.AddressableAssets

@@ -36,7 +36,6 @@ namespace UnityEngine
         public Transform transform => m_transform;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string tag) => this.tag == tag;
         public Scene scene => new Scene(m_scene);
         public bool activeSelf => m_active;
         public bool activeInHierarchy => m_active && !m_dead && (m_transform.m_parent == null || m_transform.m_parent.m_go.activeInHierarchy);
@@ -69,9 +68,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() { foreach (var c in m_comps) if (c is T t && !c.m_dead) return t; return default; }
         public Component GetComponent(Type type) { foreach (var c in m_comps) if (type.IsInstanceOfType(c) && !c.m_dead) return c; return null; }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => m_comps.Where(c => !c.m_dead).OfType<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
         IEnumerable<GameObject> Below(bool includeInactive)
         {
@@ -88,9 +85,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) => Below(includeInactive).SelectMany(g => g.GetComponents<T>()).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Below(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public T GetComponentInParent<T>(bool includeInactive) => Above(includeInactive).SelectMany(g => g.GetComponents<T>()).FirstOrDefault();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => Above(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
 
         // Active scene objects only; "A/B" is a path of names, a leading "/" anchors it at a root.
         public static GameObject Find(string name)
@@ -106,8 +101,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject[] FindGameObjectsWithTag(string tag) => All<GameObject>(false).Where(g => g.tag == tag).ToArray();
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {

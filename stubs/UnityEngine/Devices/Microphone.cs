@@ -56,7 +56,6 @@ namespace UnityEngine
             r.recording = false;
         }
 
-
         public static int GetPosition(string deviceName)
         {
             Recording r = Find(deviceName);

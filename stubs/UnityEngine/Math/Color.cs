@@ -23,8 +23,6 @@ namespace UnityEngine
         public static Color grey => new Color(.5F, .5F, .5F, 1F);
         public static Color clear => new Color(0F, 0F, 0F, 0F);
 
-        public static Color LerpUnclamped(Color a, Color b, float t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-
         public static bool operator ==(Color lhs, Color rhs) { float dr = lhs.r - rhs.r, dg = lhs.g - rhs.g, db = lhs.b - rhs.b, da = lhs.a - rhs.a; return dr * dr + dg * dg + db * db + da * da < 0.00001F * 0.00001F; }
         public static bool operator !=(Color lhs, Color rhs) => !(lhs == rhs);
 

@@ -13,7 +13,6 @@ namespace UnityEngine
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public Vector3(float x, float y) { this.x = x; this.y = y; z = 0F; }
 
-
         public static Vector3 zero => new Vector3(0F, 0F, 0F);
         public static Vector3 one => new Vector3(1F, 1F, 1F);
         public static Vector3 forward => new Vector3(0F, 0F, 1F);

@@ -75,8 +75,6 @@ namespace UnityEngine.Networking
         public Result result { get; private set; }
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        volatile bool m_Done;
-        public bool isDone => m_Done;
         readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
         Task m_Task;
 
@@ -160,7 +158,7 @@ namespace UnityEngine.Networking
             return op;
         }
 
-        // Fills in the reply before isDone turns true.
+        // Fills in the reply before the operation is done.
         void Finish((long code, byte[] body, string failure) r)
         {
             responseCode = r.code;
@@ -168,7 +166,6 @@ namespace UnityEngine.Networking
             if (r.failure != null) { error = r.failure; result = Result.ConnectionError; }
             else if (r.code >= 400) { error = "HTTP/1.1 " + r.code + " " + ReasonPhrase(r.code); result = Result.ProtocolError; }
             else result = Result.Success;
-            m_Done = true;
         }
 
         static string ReasonPhrase(long code) => new HttpResponseMessage((System.Net.HttpStatusCode)code).ReasonPhrase;
