@@ -48,13 +48,12 @@ public class SoccerPlayer : MonoBehaviour
     }
 
     /// <summary>
-    /// Frame tags of the current clip (AnimMeta), -1 when the clip has none.
+    /// The current clip's best strike frame (AnimMeta's tag), -1 when the clip has none.
     /// </summary>
     [System.Serializable]
     public struct AnimMarkers
     {
         public int bestStrike;
-        public int optimalControl;
     }
 
     // --- Identity (set by Team) ---
@@ -1351,7 +1350,6 @@ public class SoccerPlayer : MonoBehaviour
         m_animFrameCounter = 0;
         m_animTotalFrames = clipTicks(m_currentAnimName, m_animSpeed);
         m_markers.bestStrike = AnimMeta.GetFrameForTag(m_currentAnimName, AnimMeta.FrameTagType.BestStrike);
-        m_markers.optimalControl = AnimMeta.GetFrameForTag(m_currentAnimName, AnimMeta.FrameTagType.OptimalControl);
         applyPose();
     }
 
@@ -1627,7 +1625,6 @@ public class SoccerPlayer : MonoBehaviour
         m_animTime = s.animFrameCounter;
         m_animSpeed = 1f;
         m_markers.bestStrike = AnimMeta.GetFrameForTag(m_currentAnimName, AnimMeta.FrameTagType.BestStrike);
-        m_markers.optimalControl = AnimMeta.GetFrameForTag(m_currentAnimName, AnimMeta.FrameTagType.OptimalControl);
         m_speed = s.speed;
         m_accel = s.accel;
         m_lastMove = s.lastMove;
