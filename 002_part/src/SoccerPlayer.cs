@@ -518,11 +518,10 @@ public class SoccerPlayer : MonoBehaviour
         float depth = Mathf.Max(1.5f, Mathf.Abs(ball.x - goal.x));
         Vector3 home = new Vector3(goal.x + inward * 1.5f, 0f,
             Mathf.Clamp(ball.z * 1.5f / depth, -Game.GK_MAX_OFFCENTER, Game.GK_MAX_OFFCENTER));
-        float speed = game.GK_STRAFE_SPEED > 0f ? game.GK_STRAFE_SPEED : game.PLAYER_SPEED;
         // Set for a shot in flight: no strafing until the dive.
         bool shotInFlight = game.getBallOwner() == null && game.getBallPowerLevel() != Ball.PowerLevel.NORMAL
             && game.getBallVelocity().magnitude > game.CATCH_UNTIL;
-        bool moving = !shotInFlight && glideTo(home, speed);
+        bool moving = !shotInFlight && glideTo(home, game.GK_STRAFE_SPEED);
         turnTowards(ball - m_position);
         playLoop(moving ? "gk_run" : "gk_idle");
 
