@@ -203,7 +203,7 @@ public class Team
         foreach (PlayerController pc in pcs)
         {
             if (pc.driver == PlayerController.Driver.None || inputsMap.ContainsKey(pc)) continue;
-            // Every team controller gets its AI now, so save states always find it.
+            // Every team controller gets its AI here, so save states always find it.
             if (pc.team != this || pc.ai == null) pc.ai = new CPUAI(this, pc);
             pc.team = this;
             inputsMap[pc] = getFreePlayer(null);
