@@ -12,17 +12,6 @@ using Xunit;
 // Job 28: the components placed on the game's prefabs and scenes, run where the game runs them.
 public class ComponentsTests
 {
-    static Game StartMatch()
-    {
-        GameRun.Start();
-        Game.s_matchSeedOverride = 5;
-        Assert.True(GameRun.StepUntil(() => SKMain.Instance != null, 600));
-        SKMain.s_matchMode = SKMain.MatchMode.PvCPU;
-        SKMain.Instance.requestedState = SKMain.State.Ingame;
-        Assert.True(GameRun.StepUntil(() => Game.Instance != null && Game.Instance.m_state == Game.GameState.INGAME, 1200));
-        return Game.Instance;
-    }
-
     static Material Top(SoccerPlayer p) => p.transform.Find("Skinning/SGL_Tops/Jersey").GetComponent<Renderer>().material;
 
     [Fact]
@@ -31,7 +20,7 @@ public class ComponentsTests
         int bound = 0;
         Application.LogCallback onLog = (msg, trace, type) => { if (msg == "VFX SkinnedMesh bound to: Body") bound++; };
         Application.logMessageReceived += onLog;
-        Game game = StartMatch();
+        Game game = GameRun.StartMatch(5);
         Application.logMessageReceived -= onLog;
         Assert.Equal(22, bound);
         SoccerPlayer ace = game.team1.players[0], keeper = game.team1.getGoalKeeper();
@@ -65,7 +54,7 @@ public class ComponentsTests
     [Fact]
     public void TheStadiumLightsOneVariantWithItsPresetAndItsSkyFollowsTheCamera()
     {
-        Game game = StartMatch();
+        Game game = GameRun.StartMatch(5);
         RandomLevelSettings stadium = Object.FindFirstObjectByType<RandomLevelSettings>();
         Transform[] variants = stadium.transform.Find("Level Settings").Cast<Transform>().ToArray();
         Transform on = Assert.Single(variants, v => v.gameObject.activeSelf);
@@ -83,7 +72,7 @@ public class ComponentsTests
     [Fact]
     public void HudPortraitsPowerGlowFuryBlinksAndTheImpactFrameFollowTheMatch()
     {
-        Game game = StartMatch();
+        Game game = GameRun.StartMatch(5);
         HUD4K hud = (HUD4K)game.m_hud;
         Material portrait = hud.player1.portrait.material;
         Assert.True(portrait.HasProperty("_Sketch_Effect"));

@@ -7,17 +7,6 @@ public class ControlTests
 {
     static PlayerController.Mask A = PlayerController.Mask.A, C = PlayerController.Mask.C;
 
-    static Game StartMatch(SKMain.MatchMode mode)
-    {
-        GameRun.Start();
-        Game.s_matchSeedOverride = 7;
-        Assert.True(GameRun.StepUntil(() => SKMain.Instance != null, 600));
-        SKMain.s_matchMode = mode;
-        SKMain.Instance.requestedState = SKMain.State.Ingame;
-        Assert.True(GameRun.StepUntil(() => Game.Instance != null && Game.Instance.m_state == Game.GameState.INGAME, 900));
-        return Game.Instance;
-    }
-
     [Fact]
     public void KeysAndPadsReachTheirPlayerSlotInSFInput()
     {
@@ -51,7 +40,7 @@ public class ControlTests
     [Fact]
     public void ControlGoesToTheBestPlacedPlayer()
     {
-        Game game = StartMatch(SKMain.MatchMode.PvCPU);
+        Game game = GameRun.StartMatch(7);
         Team team = game.team1;
         PlayerController pc = SFInput.getFirstPCForTeam(Team.ID.T1);
         game.setBallOwner(null);
@@ -78,7 +67,7 @@ public class ControlTests
     [Fact]
     public void CpuRunsToALooseBallAndPassesUnderPressure()
     {
-        Game game = StartMatch(SKMain.MatchMode.CPUvCPU);
+        Game game = GameRun.StartMatch(7, mode: SKMain.MatchMode.CPUvCPU);
         Team cpu = game.team2;
         PlayerController pc = SFInput.getFirstPCForTeam(Team.ID.T2);
         game.setBallOwner(null);

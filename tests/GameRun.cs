@@ -29,6 +29,18 @@ static class GameRun
         Boot.Start(typeof(GameBootstrap).Assembly, DataDir, scene);
     }
 
+    // A match with the given seed, started as the title menu starts one (1P vs CPU unless told), up to the given state.
+    public static Game StartMatch(int seed, Game.GameState state = Game.GameState.INGAME, SKMain.MatchMode mode = SKMain.MatchMode.PvCPU)
+    {
+        Start();
+        Game.s_matchSeedOverride = seed;
+        Assert.True(StepUntil(() => SKMain.Instance != null, 600));
+        SKMain.s_matchMode = mode;
+        SKMain.Instance.requestedState = SKMain.State.Ingame;
+        Assert.True(StepUntil(() => Game.Instance != null && Game.Instance.m_state == state, 1200));
+        return Game.Instance;
+    }
+
     // Steps frames until cond holds (checked after each frame); false if it never did within max frames.
     public static bool StepUntil(Func<bool> cond, int max)
     {

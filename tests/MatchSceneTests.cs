@@ -5,21 +5,10 @@ using Xunit;
 // The match scene's HUD (HUD4K) and effects (SKFX), through "SKScene" as SKMain starts it.
 public class MatchSceneTests
 {
-    static Game StartMatch()
-    {
-        GameRun.Start();
-        Game.s_matchSeedOverride = 3;
-        Assert.True(GameRun.StepUntil(() => SKMain.Instance != null, 600));
-        SKMain.s_matchMode = SKMain.MatchMode.PvCPU;
-        SKMain.Instance.requestedState = SKMain.State.Ingame;
-        Assert.True(GameRun.StepUntil(() => Game.Instance != null && Game.Instance.m_state == Game.GameState.KICKOFF, 900));
-        return Game.Instance;
-    }
-
     [Fact]
     public void HudShowsTheClockLabelsAndScoreAsTheMatchSetsThem()
     {
-        Game game = StartMatch();
+        Game game = GameRun.StartMatch(3, Game.GameState.KICKOFF);
         Assert.True(GameRun.StepUntil(() => Boot.Screen().Contains("HUD(Clone)/MainLabel: \"KICK OFF\""), 120));
         Assert.Contains("HUD(Clone)/Timer: \"100\"", Boot.Screen());
         Assert.True(GameRun.StepUntil(() => game.m_state == Game.GameState.INGAME, 120));
@@ -40,7 +29,7 @@ public class MatchSceneTests
     [Fact]
     public void AKickRemovesTheEffectsOnTheBallButNotItsOwnParts()
     {
-        Game game = StartMatch();
+        Game game = GameRun.StartMatch(3, Game.GameState.KICKOFF);
         Ball ball = game.getBall();
         GameObject ground = SKFX.addFx(SKFX.SHURIKEN.BALL_TOUCHES_GROUND, Vector3.zero, Quaternion.identity);
         GameObject impact = SKFX.addFx(SKFX.SHURIKEN.IMPACT_BALL_GK_CATCH_SPEED_LOW, Vector3.zero, Quaternion.identity);

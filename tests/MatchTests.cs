@@ -8,31 +8,12 @@ using State = SoccerPlayer.PlayerState;
 // they rest on: steals, the kickoff after a goal, the results label.
 public class MatchTests
 {
-    // A seeded 1P vs CPU match as the title menu starts it, up to its first kickoff.
-    static Game StartMatch()
-    {
-        GameRun.Start();
-        Game.s_matchSeedOverride = 7;
-        Assert.True(GameRun.StepUntil(() => SKMain.Instance != null, 600));
-        SKMain.s_matchMode = SKMain.MatchMode.PvCPU;
-        SKMain.Instance.requestedState = SKMain.State.Ingame;
-        Assert.True(GameRun.StepUntil(() => Game.Instance != null && Game.Instance.m_state == Game.GameState.KICKOFF, 900));
-        return Game.Instance;
-    }
-
-    static Game StartLivePlay()
-    {
-        Game g = StartMatch();
-        Assert.True(GameRun.StepUntil(() => g.m_state == Game.GameState.INGAME, 200));
-        return g;
-    }
-
     static string Label() => Boot.Screen().Split('\n').First(l => l.Contains("HUD(Clone)/MainLabel"));
 
     [Fact]
     public void KickoffPassesBackFromTheCentreThenThePlayerRuns()
     {
-        Game g = StartMatch();
+        Game g = GameRun.StartMatch(7, Game.GameState.KICKOFF);
         SoccerPlayer kicker = g.team1.getKickoffPlayer();
         Assert.Same(kicker, g.getBallOwner());
         Assert.Equal(Vector3.zero, kicker.m_position);
@@ -62,7 +43,7 @@ public class MatchTests
     [Fact]
     public void AGoalCountsShowsGoalAndTheConcedingTeamKicksOff()
     {
-        Game g = StartLivePlay();
+        Game g = GameRun.StartMatch(7);
         SoccerDebug.Execute("Shoot At Goal");              // team 1's striker alone before an empty net
         Assert.True(GameRun.StepUntil(() => g.m_state == Game.GameState.GOAL, 300));
         Assert.Equal(1, g.team1.score);
@@ -77,7 +58,7 @@ public class MatchTests
     [Fact]
     public void TheConcedingTeamKicksOffAndAThirdGoalEndsTheMatch()
     {
-        Game g = StartLivePlay();
+        Game g = GameRun.StartMatch(7);
         void goalIn(string goal)
         {
             g.m_ballEventName = goal;
@@ -97,7 +78,7 @@ public class MatchTests
     [Fact]
     public void OverTheSideLineTheOtherTeamThrowsInAndOverTheEndLineOffAnAttackerTheKeeperKicks()
     {
-        Game g = StartLivePlay();
+        Game g = GameRun.StartMatch(7);
         SoccerPlayer attacker = g.team1.players[0];
         void kickOut(Vector3 from, Vector3 velocity)
         {
@@ -120,7 +101,7 @@ public class MatchTests
     [Fact]
     public void WhenTheClockRunsOutTheMatchEndsAndSKMainGoesBackToTheIntro()
     {
-        Game g = StartLivePlay();
+        Game g = GameRun.StartMatch(7);
         Game.s_remainingTime = 0.5f;
         Assert.True(GameRun.StepUntil(() => g.m_state == Game.GameState.FINAL_WHISTLE, 60));
         Assert.True(GameRun.StepUntil(() => Label().Contains("\"GAME SET\""), 60));
@@ -133,7 +114,7 @@ public class MatchTests
     [Fact]
     public void TheResultsLabelNamesTheWinnerOrADraw()
     {
-        Game g = StartLivePlay();
+        Game g = GameRun.StartMatch(7);
         string results(int s1, int s2, SKMain.MatchMode mode)
         {
             g.team1.score = s1;
@@ -152,7 +133,7 @@ public class MatchTests
     [Fact]
     public void AnOpponentAtTheBallStealsItUnlessTheCarrierDodges()
     {
-        Game g = StartLivePlay();
+        Game g = GameRun.StartMatch(7);
         Boot.Step(60);                                      // past the kickoff's grab cooldown
         SoccerPlayer carrier = g.team1.players[3], mate = g.team1.players[4], thief = g.team2.players[3];
         foreach (SoccerPlayer p in Team.allPlayers) p.forceTo(new Vector3(-40f + 2f * Team.allPlayers.IndexOf(p), 0f, -28f));
@@ -181,7 +162,7 @@ public class MatchTests
     [Fact]
     public void TheHerosShotBecomesASuperFuryOnlyWithAFullMeter()
     {
-        Game g = StartLivePlay();
+        Game g = GameRun.StartMatch(7);
         SoccerDebug.Execute("Hero In Range");
         SoccerPlayer hero = g.team1.getHero();
         g.team1.power = Game.SUPER_FURY_COST - 1;

@@ -6,16 +6,6 @@ using State = SoccerPlayer.PlayerState;
 // The rules of the match that live in SoccerPlayer: keeper catch, knock-downs, dead balls, save state.
 public class PlayersTests
 {
-    // Straight into a seeded 1P vs CPU match (the path -replay takes), up to live play.
-    static Game StartMatch()
-    {
-        GameRun.Start();
-        Game.s_matchSeedOverride = 7;
-        SKMain.s_straightToGame = true;
-        Assert.True(GameRun.StepUntil(() => Game.Instance != null && Game.Instance.m_state == Game.GameState.INGAME, 1200));
-        return Game.Instance;
-    }
-
     // Everybody but the given players waits far from the play.
     static void ClearThePitch(params SoccerPlayer[] keep)
     {
@@ -31,7 +21,7 @@ public class PlayersTests
     [Fact]
     public void KeeperCatchesASlowBallInHisBoxThenClearsItAndPlayGoesOn()
     {
-        Game g = StartMatch();
+        Game g = GameRun.StartMatch(7);
         SoccerPlayer gk = g.team2.getGoalKeeper();
         SoccerPlayer kicker = g.team1.players[0];
         ClearThePitch(gk, kicker);
@@ -51,7 +41,7 @@ public class PlayersTests
     [Fact]
     public void AnEnemyElementBallKnocksAPlayerDownHeStandsUpAndTheLastHitPointEjectsHim()
     {
-        Game g = StartMatch();
+        Game g = GameRun.StartMatch(7);
         SoccerPlayer kicker = g.team1.players[0];
         SoccerPlayer victim = g.team2.players[3];
         ClearThePitch(kicker, victim);
@@ -79,7 +69,7 @@ public class PlayersTests
     [Fact]
     public void ACornerWaitsForItsKickerWhoseButtonRestartsPlay()
     {
-        Game g = StartMatch();
+        Game g = GameRun.StartMatch(7);
         SoccerPlayer defender = g.team2.players[2];
         ClearThePitch(defender);
         // A defender knocks the ball over his own goal line, off target: a corner for team 1.
@@ -107,7 +97,7 @@ public class PlayersTests
     [Fact]
     public void APlayersCapturedStateAppliesBackInTheMiddleOfAShot()
     {
-        Game g = StartMatch();
+        Game g = GameRun.StartMatch(7);
         SoccerPlayer p = g.team1.players[0];
         g.setBallOwner(p);
         p.m_genericAction = p.getRecommendedAction(PlayerController.Mask.C);

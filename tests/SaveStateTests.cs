@@ -8,21 +8,12 @@ using Xunit;
 // Jobs 16-17: save states (Shift+F1 dialog, the Load State page, SaveStates/<name>.json) and the determinism test.
 public class SaveStateTests
 {
-    static Game StartMatch()
-    {
-        GameRun.Start();
-        Game.s_matchSeedOverride = 7;
-        SKMain.s_straightToGame = true;
-        Assert.True(GameRun.StepUntil(() => Game.Instance != null && Game.Instance.m_state == Game.GameState.INGAME, 1200));
-        return Game.Instance;
-    }
-
     static void Tap(string key) { Keys.Tap(key); Boot.Step(2); }
 
     [Fact]
     public void AStateSavedWithShiftF1LoadsBackFromTheLoadStatePageAsPlayResumes()
     {
-        Game g = StartMatch();
+        Game g = GameRun.StartMatch(7);
         Boot.Step(60);
         Keys.Press("LeftShift");
         Tap("F1");
@@ -53,7 +44,7 @@ public class SaveStateTests
     [Fact]
     public void TheTriggerFileReloadsTheQuicksaveTenTimesAndLogsEachRunsVerdict()
     {
-        StartMatch();
+        GameRun.StartMatch(7);
         SoccerDebug.Execute("Quicksave");
         var log = new List<string>();
         Application.LogCallback keep = (msg, trace, type) => { if (msg.StartsWith("[DetermTest]")) log.Add(msg); };
@@ -75,7 +66,7 @@ public class SaveStateTests
     [Fact]
     public void ASnapshotWithAnUnknownControllerStillApplies()
     {
-        Game g = StartMatch();
+        Game g = GameRun.StartMatch(7);
         GameSnapshotData data = GameSnapshot.Capture(g);
         data.inputsMapsTeam1[0].controllerIndex = -1;
         data.cpuAIs[0].controllerIndex = 99;

@@ -12,16 +12,6 @@ using Xunit;
 // field monitor labs (--scene), the match's tool objects and the keeper tools.
 public class ToolsTests
 {
-    static Game StartMatch(Game.GameState state = Game.GameState.INGAME)
-    {
-        GameRun.Start();
-        Game.s_matchSeedOverride = 3;
-        Assert.True(GameRun.StepUntil(() => SKMain.Instance != null, 600));
-        SKMain.Instance.requestedState = SKMain.State.Ingame;
-        Assert.True(GameRun.StepUntil(() => Game.Instance != null && Game.Instance.m_state == state, 1200));
-        return Game.Instance;
-    }
-
     static void Press(string key, int times = 1)
     {
         for (int i = 0; i < times; i++) { Keys.Tap(key); Boot.Step(3); }
@@ -41,7 +31,7 @@ public class ToolsTests
     [Fact]
     public void DebugPageSetsTheStadiumAndSwitchListAndExecutesOrSelectsEntries()
     {
-        Game game = StartMatch();
+        Game game = GameRun.StartMatch(3);
         Boot.Step(30);
         Press("Return");                      // pause
         Press("DownArrow", 3);
@@ -90,7 +80,7 @@ public class ToolsTests
     [Fact]
     public void PlayerEditorOpensOnRequestSavesEachChangeAndCloses()
     {
-        Game game = StartMatch();
+        Game game = GameRun.StartMatch(3);
         game.m_lastOwner = null;                          // as before anybody touched the ball
         SoccerDebug.Execute("Toggle Player Editor");
         Assert.True(GameRun.StepUntil(() => PlayerEditor.Instance != null && PlayerEditor.Instance.player != null, 120));
@@ -167,7 +157,7 @@ public class ToolsTests
     [Fact]
     public void MatchHoldsTheFpsCounterFieldMonitorAndFreeFlyCamera()
     {
-        Game game = StartMatch();
+        Game game = GameRun.StartMatch(3);
         Assert.True(GameRun.StepUntil(() => Boot.Screen().Contains("Tools/FPS: \"60 fps\""), 120));
 
         FieldMonitorManager monitor = Object.FindAnyObjectByType<FieldMonitorManager>();
@@ -192,7 +182,7 @@ public class ToolsTests
         Directory.CreateDirectory("Temp");
         string shots = "Temp/gk_shots.log";
         File.Delete(shots);
-        StartMatch();
+        GameRun.StartMatch(3);
         List<string> log = LogFrom(() => SoccerDebug.Execute("Test Goal Detection"), 1200, "Results:");
         Assert.Contains("Results: 5 PASS, 0 FAIL out of 5", log);
 
