@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -101,9 +100,8 @@ public class ComponentsTests
     [Fact]
     public void TheTitleLogoGlitchesAndPopsInAsTheMenuDoes()
     {
-        var loading = typeof(SKMain).GetField("loadingInProgress", BindingFlags.NonPublic | BindingFlags.Instance);
         GameRun.Start();
-        Assert.True(GameRun.StepUntil(() => SKMain.Instance != null && SKMain.Instance.m_state == SKMain.State.Intro && !(bool)loading.GetValue(SKMain.Instance), 1200));
+        GameRun.Reach(SKMain.State.Intro, 1200);
         Keys.Tap("Return");
         Assert.True(GameRun.StepUntil(() => TitleScreen.Instance != null, 600));
         RawImage logo = TitleScreen.Instance.transform.Find("Logo").GetComponent<RawImage>();

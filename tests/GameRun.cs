@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -39,6 +40,13 @@ static class GameRun
         SKMain.Instance.requestedState = SKMain.State.Ingame;
         Assert.True(StepUntil(() => Game.Instance != null && Game.Instance.m_state == state, 1200));
         return Game.Instance;
+    }
+
+    // Steps frames until SKMain is in the given state with its scene loaded.
+    public static void Reach(SKMain.State state, int max = 2400)
+    {
+        FieldInfo loading = typeof(SKMain).GetField("loadingInProgress", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.True(StepUntil(() => SKMain.Instance != null && SKMain.Instance.m_state == state && !(bool)loading.GetValue(SKMain.Instance), max));
     }
 
     // Steps frames until cond holds (checked after each frame); false if it never did within max frames.

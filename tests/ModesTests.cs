@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -8,16 +7,9 @@ using Xunit;
 // Jobs 14-15: pause and the arcade Start toggle, the practice drill, the attract demo and the cup, through SKMain.
 public class ModesTests
 {
-    static bool Loading => (bool)typeof(SKMain).GetField("loadingInProgress", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SKMain.Instance);
-
     static void Press(string key, int times = 1)
     {
         for (int i = 0; i < times; i++) { Keys.Tap(key); Boot.Step(3); }
-    }
-
-    static void Reach(SKMain.State state, int max = 2400)
-    {
-        Assert.True(GameRun.StepUntil(() => SKMain.Instance.m_state == state && !Loading, max));
     }
 
     static Game Reach(Game.GameState state, int max = 1800)
@@ -30,8 +22,7 @@ public class ModesTests
     {
         GameRun.Start();
         Game.s_matchSeedOverride = 3;
-        Assert.True(GameRun.StepUntil(() => SKMain.Instance != null, 600));
-        Reach(SKMain.State.Intro);
+        GameRun.Reach(SKMain.State.Intro);
     }
 
     static string Page(Game game) => game.ingamePauseMenu.pages[game.ingamePauseMenu.currentPageIndex].name;
@@ -109,7 +100,7 @@ public class ModesTests
         Assert.Equal(SKMain.SessionMode.AttractDemo, SKMain.s_sessionMode);
         Assert.Equal(PlayerController.Driver.CPU, SFInput.getFirstPCForTeam(Team.ID.T1).driver);
 
-        Reach(SKMain.State.Intro, Game.ATTRACT_DEMO_FRAMES + 600);
+        GameRun.Reach(SKMain.State.Intro, Game.ATTRACT_DEMO_FRAMES + 600);
         Assert.Equal(SKMain.SessionMode.Idle, SKMain.s_sessionMode);
         Assert.False(Directory.Exists(Path.Combine(GameRun.DataDir, "replays")) && Directory.GetFiles(Path.Combine(GameRun.DataDir, "replays")).Length > 0);
 
@@ -124,14 +115,14 @@ public class ModesTests
     {
         Boot0();
         SKMain.Instance.startMode(SKMain.GameType.ARCADE_1P_VS_CPU, SKMain.MatchMode.PvCPU, true);
-        Reach(SKMain.State.SelectScreen);
+        GameRun.Reach(SKMain.State.SelectScreen);
         Press("A");
         Game game = Reach(Game.GameState.INGAME, 1200);
         int first = SKMain.s_cupCurrentOpponent;
         Assert.Equal(Game.STADIUM_NAMES[0], game.m_currentStadiumName);
 
         SoccerDebug.Execute("Instant Team1 Win");
-        Reach(SKMain.State.SelectScreen);
+        GameRun.Reach(SKMain.State.SelectScreen);
         Assert.Equal(new[] { first }, SKMain.s_cupDefeatedTeams);
         Assert.True(GameRun.StepUntil(() => SKMain.s_cupCurrentOpponent >= 0, 300));
         Assert.NotEqual(first, SKMain.s_cupCurrentOpponent);
@@ -141,28 +132,28 @@ public class ModesTests
         int second = SKMain.s_cupCurrentOpponent;
 
         SoccerDebug.Execute("Instant Team2 Win");
-        Reach(SKMain.State.ContinuePopup);
+        GameRun.Reach(SKMain.State.ContinuePopup);
         Boot.Step();
         Assert.Contains("HUD(Clone)/MainLabel: \"CONTINUE? 10\"", Boot.Screen());
         Press("Return");
-        Reach(SKMain.State.SelectScreen);
+        GameRun.Reach(SKMain.State.SelectScreen);
         Assert.Equal(SelectScreen.CupPhase.CounterPick, SelectScreen.cupPhase);
         Assert.Equal(second, SelectScreen.currentPos2);
         Press("A");
         Reach(Game.GameState.INGAME, 1200);
 
         SoccerDebug.Execute("Instant Team2 Win");
-        Reach(SKMain.State.ContinuePopup);
-        Reach(SKMain.State.Intro, 900);         // no answer: the offer runs out
+        GameRun.Reach(SKMain.State.ContinuePopup);
+        GameRun.Reach(SKMain.State.Intro, 900);         // no answer: the offer runs out
 
         SKMain.Instance.startMode(SKMain.GameType.ARCADE_1P_VS_CPU, SKMain.MatchMode.PvCPU, true);
-        Reach(SKMain.State.SelectScreen);
+        GameRun.Reach(SKMain.State.SelectScreen);
         Press("A");
         Reach(Game.GameState.INGAME, 1200);
         SoccerDebug.Execute("Instant CUP Win");
-        Reach(SKMain.State.Congratulations);
+        GameRun.Reach(SKMain.State.Congratulations);
         Boot.Step();
         Assert.Contains("HUD(Clone)/MainLabel: \"CONGRATULATIONS\"", Boot.Screen());
-        Reach(SKMain.State.Intro, 900);
+        GameRun.Reach(SKMain.State.Intro, 900);
     }
 }

@@ -28,23 +28,21 @@ public class ReplayTests : System.IDisposable
 
     static void Reach(System.Func<bool> cond, int max = 3000) => Assert.True(GameRun.StepUntil(cond, max));
 
-    static void ReachState(SKMain.State state) => Reach(() => SKMain.Instance != null && SKMain.Instance.m_state == state);
-
     // From the splash: 1P VS CPU, the first team and stage, then a match of 10 s of play until play is live.
     static void ToMatch()
     {
         GameRun.Start();
-        ReachState(SKMain.State.Intro);
+        GameRun.Reach(SKMain.State.Intro);
         Boot.Step(30);
         Press("Return");
-        ReachState(SKMain.State.TitleScreen);
+        GameRun.Reach(SKMain.State.TitleScreen);
         Boot.Step(30);
         Press("Return");
         Press("A");
-        ReachState(SKMain.State.SelectScreen);
+        GameRun.Reach(SKMain.State.SelectScreen);
         Boot.Step(30);
         Press("A");
-        ReachState(SKMain.State.StageSelect);
+        GameRun.Reach(SKMain.State.StageSelect);
         Boot.Step(30);
         Press("A");
         Reach(() => Game.Instance != null);
@@ -158,7 +156,7 @@ public class ReplayTests : System.IDisposable
         Assert.Empty(errors);
 
         Press("Return");
-        ReachState(SKMain.State.TitleScreen);
+        GameRun.Reach(SKMain.State.TitleScreen);
         Reach(() => !UnityEngine.SceneManagement.SceneManager.GetSceneByName("SKScene").isLoaded);
         Assert.False(GameRecorder.IsActive);
         Assert.Equal(file, Directory.GetFiles(ReplayDir).Single());

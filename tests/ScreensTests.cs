@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -6,17 +5,10 @@ using Xunit;
 // Jobs 3-8: the screens around the match, driven by keys and pads through SKMain from the splash.
 public class ScreensTests
 {
-    static bool Loading => (bool)typeof(SKMain).GetField("loadingInProgress", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SKMain.Instance);
-
     static void Press(string control)
     {
         Keys.Tap(control);
         Boot.Step(2);
-    }
-
-    static void Reach(SKMain.State state)
-    {
-        Assert.True(GameRun.StepUntil(() => SKMain.Instance != null && SKMain.Instance.m_state == state && !Loading, 2400));
     }
 
     // Splash, Start, title logo, Start: the main menu.
@@ -24,9 +16,9 @@ public class ScreensTests
     {
         if (freshData) GameRun.Start();
         else Boot.Start(typeof(GameBootstrap).Assembly, GameRun.DataDir);
-        Reach(SKMain.State.Intro);
+        GameRun.Reach(SKMain.State.Intro);
         Press("Return");
-        Reach(SKMain.State.TitleScreen);
+        GameRun.Reach(SKMain.State.TitleScreen);
         Press("Return");
         Assert.True(TitleScreen.Instance.isMenuShown());
     }
@@ -42,20 +34,20 @@ public class ScreensTests
     {
         ToTitleMenu();
         Choose(0);
-        Reach(SKMain.State.SelectScreen);
+        GameRun.Reach(SKMain.State.SelectScreen);
         Press("RightArrow");
         Press("A");
         int cpu = SelectScreen.currentPos2;
         Assert.Equal(1, SelectScreen.currentPos1);
         Assert.NotEqual(1, cpu);
 
-        Reach(SKMain.State.StageSelect);
+        GameRun.Reach(SKMain.State.StageSelect);
         Press("RightArrow");
         Press("A");
-        Reach(SKMain.State.VsScreen);
+        GameRun.Reach(SKMain.State.VsScreen);
         Assert.Equal("BLUE", VsScript.Instance.player1.name.text);
 
-        Reach(SKMain.State.Ingame);
+        GameRun.Reach(SKMain.State.Ingame);
         Assert.Equal("Stadium", Game.Instance.m_currentStadiumName);
         Assert.Same(SKMain.Instance.playableTeams[1], Game.Instance.team1.scriptableObject);
         Assert.Same(SKMain.Instance.playableTeams[cpu], Game.Instance.team2.scriptableObject);
@@ -89,7 +81,7 @@ public class ScreensTests
     {
         ToTitleMenu();
         Choose(4);
-        Reach(SKMain.State.HowToPlay);
+        GameRun.Reach(SKMain.State.HowToPlay);
         HowToPlay howTo = Object.FindAnyObjectByType<HowToPlay>();
         Keys.Press("UpArrow");
         Keys.Press("LeftArrow");
@@ -102,7 +94,7 @@ public class ScreensTests
         Assert.False(howTo.buttons[3].gameObject.activeSelf);   // B pressed
         Keys.ReleaseAll();
         Press("Return");
-        Reach(SKMain.State.TitleScreen);
+        GameRun.Reach(SKMain.State.TitleScreen);
         Assert.True(TitleScreen.Instance.isMenuShown());
     }
 
@@ -111,7 +103,7 @@ public class ScreensTests
     {
         ToTitleMenu();
         Choose(1);
-        Reach(SKMain.State.SelectScreen);
+        GameRun.Reach(SKMain.State.SelectScreen);
         Press("LeftArrow");
         Assert.Equal(7, SelectScreen.currentPos1);
         Press("DownArrow");
@@ -128,7 +120,7 @@ public class ScreensTests
         ToTitleMenu();
         SKMain.s_bios = SKMain.BIOS.Arcade;
         Choose(0);
-        Reach(SKMain.State.SelectScreen);
+        GameRun.Reach(SKMain.State.SelectScreen);
         Press("pad0.buttonSouth");
         Assert.True(SelectScreen.player1Selected && SelectScreen.player2Selected);
         int cpu = SelectScreen.currentPos2;
@@ -140,7 +132,7 @@ public class ScreensTests
         Assert.Equal(cpu, SelectScreen.currentPos1);
         Assert.NotEqual(cpu, SelectScreen.currentPos2);
         Press("pad0.buttonSouth");
-        Reach(SKMain.State.StageSelect);
+        GameRun.Reach(SKMain.State.StageSelect);
     }
 
     [Fact]
@@ -148,12 +140,12 @@ public class ScreensTests
     {
         ToTitleMenu();
         Choose(3);
-        Reach(SKMain.State.SelectScreen);
+        GameRun.Reach(SKMain.State.SelectScreen);
         Assert.True(GameRun.StepUntil(() => SKMain.Instance.m_state == SKMain.State.VsScreen, 31 * 60));
         Assert.Equal(SelectScreen.currentPos1, SKMain.s_cupPlayerTeamIndex);
         Assert.Equal(SelectScreen.currentPos2, SKMain.s_cupCurrentOpponent);
         Assert.NotEqual(SelectScreen.currentPos1, SelectScreen.currentPos2);
-        Reach(SKMain.State.VsScreen);
+        GameRun.Reach(SKMain.State.VsScreen);
         Assert.Equal("ROUND\n1", VsScript.Instance.stageName.text);
     }
 }
