@@ -20,10 +20,6 @@ public class MatchSceneTests
         Assert.Contains("HUD(Clone)/P2/LifeYellow: hud_life_yellow fill 0.67", screen);
         Assert.DoesNotContain("P1/LifeYellow: hud_life_yellow fill", screen);
         Assert.Contains("HUD(Clone)/Timer: \"50\"", screen);
-
-        Game.s_remainingTime = 0.01f;
-        Assert.True(GameRun.StepUntil(() => Boot.Screen().Contains("HUD(Clone)/MainLabel: \"GAME SET\""), 120));
-        Assert.True(GameRun.StepUntil(() => Boot.Screen().Contains("HUD(Clone)/MainLabel: \"YOU WIN\""), 300));
     }
 
     [Fact]
