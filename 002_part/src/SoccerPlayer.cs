@@ -48,13 +48,12 @@ public class SoccerPlayer : MonoBehaviour
     }
 
     /// <summary>
-    /// Frame tags of the current clip (AnimMeta), -1 when the clip has none.
+    /// The current clip's best strike frame (AnimMeta's tag), -1 when the clip has none.
     /// </summary>
     [System.Serializable]
     public struct AnimMarkers
     {
         public int bestStrike;
-        public int optimalControl;
     }
 
     // --- Identity (set by Team) ---
@@ -519,11 +518,10 @@ public class SoccerPlayer : MonoBehaviour
         float depth = Mathf.Max(1.5f, Mathf.Abs(ball.x - goal.x));
         Vector3 home = new Vector3(goal.x + inward * 1.5f, 0f,
             Mathf.Clamp(ball.z * 1.5f / depth, -Game.GK_MAX_OFFCENTER, Game.GK_MAX_OFFCENTER));
-        float speed = game.GK_STRAFE_SPEED > 0f ? game.GK_STRAFE_SPEED : game.PLAYER_SPEED;
         // Set for a shot in flight: no strafing until the dive.
         bool shotInFlight = game.getBallOwner() == null && game.getBallPowerLevel() != Ball.PowerLevel.NORMAL
             && game.getBallVelocity().magnitude > game.CATCH_UNTIL;
-        bool moving = !shotInFlight && glideTo(home, speed);
+        bool moving = !shotInFlight && glideTo(home, game.GK_STRAFE_SPEED);
         turnTowards(ball - m_position);
         playLoop(moving ? "gk_run" : "gk_idle");
 
@@ -1351,7 +1349,6 @@ public class SoccerPlayer : MonoBehaviour
         m_animFrameCounter = 0;
         m_animTotalFrames = clipTicks(m_currentAnimName, m_animSpeed);
         m_markers.bestStrike = AnimMeta.GetFrameForTag(m_currentAnimName, AnimMeta.FrameTagType.BestStrike);
-        m_markers.optimalControl = AnimMeta.GetFrameForTag(m_currentAnimName, AnimMeta.FrameTagType.OptimalControl);
         applyPose();
     }
 
@@ -1627,7 +1624,6 @@ public class SoccerPlayer : MonoBehaviour
         m_animTime = s.animFrameCounter;
         m_animSpeed = 1f;
         m_markers.bestStrike = AnimMeta.GetFrameForTag(m_currentAnimName, AnimMeta.FrameTagType.BestStrike);
-        m_markers.optimalControl = AnimMeta.GetFrameForTag(m_currentAnimName, AnimMeta.FrameTagType.OptimalControl);
         m_speed = s.speed;
         m_accel = s.accel;
         m_lastMove = s.lastMove;
