@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// Scene "splashscreenarcade": SplashScript with its two sprite renderers. Also the blank art they
 /// load: the "hud" sprites and SFSound's clips (Addressables "sfx/<SFX>", "bgm/<BGM>").
 /// </summary>
-static partial class MainMenuScene
+static class MainMenuScene
 {
     [AssetRegistration]
     static void Register()
@@ -38,7 +38,7 @@ static partial class MainMenuScene
     static void Build()
     {
         new GameObject("SKMain").AddComponent<SKMain>().playableTeams = PlayableTeams.All;
-        AddInput();
+        new GameObject("SFInput").AddComponent<SFInput>();
         new GameObject("SFSound").AddComponent<SFSound>();
         new GameObject("EventSystem").AddComponent<EventSystem>();
 
@@ -52,9 +52,6 @@ static partial class MainMenuScene
         image.rectTransform.sizeDelta = Vector2.zero;
         Inspector.Set(curtain, "image", image);
     }
-
-    // SFInput, in ScreenScenes.cs with the screens that read it.
-    static partial void AddInput();
 
     static void BuildSplash()
     {

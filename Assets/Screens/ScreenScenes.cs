@@ -138,11 +138,3 @@ static class ScreenScenes
         return Resources.Load<Sprite>(path);
     }
 }
-
-static partial class MainMenuScene
-{
-    static partial void AddInput()
-    {
-        new GameObject("SFInput").AddComponent<SFInput>();
-    }
-}
