@@ -35,11 +35,9 @@ static class Labs
 
     static void BuildSmartLight()
     {
-        GameObject target = GameObject.CreatePrimitive(PrimitiveType.Capsule);
-        target.name = "Target";
+        GameObject target = new GameObject("Target");
         target.transform.position = new Vector3(0f, 1f, 0f);
         GameObject go = new GameObject("Smart Light");
-        go.AddComponent<Light>().type = LightType.Spot;
         SmartLight light = go.AddComponent<SmartLight>();
         light.target = target.transform;
         light.distance = 3f;
@@ -49,8 +47,7 @@ static class Labs
 
     static void BuildBallLauncher()
     {
-        GameObject ball = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-        ball.name = "Ball";
+        GameObject ball = new GameObject("Ball");
         ball.transform.position = new Vector3(0f, 1f, 0f);
         GameObject target = new GameObject("Target");
         target.transform.position = new Vector3(0f, 0f, 30f);

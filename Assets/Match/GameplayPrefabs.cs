@@ -28,7 +28,6 @@ static partial class GameplayPrefabs
     {
         GameObject go = new GameObject("HUD", typeof(RectTransform));
         go.AddComponent<Canvas>();
-        go.AddComponent<CanvasScaler>();
         HUD4K hud = go.AddComponent<HUD4K>();
 
         hud.player1 = BuildPlayerData(go.transform, "P1", -1);
@@ -168,10 +167,6 @@ static partial class GameplayPrefabs
     {
         GameObject go = new GameObject("Direction Selector");
         go.AddComponent<DirectionSelector>();
-        GameObject arrow = Mesh("Arrow", PrimitiveType.Cube);
-        arrow.transform.SetParent(go.transform, false);
-        arrow.transform.localPosition = new Vector3(0, 0.05f, 2f);
-        arrow.transform.localScale = new Vector3(0.3f, 0.05f, 4f);
         return go;
     }
 
@@ -179,7 +174,6 @@ static partial class GameplayPrefabs
     {
         GameObject go = new GameObject("Ground Cross");
         go.AddComponent<GroundCross>();
-        go.AddComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("ground_cross");
         return go;
     }
 

@@ -20,7 +20,6 @@ static class SKScene
         GameObject mainCamera = new GameObject("Main Camera");
         mainCamera.tag = "MainCamera";
         Camera camera = mainCamera.AddComponent<Camera>();
-        mainCamera.AddComponent<AudioListener>();
         mainCamera.AddComponent<CinemachineBrain>();
         mainCamera.AddComponent<CinemachineImpulseSource>();
 

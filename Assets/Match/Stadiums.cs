@@ -31,8 +31,8 @@ static partial class GameplayPrefabs
         Transform settings = new GameObject("Level Settings").transform;
         settings.SetParent(go.transform, false);
         Inspector.Set(go.AddComponent<RandomLevelSettings>(), "settingsParent", settings);
-        Variant(settings, volume, name + " Day", false, new Color(0.8f, 0.8f, 0.75f), new Color(0.75f, 0.85f, 0.95f), 1.2f);
-        Variant(settings, volume, name + " Night", true, new Color(0.25f, 0.25f, 0.4f), new Color(0.1f, 0.1f, 0.2f), 0.6f);
+        Variant(settings, volume, name + " Day", false, new Color(0.8f, 0.8f, 0.75f), new Color(0.75f, 0.85f, 0.95f));
+        Variant(settings, volume, name + " Night", true, new Color(0.25f, 0.25f, 0.4f), new Color(0.1f, 0.1f, 0.2f));
 
         GameObject sky = new GameObject("Sky");
         sky.transform.SetParent(go.transform, false);
@@ -40,15 +40,12 @@ static partial class GameplayPrefabs
         return go;
     }
 
-    // A lighting variant: its sun and the preset applied when RandomLevelSettings turns it on.
-    static void Variant(Transform settings, Volume volume, string name, bool fog, Color ambient, Color fogColor, float sun)
+    // A lighting variant: the preset applied when RandomLevelSettings turns it on.
+    static void Variant(Transform settings, Volume volume, string name, bool fog, Color ambient, Color fogColor)
     {
         GameObject go = new GameObject(name);
         go.transform.SetParent(settings, false);
         go.SetActive(false);
-        Light light = go.AddComponent<Light>();
-        light.type = LightType.Directional;
-        light.intensity = sun;
         EnvironmentPresetApplier applier = go.AddComponent<EnvironmentPresetApplier>();
         VolumeProfile profile = ScriptableObject.CreateInstance<VolumeProfile>();
         profile.name = name;

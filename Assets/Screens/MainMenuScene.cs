@@ -68,7 +68,6 @@ static class MainMenuScene
         Canvas canvas = go.AddComponent<Canvas>();
         canvas.renderMode = RenderMode.ScreenSpaceOverlay;
         canvas.sortingOrder = sortingOrder;
-        go.AddComponent<CanvasScaler>();
         return go;
     }
 

@@ -81,7 +81,6 @@ static class ScreenScenes
             image.sprite = Sprite("stages/" + stadium);
             buttons[i] = image.gameObject.AddComponent<Button>();
             buttons[i].targetGraphic = image;
-            Label(stadium + " Label", image.transform, stadium.ToUpper());
         }
         stageSelect.neotokyo = buttons[0];
         stageSelect.stadium = buttons[1];

@@ -2,7 +2,7 @@
 using UnityEngine.Rendering;
 namespace UnityEngine
 {
-    public enum LightType { Spot = 0, Directional = 1, Point = 2 }
+    public enum LightType { Directional = 1, Point = 2 }
     public enum LightShadows { Soft = 2 }
     public enum FogMode { ExponentialSquared = 3 }
 
