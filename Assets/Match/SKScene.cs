@@ -51,18 +51,9 @@ static class SKScene
         game.m_neutralElement = ElementData.Neutral;
 
         game.GAME_TIME = 90;
-        game.GENERIC_ACTION_DELAY = 0.2f;
         game.GOAL_WIDTH = 7.32f;
         game.GOAL_HEIGHT = 2.44f;
-        game.FOOT_SCALE = Vector3.one;
         game.CURSOR_SHIFT = new Vector3(0f, 2.5f, 0f);
-
-        // Camera limits as LockCameraY clamps them; view distance and angle as SoccerCamera's.
-        game.CAMERA_ANGLE = 19f;
-        game.CAMERA_DISTANCE = 26f;
-        game.CAMERA_MAX_X = 42f;
-        game.CAMERA_MAX_Z = -10f;
-        game.CAMERA_MIN_Z = -48f;
 
         // Ball speeds: x = along the ground, y = upward (m/s).
         game.VEL_PASS = new Vector2(16f, 2f);
@@ -75,8 +66,6 @@ static class SKScene
         game.EXTRA_FORCE_CROSS = new Vector2(5f, 4f);
         game.VEL_THROWIN_LIGHT = new Vector2(9f, 4f);
         game.VEL_THROWIN_STRONG = new Vector2(15f, 7f);
-        game.BALL_DRIBBLE_VELOCITY = new Vector2(1.2f, 0f);
-        game.VEL_DRIBBLE = new Vector3(0f, 0f, 1.2f);
         game.THROUGH_PASS_SHIFT = new Vector3(4f, 0f, 0f);
 
         game.PLAYER_ACCEL = 40f;
@@ -84,27 +73,12 @@ static class SKScene
         game.PLAYER_ROTATION_SPEED = 720f;
         game.WOBBLE_DISTANCE = 1.0f;
         game.MINIMUM_DISTANCE = 1.0f;
-        game.MINIMUM_DISTANCE_GRAB = 1.2f;
-        game.SHOOT_MAX_BALL_DISTANCE = 2f;
         game.SPEED_CROSSHAIR_SHIFT = 10f;
-
-        game.PASS_RELEASE_BALL = 0.15f;
-        game.SHOOT_STATE_DURATION = 0.6f;
-        game.PASS_STATE_DURATION = 0.5f;
-        game.SHOOT_FLOAT_START = 0.1f;
-        game.SHOOT_FLOAT_END = 0.4f;
-        game.VECTOR_GLOBAL = Vector3.zero;
-        game.BEHIND_GOAL = 3f;
-        game.BEHIND_GOAL_RADIUS = 2f;
 
         game.GK_DIVE_THREAT_TIME = 0.6f;
         game.GK_STRAFE_SPEED = 6f;
         game.GK_DIVE_DELTA_Z = 0.8f;
-
-        game.REBOUND_REDUCE = 0.5f;
-        game.CROSS90_THRESOLD = 0.5f;
         game.BALL_SPIN_DURATION = 1.5f;
-        game.BALL_SPIN_ROTATION = 30f;
 
         // Written for the -x/-z corner; the kicker stands just outside the pitch behind the ball.
         game.CORNERKICK_DELTA = new Vector3(-0.7f, 0f, -0.7f);

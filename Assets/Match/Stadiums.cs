@@ -50,7 +50,7 @@ static partial class GameplayPrefabs
         VolumeProfile profile = ScriptableObject.CreateInstance<VolumeProfile>();
         profile.name = name;
         Inspector.Set(applier, "presets", new[] { new EnvironmentPresetApplier.EnvironmentPreset {
-            name = name, skybox = Resources.Load<Material>("Skybox/" + name), fogEnabled = fog, fogColor = fogColor,
+            skybox = Resources.Load<Material>("Skybox/" + name), fogEnabled = fog, fogColor = fogColor,
             ambientMode = AmbientMode.Flat, ambientLight = ambient, volumeProfile = profile } });
         Inspector.Set(applier, "targetVolume", volume);
     }

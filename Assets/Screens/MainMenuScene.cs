@@ -56,7 +56,6 @@ static class MainMenuScene
     static void BuildSplash()
     {
         SplashScript splash = new GameObject("Splash").AddComponent<SplashScript>();
-        splash.rdr_credit = new GameObject("Credit").AddComponent<SpriteRenderer>();
         splash.rdr_message = new GameObject("Message").AddComponent<SpriteRenderer>();
     }
 

@@ -98,7 +98,6 @@ static class ScreenScenes
         vs.player1 = Card("P1", panel);
         vs.player2 = Card("P2", panel);
         vs.stageName = Label("Stage Name", panel, "");
-        vs.stageImage = UI<Image>("Stage Image", panel);
     }
 
     static VSPlayerData Card(string side, Transform panel)
