@@ -112,8 +112,6 @@ static partial class GameplayPrefabs
     static Image Bar(Transform parent, string name, string sprite, Vector2 pos, float fill)
     {
         Image img = UIImage(parent, name, sprite, pos);
-        img.type = Image.Type.Filled;
-        img.fillMethod = Image.FillMethod.Horizontal;
         img.fillAmount = fill;
         return img;
     }

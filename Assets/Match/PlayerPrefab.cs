@@ -111,7 +111,6 @@ static class PlayerPrefab
                 SkinnedMeshRenderer smr = part.AddComponent<SkinnedMeshRenderer>();
                 smr.sharedMaterial = Resources.Load<Material>("Materials/Skinning/" + g.group + "/" + item + "/DefaultMaterial");
                 smr.sharedMesh = new Mesh { name = item };
-                smr.rootBone = bones["Bip001 Pelvis"];
                 if (g.group == "SGL_Tops" || g.group == "SGL_Pants")
                 {
                     // The jersey shader's number and flag properties (PlayerUniform).

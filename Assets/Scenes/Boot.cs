@@ -35,10 +35,7 @@ static class BootScene
         var fill = new GameObject("Fill").AddComponent<Image>();
         fill.transform.SetParent(bar.transform, false);
         fill.sprite = Resources.Load<Sprite>("ui/loading_fill");
-        fill.type = Image.Type.Filled;
-        fill.fillMethod = Image.FillMethod.Horizontal;
         fill.fillAmount = 0f;
-        bar.fillRect = fill.rectTransform;
         bar.onValueChanged.AddListener(v => fill.fillAmount = v);
         var label = new GameObject("LoadingText").AddComponent<TextMeshProUGUI>();
         label.transform.SetParent(canvas.transform, false);

@@ -80,7 +80,6 @@ static class ScreenScenes
             Image image = UI<Image>(stadium, canvas.transform);
             image.sprite = Sprite("stages/" + stadium);
             buttons[i] = image.gameObject.AddComponent<Button>();
-            buttons[i].targetGraphic = image;
         }
         stageSelect.neotokyo = buttons[0];
         stageSelect.stadium = buttons[1];
@@ -112,7 +111,7 @@ static class ScreenScenes
     // Half a second each way.
     static AnimationClip Clip(string name)
     {
-        AnimationClip clip = new AnimationClip { name = name, legacy = true };
+        AnimationClip clip = new AnimationClip { name = name };
         clip.SetCurve("", typeof(CanvasGroup), "m_Alpha", AnimationCurve.Linear(0f, 0f, 0.5f, 1f));
         return clip;
     }
