@@ -27,10 +27,6 @@ namespace Cinemachine
         public CinemachineBlendDefinition(Style style, float time) { m_Style = style; m_Time = time; }
     }
 
-    public interface ICinemachineCamera
-    {
-    }
-
     public sealed class CinemachineCore
     {
         public enum Stage { Body, Aim }
@@ -43,7 +39,7 @@ namespace Cinemachine
         }
     }
 
-    public abstract class CinemachineVirtualCameraBase : MonoBehaviour, ICinemachineCamera
+    public abstract class CinemachineVirtualCameraBase : MonoBehaviour
     {
         static int s_activations;
         internal int m_ActivationId;
@@ -122,7 +118,6 @@ namespace Cinemachine
     {
         public CinemachineBlendDefinition m_DefaultBlend = new CinemachineBlendDefinition(CinemachineBlendDefinition.Style.EaseInOut, 2f);
         public Camera OutputCamera => GetComponent<Camera>();
-        public ICinemachineCamera ActiveVirtualCamera { get; private set; }
         public CameraState CurrentCameraState { get; private set; } = new CameraState { Lens = LensSettings.Default, RawOrientation = Quaternion.identity };
         void LateUpdate()
         {
@@ -134,7 +129,6 @@ namespace Cinemachine
                 if (best == null || vcam.Priority > best.Priority || (vcam.Priority == best.Priority && vcam.m_ActivationId > best.m_ActivationId))
                     best = vcam;
             }
-            ActiveVirtualCamera = best;
             if (best == null) return;
             CameraState state = best.State;
             CurrentCameraState = state;

@@ -22,8 +22,7 @@ namespace UnityEngine
     {
         internal Texture2D() { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { format = textureFormat; }
-        public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
         public void SetPixel(int x, int y, Color color) { }
         public void SetPixels32(Color32[] colors) { }
         public void Apply() { }
@@ -32,11 +31,8 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; set; }
-        public Rect rect { get; set; } = new Rect(0, 0, 4, 4);
-        public Vector2 pivot { get; set; } = new Vector2(2, 2);
-        public float pixelsPerUnit { get; set; } = 100f;
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-            => new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture?.name };
+            => new Sprite { texture = texture, name = texture?.name };
     }
 
     public sealed class Shader : Object
@@ -120,7 +116,6 @@ namespace UnityEngine
             if (curve != null && curve.keys.Length > 0) length = Mathf.Max(length, curve.keys[curve.keys.Length - 1].time);
         }
         public float length { get; set; }
-        public bool legacy { get; set; }
     }
 
     public sealed class Font : Object

@@ -158,7 +158,7 @@ namespace UnityEngine.StandIn
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + b.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { m_owner = b, m_root = routine };
+            var c = new Coroutine { m_owner = b };
             c.m_stack.Push(routine);
             s_routines.Add(c);
             Step(c);

@@ -61,11 +61,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Filled = 3 }
-        public enum FillMethod { Horizontal = 0, Radial360 = 4 }
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public float fillAmount { get => m_fill; set => m_fill = Mathf.Clamp01(value); }
         float m_fill = 1f;
         public override Texture mainTexture => sprite?.texture;

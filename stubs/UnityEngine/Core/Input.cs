@@ -96,7 +96,7 @@ namespace UnityEngine.StandIn
 namespace UnityEngine.InputSystem
 {
     using UnityEngine.InputSystem.Controls;
-    public class InputDevice { public string name { get; internal set; } public int deviceId { get; internal set; } }
+    public class InputDevice { }
 
     public sealed class Gamepad : InputDevice
     {
@@ -110,7 +110,7 @@ namespace UnityEngine.InputSystem
         public static Gamepad current { get; internal set; }
         public static IReadOnlyList<Gamepad> all => s_all;
         readonly string p;
-        Gamepad(int index) { p = "pad" + index + "."; name = "Gamepad" + index; deviceId = index; current = current ?? this; }
+        Gamepad(int index) { p = "pad" + index + "."; current = current ?? this; }
         ButtonControl B(string n) => new ButtonControl(p + n);
         public ButtonControl buttonSouth => B("buttonSouth");
         public ButtonControl buttonEast => B("buttonEast");

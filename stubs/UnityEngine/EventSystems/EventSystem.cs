@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the event system (holds the current selection) and its input module's pointer:
+// Stand-in for the Unity engine: the event system and its input module's pointer:
 // the mouse (Input.mousePosition, Mouse0) over the uGUI widgets of Screen Space Overlay canvases.
 using UnityEngine.UI;
 namespace UnityEngine.EventSystems
@@ -15,15 +15,6 @@ namespace UnityEngine.EventSystems
             get => s_current != null && s_current.isActiveAndEnabled ? s_current : (s_current = FindFirstObjectByType<EventSystem>());
             set => s_current = value;
         }
-        public GameObject currentSelectedGameObject { get; private set; }
-        public bool alreadySelecting { get; private set; }
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            alreadySelecting = true;
-            currentSelectedGameObject = selected;
-            alreadySelecting = false;
-        }
-
         Selectable m_pressed;
 
         // Mouse0 going down presses the Selectable on (or above) the topmost raycast target under the pointer,

@@ -12,7 +12,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh;
-        public Transform rootBone;
     }
 
     public class LineRenderer : Renderer

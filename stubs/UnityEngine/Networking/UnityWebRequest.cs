@@ -42,7 +42,6 @@ namespace UnityEngine.Networking
     {
         public byte[] data { get; internal set; } = new byte[0];
         public string text => Encoding.UTF8.GetString(data);
-        public bool isDone { get; internal set; }
         public void Dispose() { }
     }
     public class DownloadHandlerBuffer : DownloadHandler { }
@@ -56,10 +55,7 @@ namespace UnityEngine.Networking
     }
     public class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) : base(data) { } }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
@@ -74,7 +70,6 @@ namespace UnityEngine.Networking
         public UploadHandler uploadHandler { get; set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
         Task m_Task;
 
@@ -153,7 +148,7 @@ namespace UnityEngine.Networking
                 catch (OperationCanceledException) { return (0L, new byte[0], "Request timeout"); }
                 catch (Exception e) { return (0L, new byte[0], "Cannot connect to destination host (" + (e.InnerException ?? e).Message + ")"); }
             });
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             m_Task = send.ContinueWith(t => { Finish(t.Result); op.progress = 1f; op.isDone = true; });
             return op;
         }
@@ -161,8 +156,7 @@ namespace UnityEngine.Networking
         // Fills in the reply before the operation is done.
         void Finish((long code, byte[] body, string failure) r)
         {
-            responseCode = r.code;
-            if (downloadHandler != null) { downloadHandler.data = r.body; downloadHandler.isDone = true; }
+            if (downloadHandler != null) downloadHandler.data = r.body;
             if (r.failure != null) { error = r.failure; result = Result.ConnectionError; }
             else if (r.code >= 400) { error = "HTTP/1.1 " + r.code + " " + ReasonPhrase(r.code); result = Result.ProtocolError; }
             else result = Result.Success;

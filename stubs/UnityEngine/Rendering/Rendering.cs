@@ -16,12 +16,9 @@ namespace UnityEngine
     public sealed class GraphicsBuffer : IDisposable
     {
         [Flags] public enum Target { Structured = 16 }
-        public int count { get; }
-        public int stride { get; }
-        Array m_Data;
-        public GraphicsBuffer(Target target, int count, int stride) { this.count = count; this.stride = stride; }
-        public void SetData(Array data) { m_Data = (Array)data.Clone(); }
-        public void Release() { m_Data = null; }
+        public GraphicsBuffer(Target target, int count, int stride) { }
+        public void SetData(Array data) { }
+        public void Release() { }
         public void Dispose() => Release();
     }
 

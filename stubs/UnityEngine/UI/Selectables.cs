@@ -7,12 +7,7 @@ namespace UnityEngine.UI
 {
     public class Selectable : UIBehaviour
     {
-        public Graphic targetGraphic;
-        public virtual void Select()
-        {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
-            EventSystem.current.SetSelectedGameObject(gameObject);
-        }
+        public virtual void Select() { }
         internal virtual void OnPointerClick() { }
         internal virtual void OnPointerDrag(Vector2 pointer) { }
     }
@@ -41,7 +36,6 @@ namespace UnityEngine.UI
     public class Slider : Selectable
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
-        public RectTransform fillRect;
         [SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
