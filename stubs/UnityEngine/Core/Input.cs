@@ -26,8 +26,8 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static Vector3 mousePosition => StandIn.Keys.MousePosition;
-        // The game reads only the mouse axes; the pointer jumps where the key script puts it, so it has no motion.
-        public static float GetAxis(string axisName) => 0f;
+        // The game reads only the mouse axes: the pointer's motion this frame, at Unity's default sensitivity 0.1.
+        public static float GetAxis(string axisName) => axisName == "Mouse X" ? StandIn.Keys.MouseDelta.x * 0.1f : axisName == "Mouse Y" ? StandIn.Keys.MouseDelta.y * 0.1f : 0f;
     }
 }
 
@@ -42,6 +42,7 @@ namespace UnityEngine.StandIn
         static readonly List<(int frame, Vector3 position)> s_moves = new List<(int, Vector3)>();
         static HashSet<string> Set() => new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         public static Vector3 MousePosition { get; set; }
+        internal static Vector3 MouseDelta, s_lastMouse;
 
         // Held from the next frame until Release.
         public static void Press(string control) => s_held.Add(Norm(control));
@@ -77,7 +78,7 @@ namespace UnityEngine.StandIn
             Gamepad.Ensure(n);
             return pad + "." + (Gamepad.s_alias.TryGetValue(ctl, out var a) ? a : ctl);
         }
-        internal static void Reset() { s_held.Clear(); s_cur.Clear(); s_prev.Clear(); s_script.Clear(); s_moves.Clear(); MousePosition = Vector3.zero; Gamepad.s_all.Clear(); Gamepad.current = null; }
+        internal static void Reset() { s_held.Clear(); s_cur.Clear(); s_prev.Clear(); s_script.Clear(); s_moves.Clear(); MousePosition = MouseDelta = s_lastMouse = Vector3.zero; Gamepad.s_all.Clear(); Gamepad.current = null; }
         internal static void Frame()
         {
             int f = Time.frameCount;
@@ -85,6 +86,7 @@ namespace UnityEngine.StandIn
             s_script.RemoveAll(e => e.frame <= f);
             foreach (var m in s_moves.Where(m => m.frame == f)) MousePosition = m.position;
             s_moves.RemoveAll(m => m.frame <= f);
+            MouseDelta = MousePosition - s_lastMouse; s_lastMouse = MousePosition;
             s_prev = s_cur; s_cur = new HashSet<string>(s_held, StringComparer.OrdinalIgnoreCase);
             foreach (var k in s_cur) if (!s_prev.Contains(k) && k.StartsWith("pad")) Gamepad.current = Gamepad.s_all[int.Parse(k.Substring(3, k.IndexOf('.') - 3))];
         }
