@@ -42,8 +42,7 @@ public class ModesTests
         Assert.Equal(new[] { "Pause", "Options", "Load State", "DEBUG" }, game.ingamePauseMenu.pages.Select(p => p.name));
         Boot.Step(30);
         Assert.Equal(clock, Game.s_remainingTime);
-        Press("DownArrow");                     // OPTIONS: Start resumes, it does not enter the item
-        Press("Return");
+        Press("Return");                        // Start enters RESUME
         Assert.Equal(Game.GameState.INGAME, game.m_state);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(game.ingamePauseMenu.gameObject.activeSelf);
@@ -52,8 +51,9 @@ public class ModesTests
         Assert.Equal("Load State", Page(game));
         Press("S");
         Assert.Equal(Game.GameState.INGAME, game.m_state);
-        Press("Return");                        // each pause opens on the pause page
+        Press("Return");                        // each pause opens on the pause page, and stays
         Assert.Equal("Pause", Page(game));
+        Assert.Equal(Game.GameState.PAUSE, game.m_state);
         Boot.Step(15);
         Press("Return");
 

@@ -68,6 +68,9 @@ public class ScreensTests
         Assert.Equal("Main", menu.pages[menu.currentPageIndex].name);
         Press("S");
         Assert.False(TitleScreen.Instance.isMenuShown());
+        Press("Return");                        // the menu again, its item not entered
+        Boot.Step(10);
+        Assert.Equal("Main", menu.pages[menu.currentPageIndex].name);
 
         // Still set on the next start.
         ToTitleMenu(freshData: false);

@@ -111,8 +111,8 @@ public class DynamicMenu : MonoBehaviour
             activePage.navigateHorizontal(1);
         }
 
-        // A and Start both confirm the selected item; in the pause menu Start resumes play (Game) instead.
-        if (SFInput.arcade1P(PlayerController.Mask.A) || (SFInput.arcade1P(PlayerController.Mask.Start) && (Game.Instance == null || Game.Instance.ingamePauseMenu != this)))
+        // A and Start both confirm the selected item.
+        if (SFInput.arcade1P(PlayerController.Mask.A) || SFInput.arcade1P(PlayerController.Mask.Start))
         {
             activePage.onSelectedElementEntered();
         }

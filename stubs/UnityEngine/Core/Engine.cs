@@ -258,18 +258,25 @@ namespace UnityEngine.StandIn
             {
                 s_fixedAcc -= Time.fixedDeltaTime;
                 s_inFixed = true;
-                try { foreach (var b in s_behaviours.ToArray()) if (b.m_started && b.m_onEnabled && !b.m_dead) Call(b, MsgsOf(b.GetType()).FixedUpdate); }
+                try { Pass(m => m.FixedUpdate); }
                 finally { s_inFixed = false; }
             }
             if (s_fixedAcc >= Time.fixedDeltaTime) s_fixedAcc = 0f;
-            foreach (var b in s_behaviours.ToArray()) if (b.m_started && b.m_onEnabled && !b.m_dead) Call(b, MsgsOf(b.GetType()).Update);
+            Pass(m => m.Update);
             RunRoutines();
-            foreach (var b in s_behaviours.ToArray()) if (b.m_started && b.m_onEnabled && !b.m_dead) Call(b, MsgsOf(b.GetType()).LateUpdate);
+            Pass(m => m.LateUpdate);
             var due = s_destroy.Where(d => d.time <= Time.time).ToList();
             s_destroy.RemoveAll(d => d.time <= Time.time);
             foreach (var d in due) DestroyNow(d.obj);
             s_live.RemoveAll(g => g.m_dead);
             s_behaviours.RemoveAll(b => b.m_dead);
+        }
+        // As in Unity, the behaviours a pass updates are those enabled when it starts: one enabled during the
+        // pass gets its first call next frame, one disabled during it is skipped.
+        static void Pass(Func<Msgs, MethodInfo> msg)
+        {
+            foreach (var b in s_behaviours.Where(b => b.m_started && b.m_onEnabled && !b.m_dead).ToArray())
+                if (b.m_onEnabled && !b.m_dead) Call(b, msg(MsgsOf(b.GetType())));
         }
         static void RunStarts()
         {
