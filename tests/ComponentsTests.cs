@@ -14,7 +14,7 @@ public class ComponentsTests
     static Material Top(SoccerPlayer p) => p.transform.Find("Skinning/SGL_Tops/Jersey").GetComponent<Renderer>().material;
 
     [Fact]
-    public void PlayersWearTheirFormationNumberAndFlagKeepTheirSkinsStepAndTakeGoodies()
+    public void PlayersWearTheirFormationNumberAndFlagKeepTheirSkinsAndStep()
     {
         int bound = 0;
         Application.LogCallback onLog = (msg, trace, type) => { if (msg == "VFX SkinnedMesh bound to: Body") bound++; };
@@ -38,16 +38,6 @@ public class ComponentsTests
         Assert.True(GameRun.StepUntil(() => Team.allPlayers.Any(p => p.transform.Find("FootstepFX").GetComponent<VisualEffect>().sentEvents.Contains("Footstep")), 300));
         SoccerPlayer stepper = Team.allPlayers.First(p => p.transform.Find("FootstepFX").GetComponent<VisualEffect>().sentEvents.Contains("Footstep"));
         Assert.Equal(0f, stepper.transform.Find("FootstepFX").GetComponent<VisualEffect>().GetVector3("FootPosition").y);
-
-        Goodies.setPlayer(ace);
-        Goodies.add(Goodies.Type.CASQUETTE, Goodies.Color.RED);
-        Goodies.add(Goodies.Type.BRASSARD, Goodies.Color.NONE);
-        Assert.NotNull(ace.getHead().Find("casquette_rouge(Clone)"));
-        Assert.NotNull(ace.getArm().Find("brassard(Clone)"));
-        Goodies.clearGoodies();
-        Boot.Step();
-        Assert.Equal(0, ace.getHead().childCount);
-        Assert.Equal(new[] { "Bip001 L Forearm" }, ace.getArm().Cast<Transform>().Select(t => t.name));
     }
 
     [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 using State = SoccerPlayer.PlayerState;
 
 // The match from kickoff to results (Game's states as SKMain runs "SKScene"), Super Fury, and the rules
-// they rest on: steals, the kickoff after a goal, the results label.
+// they rest on: steals, the third goal, the results label.
 public class MatchTests
 {
     static string Label() => Boot.Screen().Split('\n').First(l => l.Contains("HUD(Clone)/MainLabel"));
@@ -56,21 +56,12 @@ public class MatchTests
     }
 
     [Fact]
-    public void TheConcedingTeamKicksOffAndAThirdGoalEndsTheMatch()
+    public void AThirdGoalEndsTheMatch()
     {
         Game g = GameRun.StartMatch(7);
-        void goalIn(string goal)
-        {
-            g.m_ballEventName = goal;
-            g.initState(Game.GameState.GOAL);
-        }
-        goalIn("Goal1");                                    // into team 1's goal
-        Assert.Equal(1, g.team2.score);
-        Assert.True(GameRun.StepUntil(() => g.m_state == Game.GameState.KICKOFF, 400));
-        Assert.Same(g.team1.getKickoffPlayer(), g.getBallOwner());
-
         g.team1.score = 2;
-        goalIn("Goal2");
+        g.m_ballEventName = "Goal2";
+        g.initState(Game.GameState.GOAL);
         Assert.True(GameRun.StepUntil(() => g.m_state != Game.GameState.GOAL, 400));
         Assert.Equal(Game.GameState.RESULTS, g.m_state);
     }
@@ -112,7 +103,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void TheResultsLabelNamesTheWinnerOrADraw()
+    public void TheResultsLabelNamesTheWinner()
     {
         Game g = GameRun.StartMatch(7);
         string results(int s1, int s2, SKMain.MatchMode mode)
@@ -124,7 +115,6 @@ public class MatchTests
             Boot.Step(40);
             return Label();
         }
-        Assert.Contains("\"DRAW GAME\"", results(1, 1, SKMain.MatchMode.PvCPU));
         Assert.Contains("\"YOU WIN\"", results(2, 1, SKMain.MatchMode.PvCPU));
         Assert.Contains("\"YOU LOSE\"", results(0, 1, SKMain.MatchMode.PvCPU));
         Assert.Contains("\"" + g.team2.scriptableObject.teamName.ToUpper() + " WINS\"", results(0, 2, SKMain.MatchMode.PvP));

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Jobs 14-15: pause and the arcade Start toggle, the practice drill, the attract demo and the cup, through SKMain.
+// Jobs 14-15: pause (the arcade Start toggle is in ScreensTests), the practice drill, the attract demo and the cup, through SKMain.
 public class ModesTests
 {
     static void Press(string key, int times = 1)
@@ -28,7 +28,7 @@ public class ModesTests
     static string Page(Game game) => game.ingamePauseMenu.pages[game.ingamePauseMenu.currentPageIndex].name;
 
     [Fact]
-    public void StartPausesAndResumesOnTheConsoleAndTogglesTheControlsModeOnTheArcade()
+    public void StartPausesAndResumesOnTheConsole()
     {
         Boot0();
         SKMain.Instance.startMode(SKMain.GameType.ARCADE_1P_VS_CPU, SKMain.MatchMode.PvCPU, false);
@@ -54,18 +54,6 @@ public class ModesTests
         Press("Return");                        // each pause opens on the pause page, and stays
         Assert.Equal("Pause", Page(game));
         Assert.Equal(Game.GameState.PAUSE, game.m_state);
-        Boot.Step(15);
-        Press("Return");
-
-        SKMain.s_bios = SKMain.BIOS.Arcade;
-        PlayerController pc = SFInput.getFirstPCForTeam(Team.ID.T1);
-        Assert.True(pc.isAuto);
-        Press("Return");
-        Assert.Equal(PlayerController.ControlsMode.Controller, pc.controlsMode);
-        Assert.False(pc.isAuto);
-        Press("Return");
-        Assert.True(pc.isAuto);
-        Assert.Equal(Game.GameState.INGAME, game.m_state);
     }
 
     [Fact]
@@ -77,17 +65,17 @@ public class ModesTests
         Assert.Equal(5, game.team1.players.Count(p => !p.m_isGoalKeeper && p.m_position.x >= 30f));
         Assert.Equal(0f, game.getBallOwner().m_position.z, 1);
 
-        Keys.Press("UpArrow");
-        Press("Backspace");
+        Keys.Press("pad0.dpad.up");                     // pad 1 drives the drill
+        Press("pad0.select");
         Assert.Equal(18f, game.getBallOwner().m_position.z, 0);
         Keys.ReleaseAll();
-        Keys.Press("DownArrow");
-        Press("Backspace");
+        Keys.Press("pad0.dpad.down");
+        Press("pad0.select");
         Assert.Equal(-18f, game.getBallOwner().m_position.z, 0);
         Keys.ReleaseAll();
 
         SoccerDebug.Execute("Shoot At Goal");
-        Assert.True(GameRun.StepUntil(() => Boot.Screen().Contains("HUD(Clone)/MainLabel: \"GOAL\""), 300));
+        Assert.True(GameRun.StepUntil(() => Boot.Screen().Contains("label \"GOAL\""), 300));   // Game's OnGUI
         Assert.Equal(Game.GameState.PRACTICE_SHOOT, game.m_state);
     }
 

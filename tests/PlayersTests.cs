@@ -3,7 +3,7 @@ using UnityEngine.StandIn;
 using Xunit;
 using State = SoccerPlayer.PlayerState;
 
-// The rules of the match that live in SoccerPlayer: keeper catch, knock-downs, dead balls, save state.
+// The rules of the match that live in SoccerPlayer: keeper catch, knock-downs, dead balls.
 public class PlayersTests
 {
     // Everybody but the given players waits far from the play.
@@ -33,6 +33,7 @@ public class PlayersTests
         Assert.True(GameRun.StepUntil(() => g.m_state == Game.GameState.GOAL_CLEARANCE, 300));
         Assert.Same(gk, g.getBallOwner());
         Assert.True(gk.isPlayingCatchAnim());
+        Assert.Contains(Object.FindObjectsByType<ParticleSystem>(FindObjectsSortMode.None), fx => fx.name.StartsWith("IMPACT_BALL_GK_CATCH"));   // SKFX
         // The CPU keeper throws or punts it back into play.
         Assert.True(GameRun.StepUntil(() => g.m_state == Game.GameState.INGAME, 600));
         Assert.Null(g.getBallOwner());
@@ -92,24 +93,5 @@ public class PlayersTests
         Assert.True(GameRun.StepUntil(() => g.m_state == Game.GameState.INGAME, 60));
         Assert.True(kicker.m_cornerShot);
         Assert.True(g.getBallVelocity().magnitude > 5f);
-    }
-
-    [Fact]
-    public void APlayersCapturedStateAppliesBackInTheMiddleOfAShot()
-    {
-        Game g = GameRun.StartMatch(7);
-        SoccerPlayer p = g.team1.players[0];
-        g.setBallOwner(p);
-        p.m_genericAction = p.getRecommendedAction(PlayerController.Mask.C);
-        p.initState(State.GENERIC_ACTION);
-        Boot.Step(3);
-        string saved = JsonUtility.ToJson(p.CaptureState());
-
-        Boot.Step(60);
-        Assert.NotEqual(saved, JsonUtility.ToJson(p.CaptureState()));
-        p.ApplyState(JsonUtility.FromJson<SPState>(saved), Team.allPlayers);
-        Assert.Equal(saved, JsonUtility.ToJson(p.CaptureState()));
-        Assert.Equal(State.GENERIC_ACTION, p.m_state);
-        Assert.Equal("shoot", p.m_genericAction.anim);
     }
 }

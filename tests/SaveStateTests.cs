@@ -62,18 +62,6 @@ public class SaveStateTests
             Assert.Contains(log, l => l.StartsWith($"[DetermTest] Run {r} vs 2: IDENTICAL"));
     }
 
-    // A snapshot naming a controller that is not there skips that entry and still applies.
-    [Fact]
-    public void ASnapshotWithAnUnknownControllerStillApplies()
-    {
-        Game g = GameRun.StartMatch(7);
-        GameSnapshotData data = GameSnapshot.Capture(g);
-        data.inputsMapsTeam1[0].controllerIndex = -1;
-        data.cpuAIs[0].controllerIndex = 99;
-        Assert.True(GameSnapshot.Apply(g, data));
-        Assert.Equal(data.inputsMapsTeam1.Length - 1, g.team1.inputsMap.Count);
-    }
-
     // File names: invalid characters become '_', a blank name is "unnamed"; the list is newest first and skips what does not parse.
     [Fact]
     public void SavesAreFilesNamedAfterTheSaveAndListNewestFirst()

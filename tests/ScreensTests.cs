@@ -101,8 +101,9 @@ public class ScreensTests
         Assert.True(TitleScreen.Instance.isMenuShown());
     }
 
+    // Outside the cup the select timer stays at 99.
     [Fact]
-    public void TeamSelectGridWrapsTwoSlotsARow()
+    public void TeamSelectGridWrapsTwoSlotsARowAndItsTimerStaysOutsideTheCup()
     {
         ToTitleMenu();
         Choose(1);
@@ -113,41 +114,57 @@ public class ScreensTests
         Assert.Equal(1, SelectScreen.currentPos1);
         Press("UpArrow");
         Assert.Equal(7, SelectScreen.currentPos1);
+        Boot.Step(31 * 60);
+        Assert.Contains("Timer: \"99\"", Boot.Screen());
+        Assert.Equal(SKMain.State.SelectScreen, SKMain.Instance.m_state);
     }
 
-    // Arcade BIOS (past the coin check): the controls popup holds the screen, so a pick can be
-    // cancelled after the CPU picked; a pad does it all.
+    // The arcade BIOS from boot (as -arcade) and a credit put in by the test: Start takes it, a pad picks
+    // and cancels at team select (the controls popup holds the screen), and in the match Start toggles
+    // the team's controls mode.
     [Fact]
-    public void APadPicksAndCancelsAndTheCpuNeverMirrorsItsPick()
+    public void OnTheArcadeACreditStartsAndAPadPicksCancelsAndTogglesTheControlsMode()
     {
-        ToTitleMenu();
+        GameRun.Start();
         SKMain.s_bios = SKMain.BIOS.Arcade;
-        Choose(0);
+        GameRun.Reach(SKMain.State.Intro);
+        Press("pad0.start");
+        Assert.Equal(SKMain.State.Intro, SKMain.Instance.requestedState);
+        SKMain.s_credits = 1;
+        Press("pad0.start");
+        GameRun.Reach(SKMain.State.TitleScreen);
+        Assert.Equal(0, SKMain.s_credits);
+        Press("pad0.start");
+        Press("pad0.buttonSouth");
         GameRun.Reach(SKMain.State.SelectScreen);
         Press("pad0.buttonSouth");
         Assert.True(SelectScreen.player1Selected && SelectScreen.player2Selected);
-        int cpu = SelectScreen.currentPos2;
         Press("pad0.buttonEast");
         Assert.False(SelectScreen.player1Selected);
-
-        for (int i = 0; i < cpu; i++) Press("pad0.dpad.right");
+        Press("pad0.dpad.right");
         Press("pad0.buttonSouth");
-        Assert.Equal(cpu, SelectScreen.currentPos1);
-        Assert.NotEqual(cpu, SelectScreen.currentPos2);
         Press("pad0.buttonSouth");
         GameRun.Reach(SKMain.State.StageSelect);
+        Press("pad0.buttonSouth");
+        Assert.True(GameRun.StepUntil(() => Game.Instance != null && Game.Instance.m_state == Game.GameState.INGAME, 1200));
+
+        PlayerController pc = SFInput.getFirstPCForTeam(Team.ID.T1);
+        Assert.True(pc.isAuto);
+        Press("pad0.start");
+        Assert.Equal(PlayerController.ControlsMode.Controller, pc.controlsMode);
+        Press("pad0.start");
+        Assert.True(pc.isAuto);
+        Assert.Equal(Game.GameState.INGAME, Game.Instance.m_state);
     }
 
     [Fact]
-    public void CupSelectTimerRunsOutIntoThePlayersPickAndADrawnOpponent()
+    public void CupSelectTimerRunsOutIntoThePlayersPick()
     {
         ToTitleMenu();
         Choose(3);
         GameRun.Reach(SKMain.State.SelectScreen);
         Assert.True(GameRun.StepUntil(() => SKMain.Instance.m_state == SKMain.State.VsScreen, 31 * 60));
-        Assert.Equal(SelectScreen.currentPos1, SKMain.s_cupPlayerTeamIndex);
-        Assert.Equal(SelectScreen.currentPos2, SKMain.s_cupCurrentOpponent);
-        Assert.NotEqual(SelectScreen.currentPos1, SelectScreen.currentPos2);
+        Assert.True(SelectScreen.player1Selected);
         GameRun.Reach(SKMain.State.VsScreen);
         Assert.Equal("ROUND\n1", VsScript.Instance.stageName.text);
     }

@@ -7,7 +7,7 @@ using Xunit;
 public class SplashTests
 {
     // Job 2: the splash prompt blinks on a 0.5 s period; it asks for a coin only under the Arcade BIOS
-    // with no credits and no freeplay, else it says PRESS START.
+    // with no credits, else it says PRESS START.
     [Fact]
     public void PromptBlinksEveryHalfSecondAndAsksForACoinOnlyOnArcadeWithoutCredits()
     {
@@ -29,13 +29,13 @@ public class SplashTests
         for (int i = 1; i < flips.Count; i++) Assert.InRange(flips[i] - flips[i - 1], 29, 31);
 
         Assert.Same(hud[13], prompt.sprite);
+
+        GameRun.Start();                                // as -arcade: INSERT COIN until a credit is in
         SKMain.s_bios = SKMain.BIOS.Arcade;
-        Boot.Step();
+        GameRun.Reach(SKMain.State.Intro);
+        prompt = Object.FindAnyObjectByType<SplashScript>().rdr_message;
+        hud = Resources.LoadAll<Sprite>("hud");
         Assert.Same(hud[11], prompt.sprite);
-        SKMain.s_freeplay = true;
-        Boot.Step();
-        Assert.Same(hud[13], prompt.sprite);
-        SKMain.s_freeplay = false;
         SKMain.s_credits = 1;
         Boot.Step();
         Assert.Same(hud[13], prompt.sprite);

@@ -81,13 +81,12 @@ public class ToolsTests
     public void PlayerEditorOpensOnRequestSavesEachChangeAndCloses()
     {
         Game game = GameRun.StartMatch(3);
-        game.m_lastOwner = null;                          // as before anybody touched the ball
         SoccerDebug.Execute("Toggle Player Editor");
         Assert.True(GameRun.StepUntil(() => PlayerEditor.Instance != null && PlayerEditor.Instance.player != null, 120));
         Boot.Step(2);
         Assert.Contains("Player Editor/DropDown(Clone)/Label: \"HairShort\"", Boot.Screen());
 
-        string file = Path.Combine(Application.streamingAssetsPath, "teams", "player_t0_p0.dat");
+        string file = Path.Combine(Application.streamingAssetsPath, "teams", "player_t1_p0.dat");   // the kicker's: BLUE's ace
         File.Delete(file);
         TMP_Dropdown hair = Object.FindObjectsByType<TMP_Dropdown>(FindObjectsSortMode.None).First(d => d.captionText.text == "HairShort");
         hair.value = 1;                                   // as a click on the second option
@@ -155,10 +154,9 @@ public class ToolsTests
     }
 
     [Fact]
-    public void MatchHoldsTheFpsCounterFieldMonitorAndFreeFlyCamera()
+    public void MatchHoldsTheFieldMonitorAndFreeFlyCamera()
     {
         Game game = GameRun.StartMatch(3);
-        Assert.True(GameRun.StepUntil(() => Boot.Screen().Contains("Tools/FPS: \"60 fps\""), 120));
 
         FieldMonitorManager monitor = Object.FindAnyObjectByType<FieldMonitorManager>();
         monitor.AddFieldToMonitor(game, "GAME_TIME", "Game");

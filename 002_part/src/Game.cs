@@ -1102,15 +1102,10 @@ public partial class Game : MonoBehaviour
                     p.transform.position = p.m_position;
                     p.initState(SoccerPlayer.PlayerState.WAITING);
                 }
-                else
-                {
-                    // A keeper still holding the last shot lets go of it
-                    p.initState(SoccerPlayer.PlayerState.GK_MOVE);
-                }
             }
 
             // Read held up/down directions of player 1
-            PlayerController practiceController = SFInput.getFirstPCForTeam(Team.ID.T1);
+            PlayerController practiceController = SFInput.getPlayerControllerByIndex(0);
             bool upHeld = practiceController.hasInputHeld(PlayerController.Mask.Up);
             bool downHeld = practiceController.hasInputHeld(PlayerController.Mask.Down);
             
@@ -1212,7 +1207,7 @@ public partial class Game : MonoBehaviour
             case GameState.PRACTICE_SHOOT:
             updateFreeze();
 
-            if (SFInput.getFirstPCForTeam(Team.ID.T1).hasInput(PlayerController.Mask.Select))
+            if (SFInput.getPlayerControllerByIndex(0).hasInput(PlayerController.Mask.Select))
             {
                 // Select restarts the practice layout and skips the rest of this frame.
                 initState(GameState.PRACTICE_SHOOT);
@@ -1238,8 +1233,6 @@ public partial class Game : MonoBehaviour
                     GoalDetectionTest.OnEventDetected(m_deadBall.lastEvent);
                 }
             }
-            // The HUD's big label shows what OnGUI draws.
-            m_hud.setBigLabel(m_practiceEventLabel ?? "");
             break;
 
             case GameState.THROW_IN:

@@ -721,8 +721,6 @@ public static class GameRecorder
 
     static void HandleInput(Game game)
     {
-        // The viewer reads the players' buttons itself: while it pauses, no game tick reads them.
-        UnityEngine.Object.FindAnyObjectByType<SFInput>()?.ProcessAllInputs(true);
         InjectMonkey();
 
         // Quit / Exit

@@ -46,7 +46,7 @@ public class PlayerEditor : MonoBehaviour
     void Start()
     {
         SoccerPlayer fakePlayer = null;
-        if (Game.Instance != null && Game.Instance.m_lastOwner != null)
+        if (Game.Instance != null)
         {
             fakePlayer = Game.Instance.m_lastOwner;
             // Reopened from a match, the editor starts on the last ball owner's team and slot.

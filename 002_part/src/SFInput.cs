@@ -97,7 +97,8 @@ public class SFInput : MonoBehaviour
 
     public static PlayerController getPlayerControllerByIndex(int index)
     {
-        return index >= 0 && index < playerControls.Count ? playerControls[index] : null;
+        // No bounds check is made, so an index outside 0 to 7 throws.
+        return playerControls[index];
     }
 
     public static List<PlayerController> getPlayerControllers()

@@ -16,7 +16,12 @@ public partial class SKMain
         Game game = Game.Instance;
         bool matchRunning = m_state == State.Ingame && !loadingInProgress && game != null && !game.gameEnded;
         if (matchRunning)
+        {
+            // While the recorder drives the match its viewer reads the players' buttons, which a
+            // paused game's tick does not poll.
+            if (GameRecorder.IsActive && m_sfInput != null) m_sfInput.ProcessAllInputs(true);
             game.GameUpdate();
+        }
         else if (m_sfInput != null)
             m_sfInput.ProcessAllInputs();
 

@@ -453,6 +453,8 @@ public class SelectScreen : MonoBehaviour
     private bool blink = false;
     void Update()
     {
+        if (!isCupMode())
+            hackInfiniteTime();
         updatePalettes();
 
         // Toggles each frame, so an unlocked selector flickers at half the frame rate.
@@ -506,8 +508,6 @@ public class SelectScreen : MonoBehaviour
             {
                 player1Selected = false;
                 modeStage1 = ModeStage.Hidden;
-                // The CPU picks again after P1's next pick, so it never mirrors it.
-                if (isCpuMode() && !isCupMode()) player2Selected = false;
             }
             else if (modeStage1 == ModeStage.Picking)
             {
@@ -667,10 +667,7 @@ public class SelectScreen : MonoBehaviour
         {
             SFSound.play(SFX.CursorValidate);
             player1Selected = true;
-            // Against the CPU its pick below keeps mirror teams out; in the cup the opponent is
-            // drawn now if time ran out before its reveal.
-            if (!isCpuMode() || isCupMode()) player2Selected = true;
-            if (isCupMode() && SKMain.s_cupCurrentOpponent < 0) { SKMain.s_cupPlayerTeamIndex = currentPos1; SKMain.s_cupCurrentOpponent = currentPos2 = PickRandomNonDefeatedOpponent(); }
+            player2Selected = true;
             if (ModeStageEnabled())
             {
                 if (modeStage1 != ModeStage.Done) { ApplyModeChoice(1); modeStage1 = ModeStage.Done; }
@@ -721,7 +718,7 @@ public class SelectScreen : MonoBehaviour
         }
 
         // Cup CpuCycle: spin through random opponents, then reveal the result.
-        if (isCupMode() && cupPhase == CupPhase.CpuCycle && player1Selected && !player2Selected)
+        if (isCupMode() && cupPhase == CupPhase.CpuCycle && player1Selected)
         {
             cupCycleTimer += Time.deltaTime;
             if (cupCycleTimer < CUP_CPU_CYCLE_DURATION)

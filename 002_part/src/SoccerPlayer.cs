@@ -574,6 +574,8 @@ public class SoccerPlayer : MonoBehaviour
 
     private void updateKeeperWithBall()
     {
+        // A ball taken from the keeper (a practice reset gives it to a shooter) is let go.
+        if (!hasBall()) { initState(PlayerState.GK_MOVE); return; }
         turnTowards(team.forward);
         holdBall();
         PlayerController pc = activeController();

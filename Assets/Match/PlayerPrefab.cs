@@ -8,7 +8,7 @@ using UnityEngine.VFX;
 /// Resources "3d/player/SoccerPlayer3D": SoccerPlayer with AnimPlayer and an Animator whose avatar
 /// maps the baked bones onto a "Bip001" skeleton, the "Skinning" groups and the aura effect; the
 /// shirt number and flag (PlayerUniform), the aura's skin binding and the footstep effect. Also the
-/// aura effects of the elements and the goodies (hats, hair, armbands) Goodies puts on the bones.
+/// aura effects of the elements.
 /// </summary>
 static class PlayerPrefab
 {
@@ -51,10 +51,6 @@ static class PlayerPrefab
         ("ALL_Gloves", new[] { "GloveL", "GloveR" }),
     };
 
-    // Goodies' prefab names and colour suffixes: Resources "Prefabs/goodies/<name><colour>".
-    static readonly string[] GOODIES = { "bandana", "brassard", "casquette", "casquetteenvers", "cheveux_dbz", "cheveux_courts_piques", "cheveux_longs", "cheveux_mi_longs", "cheveux_casquette" };
-    static readonly string[] GOODIES_COLORS = { "_blanc", "_bleu", "_brun", "_jaune", "_noir", "_rouge", "_vert", "" };
-
     [AssetRegistration]
     static void Register()
     {
@@ -64,14 +60,6 @@ static class PlayerPrefab
         {
             string name = "aura" + element;
             AssetRegistry.Resource("fx/" + name, () => new VisualEffectAsset { name = name });
-        }
-        foreach (string goodie in GOODIES)
-        {
-            foreach (string color in GOODIES_COLORS)
-            {
-                string name = goodie + color;
-                AssetRegistry.Resource("Prefabs/goodies/" + name, () => new GameObject(name, typeof(Goodies)));
-            }
         }
     }
 

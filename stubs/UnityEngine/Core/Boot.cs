@@ -47,7 +47,8 @@ namespace UnityEngine.StandIn
         }
 
         // What would be on screen: the loaded scenes, then each active, enabled text and image under an
-        // enabled canvas, and each enabled sprite renderer on an active object, one line each.
+        // enabled canvas, and each enabled sprite renderer on an active object, one line each; then the texts
+        // of the labels OnGUI drew in the last frame.
         public static string Screen()
         {
             var sb = new StringBuilder();
@@ -55,6 +56,7 @@ namespace UnityEngine.StandIn
               .AppendLine(string.Join(", ", Engine.s_scenes.Select(d => d == Engine.s_active ? d.name + " (active)" : d.name)));
             foreach (var d in Engine.s_scenes.Append(Engine.s_ddol))
                 foreach (var g in new Scene(d).GetRootGameObjects()) Print(g, g.name, sb);
+            foreach (var l in GUI.s_labels) sb.Append("  label \"").Append(l.Replace("\n", "\\n")).AppendLine("\"");
             return sb.ToString();
         }
         static void Print(GameObject g, string path, StringBuilder sb)

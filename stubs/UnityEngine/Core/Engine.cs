@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the player loop (lifecycle messages, coroutines, end-of-frame destroys, scene loading).
+// Stand-in for the Unity engine: the player loop (lifecycle messages, coroutines, OnGUI, end-of-frame destroys, scene loading).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ namespace UnityEngine.StandIn
         internal sealed class SceneData { public string name; public bool loaded; }
         internal sealed class SceneOp : AsyncOperation { public string name; public LoadSceneMode mode; public SceneData unload; }
 #pragma warning disable CS0649
-        sealed class Msgs { public MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy; }
+        sealed class Msgs { public MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy; }
 #pragma warning restore CS0649
 
         internal static readonly List<GameObject> s_live = new List<GameObject>();
@@ -33,7 +33,7 @@ namespace UnityEngine.StandIn
         {
             foreach (var g in s_live) { g.m_dead = true; foreach (var c in g.m_comps) c.m_dead = true; }
             s_live.Clear(); s_behaviours.Clear(); s_routines.Clear(); s_scenes.Clear(); s_ops.Clear(); s_destroy.Clear(); s_placeholders.Clear();
-            s_active = s_loading = null; s_assetDepth = 0; s_fixedAcc = 0f;
+            s_active = s_loading = null; s_assetDepth = 0; s_fixedAcc = 0f; GUI.s_labels.Clear();
             Time.Reset();
         }
 
@@ -265,6 +265,8 @@ namespace UnityEngine.StandIn
             Pass(m => m.Update);
             RunRoutines();
             Pass(m => m.LateUpdate);
+            GUI.s_labels.Clear();
+            Pass(m => m.OnGUI);
             var due = s_destroy.Where(d => d.time <= Time.time).ToList();
             s_destroy.RemoveAll(d => d.time <= Time.time);
             foreach (var d in due) DestroyNow(d.obj);

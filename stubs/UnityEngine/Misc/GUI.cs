@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: IMGUI (styles are held; OnGUI output is not drawn).
+// Stand-in for the Unity engine: IMGUI (styles are held; the texts of a frame's labels are kept for the screen print).
 namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft = 0, MiddleLeft = 3, MiddleRight = 5, LowerRight = 8 }
@@ -26,6 +26,7 @@ namespace UnityEngine
     {
         static GUISkin s_skin;
         public static GUISkin skin => s_skin ??= new GUISkin();
-        public static void Label(Rect position, string text, GUIStyle style) { }
+        internal static readonly System.Collections.Generic.List<string> s_labels = new System.Collections.Generic.List<string>();
+        public static void Label(Rect position, string text, GUIStyle style) => s_labels.Add(text);
     }
 }
