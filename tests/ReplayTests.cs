@@ -191,20 +191,28 @@ public class ReplayTests : System.IDisposable
         return (player.ExitCode, output);
     }
 
-    // Job 21: the debug entry plays the loaded replay four times and logs how runs 2-4 compare with run 1.
+    // Job 21, issue 15: executed in a live match, the debug entry waits for a replay; loaded, the replay plays
+    // four times and the verdict is logged once, though each run passes the straight-to-game READY, where
+    // SoccerDebug.Run requests the entry again once it is selected.
     [Fact]
     public void ReplayDeterminismTestPlaysTheLoadedReplayFourTimesAndLogsItsVerdict()
     {
-        string file = RecordMatch();
+        GameRun.Start();
+        SKMain.s_straightToGame = true;
+        Reach(() => Game.Instance != null);
+        Game.s_remainingTime = 10;
+        Reach(() => Game.Instance.m_state == Game.GameState.INGAME);
+        SoccerDebug.Execute("Replay Determinism Test");
+        ToMatchEnd();
         var log = CaptureLog(LogType.Log);
-        SoccerDebug.Execute("Replay Determinism Test");
-        Boot.Step(2);
-        Assert.DoesNotContain(log, l => l.StartsWith("[ReplayDetermTest] ==="));
-
-        SKMain.Instance.playReplayFile(file);
-        Reach(() => GameRecorder.IsReplay);
-        SoccerDebug.Execute("Replay Determinism Test");
-        Reach(() => log.Any(l => l.Contains(">>>")), 4 * 6000);
+        SKMain.Instance.playReplayFile(Directory.GetFiles(ReplayDir).Single());
+        Reach(() => log.Any(l => l.Contains("=== STARTING ===")));
+        SoccerDebug.Select("Replay Determinism Test");
+        bool done = GameRun.StepUntil(() => log.Any(l => l.Contains(">>>")), 4 * 6000);
+        Boot.Step(300);
+        SoccerDebug.current = null;
+        Assert.True(done);
+        Assert.Single(log, l => l.Contains("=== STARTING ==="));
         Assert.Equal(3, log.Count(l => l.Contains("vs 1: IDENTICAL")));
         Assert.Contains("[ReplayDetermTest] >>> ALL 3 REPLAYS IDENTICAL TO RUN 1 — DETERMINISTIC <<<", log);
         Assert.Equal(GameRecorder.EntryFrame, GameRecorder.CurrentFrame);

@@ -33,6 +33,9 @@ public static class ReplayDeterminismTest
 
     public static void TriggerTest()
     {
+        // Ignored while it runs: each run passes the replay's READY frame, where SoccerDebug.Run may
+        // request it again.
+        if (s_active) return;
         s_triggered = true;
     }
 
@@ -41,12 +44,9 @@ public static class ReplayDeterminismTest
     {
         if (s_triggered)
         {
+            // The request waits until a replay plays (SKMain.playReplayFile, e.g. "Test URI Replay").
+            if (!GameRecorder.IsReplay || GameRecorder.GetInputCount() == 0) return false;
             s_triggered = false;
-            if (!GameRecorder.IsReplay || GameRecorder.GetInputCount() == 0)
-            {
-                Debug.LogWarning("[ReplayDetermTest] No replay is playing. Load a replay first.");
-                return false;
-            }
             Debug.Log($"[ReplayDetermTest] === STARTING === {NUM_RUNS} runs of frames {GameRecorder.OldestFrame}-{GameRecorder.EntryFrame}, {GameRecorder.GetInputCount()} recorded inputs, truth table: {(GameRecorder.HasTruthTable ? "yes" : "no")}");
             GameRecorder.s_fullDiffDone = false;
             s_reference = new List<GameSnapshotData>();
