@@ -179,6 +179,26 @@ public class ReplayTests : System.IDisposable
         Assert.Equal(2, RunPlayer(empty).code);
     }
 
+    // Issue 15: a match paused and resumed twice (Start) replays with -replay as recorded, with no DRIFT.
+    [Fact]
+    public void AMatchPausedAndResumedTwiceReplaysWithoutDrift()
+    {
+        ToMatch();
+        for (int i = 0; i < 2; i++)
+        {
+            Boot.Step(100);
+            Press("Return");
+            Assert.Equal(Game.GameState.PAUSE, Game.Instance.m_state);
+            Boot.Step(30);
+            Press("Return");
+            Assert.NotEqual(Game.GameState.PAUSE, Game.Instance.m_state);
+        }
+        ToMatchEnd();
+        var (code, output) = RunPlayer(GameRun.DataDir);
+        Assert.Equal(0, code);
+        Assert.DoesNotContain("DRIFT", output);
+    }
+
     // The built player (stubs/Player, referenced by the tests so it is built beside them).
     static (int code, string output) RunPlayer(string data)
     {

@@ -268,6 +268,8 @@ public partial class Game : MonoBehaviour
     /// </summary>
     internal GameState m_stateBeforePause;
     internal DipSwitch m_flagsBeforePause;
+    internal float m_stateTimerBeforePause;
+    internal float m_stateTimerUnscaledBeforePause;
 
     // --- Match statics ---
     [HideInInspector]
@@ -798,6 +800,8 @@ public partial class Game : MonoBehaviour
         // from where they were.
         m_state = m_stateBeforePause;
         dipSwitches = m_flagsBeforePause;
+        m_stateTimer = m_stateTimerBeforePause;
+        m_stateTimerUnscaled = m_stateTimerUnscaledBeforePause;
     }
 
     /// <summary>
@@ -811,6 +815,8 @@ public partial class Game : MonoBehaviour
         {
             m_stateBeforePause = m_state;
             m_flagsBeforePause = dipSwitches;
+            m_stateTimerBeforePause = m_stateTimer;
+            m_stateTimerUnscaledBeforePause = m_stateTimerUnscaled;
         }
         else
         {
@@ -1422,6 +1428,9 @@ public partial class Game : MonoBehaviour
                 (SFInput.arcade1P(PlayerController.Mask.Start) || SFInput.arcade2P(PlayerController.Mask.Start)))
             {
                 resumeFromPause();
+                // The frame that paused skipped the state's transitions; the recording plays it and
+                // this frame as one, so they run here.
+                handleTransitions();
             }
             break;
 
