@@ -179,7 +179,7 @@ public class ReplayTests : System.IDisposable
         Assert.Equal(2, RunPlayer(empty).code);
     }
 
-    // Issue 15: a match paused and resumed twice (Start) replays with -replay as recorded, with no DRIFT.
+    // A match paused and resumed twice with Start replays with -replay as recorded, with no DRIFT.
     [Fact]
     public void AMatchPausedAndResumedTwiceReplaysWithoutDrift()
     {
@@ -211,7 +211,7 @@ public class ReplayTests : System.IDisposable
         return (player.ExitCode, output);
     }
 
-    // Job 21, issue 15: executed in a live match, the debug entry waits for a replay; loaded, the replay plays
+    // Job 21: executed in a live match, the debug entry waits for a replay; loaded, the replay plays
     // four times and the verdict is logged once, though each run passes the straight-to-game READY, where
     // SoccerDebug.Run requests the entry again once it is selected.
     [Fact]
