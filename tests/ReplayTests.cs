@@ -179,18 +179,19 @@ public class ReplayTests : System.IDisposable
         Assert.Equal(2, RunPlayer(empty).code);
     }
 
-    // A match paused and resumed twice with Start replays with -replay as recorded, with no DRIFT.
+    // A match paused and resumed twice, with Start (Game) and with B (the pause menu), replays with -replay
+    // as recorded, with no DRIFT.
     [Fact]
     public void AMatchPausedAndResumedTwiceReplaysWithoutDrift()
     {
         ToMatch();
-        for (int i = 0; i < 2; i++)
+        foreach (string resume in new[] { "Return", "S" })
         {
             Boot.Step(100);
             Press("Return");
             Assert.Equal(Game.GameState.PAUSE, Game.Instance.m_state);
             Boot.Step(30);
-            Press("Return");
+            Press(resume);
             Assert.NotEqual(Game.GameState.PAUSE, Game.Instance.m_state);
         }
         ToMatchEnd();

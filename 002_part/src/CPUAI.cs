@@ -14,6 +14,12 @@ public class CPUAI
     public float harrassmentLimit;      // a tackle is tried after that long
     public float counterCloseToEnemy;   // seconds an opponent has been close to our carrier
 
+    /// <summary>
+    /// Set by SKMain for the tick that plays the frame a pause took from the menu: the AI stepped in
+    /// that frame already, so it steps by no time, as on the tick a Start resume plays (paused).
+    /// </summary>
+    public static bool s_holdStep;
+
     private Team m_team;
     private PlayerController m_pc;
 
@@ -42,7 +48,7 @@ public class CPUAI
         SoccerPlayer me = m_team.getAssignedPlayer(m_pc);
         if (game == null || me == null) return;
 
-        float dt = Game.DT;
+        float dt = s_holdStep ? 0f : Game.DT;
         nextTargetUpdate -= dt;
         bool renew = nextTargetUpdate <= 0f;
         if (renew)

@@ -6,6 +6,7 @@ using UnityEngine;
 public partial class SKMain
 {
     private SFInput m_sfInput;
+    private bool m_pausedAfterTick;
 
     void Update()
     {
@@ -20,7 +21,15 @@ public partial class SKMain
             // While the recorder drives the match its viewer reads the players' buttons, which a
             // paused game's tick does not poll.
             if (GameRecorder.IsActive && m_sfInput != null) m_sfInput.ProcessAllInputs(true);
+            // The frame a pause took was counted, and the AI stepped in it, but it was not played: a
+            // Start resume plays it on its tick (Game). The pause menu resumes between two ticks, so
+            // the next one plays it, uncounted and with the AI held, as the replay plays it.
+            bool menuResumed = m_pausedAfterTick && game.m_state != Game.GameState.PAUSE;
+            if (menuResumed) GameRecorder.s_frameCount--;
+            CPUAI.s_holdStep = menuResumed;
             game.GameUpdate();
+            CPUAI.s_holdStep = false;
+            m_pausedAfterTick = game.m_state == Game.GameState.PAUSE;
         }
         else if (m_sfInput != null)
             m_sfInput.ProcessAllInputs();
