@@ -105,6 +105,32 @@ public class ComponentsTests
         Boot.Step(30);
         Assert.Equal(Vector3.one, menu.localScale);
         Assert.Equal(1f, menu.GetComponent<CanvasGroup>().alpha);
+
+        // Played out, it keeps its out pose.
+        menu.GetComponent<UIGameFeelAnimator>().PlayOut();
+        Boot.Step(30);
+        Assert.Equal(Vector3.one * 0.7f, menu.localScale);
+    }
+
+    [Fact]
+    public void ACrtTurnOnOffsetsItsOwnMaterialAndATurnOffFromMidwayEndsAtTheRestingOffset()
+    {
+        GameRun.Start("SmartLight");
+        GameObject screen = new GameObject("CRT");
+        screen.SetActive(false);
+        Image image = screen.AddComponent<Image>();
+        Material shared = new Material(Shader.Find("UI/CRT"));
+        shared.SetFloat("_RGB_Offset", 0f);
+        image.material = shared;
+        screen.AddComponent<UIGameFeelAnimator>().crtMode = UIGameFeelAnimator.CrtMode.TurnOn;
+        screen.SetActive(true);
+        Boot.Step(10);
+        Assert.NotEqual(0f, image.material.GetFloat("_RGB_Offset"));
+        Assert.Equal(0f, shared.GetFloat("_RGB_Offset"));
+
+        screen.GetComponent<UIGameFeelAnimator>().PlayOut();
+        Boot.Step(30);
+        Assert.Equal(0f, image.material.GetFloat("_RGB_Offset"));
     }
 
     [Fact]

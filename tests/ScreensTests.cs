@@ -163,8 +163,12 @@ public class ScreensTests
         ToTitleMenu();
         Choose(3);
         GameRun.Reach(SKMain.State.SelectScreen);
-        Assert.True(GameRun.StepUntil(() => SKMain.Instance.m_state == SKMain.State.VsScreen, 31 * 60));
+        Assert.True(GameRun.StepUntil(() => SKMain.Instance.m_state == SKMain.State.VsScreen, 35 * 60));
         Assert.True(SelectScreen.player1Selected);
+        // The opponent is drawn from the player's pick.
+        Assert.Equal(SelectScreen.currentPos1, SKMain.s_cupPlayerTeamIndex);
+        Assert.Equal(SelectScreen.currentPos2, SKMain.s_cupCurrentOpponent);
+        Assert.NotEqual(SelectScreen.currentPos1, SelectScreen.currentPos2);
         GameRun.Reach(SKMain.State.VsScreen);
         Assert.Equal("ROUND\n1", VsScript.Instance.stageName.text);
     }

@@ -50,6 +50,19 @@ public class PlayerUniform : MonoBehaviour
         ApplyFromPlayerData();
     }
 
+    void OnDestroy()
+    {
+        // The per-renderer copies that Apply made through renderer.materials are no assets, so
+        // they go with the player.
+        if (outfitRenderers == null)
+            return;
+
+        foreach (Renderer renderer in outfitRenderers)
+            if (renderer != null)
+                foreach (Material mat in renderer.materials)
+                    Destroy(mat);
+    }
+
     void LateUpdate()
     {
         if (player == null)

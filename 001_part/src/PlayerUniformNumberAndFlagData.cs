@@ -62,6 +62,27 @@ public class PlayerUniformNumberAndFlagData : MonoBehaviour
         lastTeamId = player.m_teamId;
     }
 
+    private void OnDestroy()
+    {
+        // The per-renderer copies that Apply made through Renderer.materials are no assets, so they
+        // go with the player.
+        if (outfitRenderers == null)
+        {
+            return;
+        }
+
+        foreach (Renderer r in outfitRenderers)
+        {
+            if (r != null)
+            {
+                foreach (Material m in r.materials)
+                {
+                    Destroy(m);
+                }
+            }
+        }
+    }
+
     [ContextMenu("Cache Outfit Renderers")]
     public void CacheOutfitRenderers()
     {

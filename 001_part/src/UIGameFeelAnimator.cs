@@ -134,6 +134,7 @@ public class UIGameFeelAnimator : MonoBehaviour
     private float baseCanvasAlpha;
 
     private Material crtRuntimeMaterial;
+    private Material crtGraphicMaterialCopy;
     private string rgbOffsetPropertyName;
     private float baseRgbOffset;
     private bool hasRgbOffsetProperty;
@@ -162,9 +163,17 @@ public class UIGameFeelAnimator : MonoBehaviour
             ResetState();
     }
 
+    private void OnDestroy()
+    {
+        // The graphic's material copy is no asset, so it goes with this component.
+        if (crtGraphicMaterialCopy != null)
+            Destroy(crtGraphicMaterialCopy);
+    }
+
     private void Update()
     {
-        if (!isPlayingOneShot)
+        // With no idle motion on, the transform keeps whatever pose the last animation left.
+        if (!isPlayingOneShot && (continuousRotation || pingPongRotation || floating || idlePulse || idleAlphaPulse))
             ApplyContinuousEffects();
     }
 
@@ -238,7 +247,10 @@ public class UIGameFeelAnimator : MonoBehaviour
                 Material mat = graphics[i].material;
                 if (mat != null && FindRgbProperty(mat, out rgbOffsetPropertyName))
                 {
-                    crtRuntimeMaterial = mat;
+                    // The graphic gets its own copy, so the offset never reaches a shared material.
+                    if (mat != crtGraphicMaterialCopy)
+                        graphics[i].material = crtGraphicMaterialCopy = new Material(mat);
+                    crtRuntimeMaterial = crtGraphicMaterialCopy;
                     break;
                 }
             }
@@ -309,13 +321,16 @@ public class UIGameFeelAnimator : MonoBehaviour
 
     /// <summary>
     /// Any running animation is stopped first so two coroutines never write the transform at the
-    /// same time. The material lookup is redone on each play, so baseRgbOffset is re-read from
-    /// whatever value the material currently holds.
+    /// same time, and its offset is put back, so the lookup redone on each play re-reads
+    /// baseRgbOffset from the material's resting value.
     /// </summary>
     private void StartAnim(bool outAnim)
     {
         if (routine != null)
+        {
             StopCoroutine(routine);
+            SetRgbOffset(baseRgbOffset);
+        }
 
         SetupCrtMaterial();
         routine = StartCoroutine(Animate(outAnim));
@@ -515,8 +530,8 @@ public class UIGameFeelAnimator : MonoBehaviour
                 // EaseOutBack goes above 1 before settling. Width therefore briefly dips under the
                 // base and height passes 1.08.
                 t = EaseOutBack(t);
-                scale.x *= Mathf.Lerp(crtWideScaleX, 1f, t);
-                scale.y *= Mathf.Lerp(crtLineScaleY, 1.08f, t);
+                scale.x *= Mathf.LerpUnclamped(crtWideScaleX, 1f, t);
+                scale.y *= Mathf.LerpUnclamped(crtLineScaleY, 1.08f, t);
                 SetCrtFlash(Mathf.Lerp(0.3f, 0f, t));
                 SetRgbOffset(Mathf.Lerp(crtRgbOffsetStart * 0.7f, crtRgbOffsetMid, t));
             }

@@ -37,6 +37,7 @@ public static class Assets
             {
                 Debug.LogError("Assets.Preload failed — Addressables content not built? Run DradaVex > Setup > Build Addressables.");
                 preloaded = true;
+                PreloadAnimations();
                 return;
             }
             // A later entry with the same asset name overwrites an earlier one, so names should be
@@ -107,9 +108,8 @@ public static class Assets
 
     public static Dictionary<string, AnimationClip> GetAnimClips()
     {
-        // Never returns null: before preloading, callers get an empty dictionary that
-        // PreloadAnimations later leaves in place and does not fill.
-        if (animClipCache == null) animClipCache = new Dictionary<string, AnimationClip>(0, System.StringComparer.OrdinalIgnoreCase);
+        // Never returns null: before preloading, the clips are loaded here.
+        if (animClipCache == null) PreloadAnimations();
         return animClipCache;
     }
 
@@ -117,9 +117,9 @@ public static class Assets
     {
         if (cache.TryGetValue(address, out var obj))
         {
-            // For a prefab the component of type T on its root is returned, which is null when the
-            // root has no such component.
-            if (obj is GameObject go) return go.GetComponent<T>();
+            // For a prefab asked for as a component, the component of type T on its root is returned,
+            // which is null when the root has no such component.
+            if (obj is GameObject go && typeof(Component).IsAssignableFrom(typeof(T))) return go.GetComponent<T>();
             return obj as T;
         }
         Debug.LogWarning($"Asset not preloaded: {address}");

@@ -266,6 +266,7 @@ public class Ball : MonoBehaviour
 
     public void applyNewVelocity(Vector3 newVelocity, PowerLevel level = PowerLevel.NORMAL, float spinAngle = 0f)
     {
+        m_velocity = newVelocity;
         m_spinAngle = spinAngle;
         if (spinAngle != 0f)
         {

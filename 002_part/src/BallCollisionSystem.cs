@@ -149,8 +149,13 @@ public class BallCollisionSystem
             distXZ = delta.magnitude;
             verticalDist = player.m_isGoalKeeper ? GK_HEIGHT : PLAYER_HEIGHT;
 
+            // A slow low ball that the player can grab is left to case 2, which takes it only when
+            // it comes toward him.
+            bool grabbable = ballPos.y < GRAB_MAX_HEIGHT && ballVel.magnitude < game.CATCH_UNTIL
+                && player.canGrabBall() && game.getBallOwner() == null;
+
             // Case 1: IMPACT
-            if (distXZ < IMPACT_RADIUS && distXZ < impactDist && ballPos.y < verticalDist)
+            if (distXZ < IMPACT_RADIUS && distXZ < impactDist && ballPos.y < verticalDist && !grabbable)
             {
                 impactedPlayer = player;
                 impactLocation = new Vector3(closestPoint.x, ballPos.y, closestPoint.z);

@@ -42,6 +42,8 @@ public class BallLauncher : MonoBehaviour
         m_debugBall = ball.transform.position;
         m_debugTarget = target.transform.position;
         ball.useGravity = true;
+        // The engine pulls the ball with the gravity the launch velocity is computed for.
+        Physics.gravity = Vector3.up * gravity;
         ball.linearVelocity = CalculateLaunchData().initialVelocity;
     }
 

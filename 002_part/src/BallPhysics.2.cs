@@ -120,7 +120,8 @@ public class BallPhysics : MonoBehaviour
         // segment between cap centres; the Max keeps it at zero when height is smaller than two
         // radii, which makes the capsule a sphere.
         float capsuleHeight = Mathf.Max(0, capsuleCollider.height - 2 * capsuleCollider.radius) * scale.y;
-        Vector3 worldCenter = transform.position + capsuleCollider.center;
+        // The centre offset is local, so it turns and scales with the transform.
+        Vector3 worldCenter = transform.TransformPoint(capsuleCollider.center);
 
         Vector3 capsuleUp = transform.up * (capsuleHeight / 2);
         Vector3 capsulePointTop = worldCenter + capsuleUp;
@@ -223,8 +224,9 @@ public class BallPhysics : MonoBehaviour
             return new CollisionResult(false);
         }
 
-        // Find collision time where sphere intersects the plane
-        float collisionAlpha = (cq.radius - t1) / (t2 - t1);
+        // Find collision time where sphere intersects the plane, on the side the ball comes from
+        float contactDistance = t1 >= 0 ? cq.radius : -cq.radius;
+        float collisionAlpha = (contactDistance - t1) / (t2 - t1);
         if (collisionAlpha < 0 || collisionAlpha > 1)
         {
             return new CollisionResult(false);
@@ -317,7 +319,7 @@ public class BallPhysics : MonoBehaviour
 
             // Returns the segment containing elapsedTime; times before the first point fall into
             // the first segment and are extrapolated by Lerp's clamp to p1, and times after the
-            // last point give Vector3.zero.
+            // last point stay at the last point.
             for (var i = 0; i < trajectory.Count - 1; i++)
             {
                 var p1 = trajectory[i];
@@ -341,7 +343,7 @@ public class BallPhysics : MonoBehaviour
                 }
             }
 
-            return Vector3.zero;
+            return trajectory.Count > 0 ? trajectory[trajectory.Count - 1].position : Vector3.zero;
         }
 
         public Vector3 getVelocityAt(float elapsedTime)
@@ -430,10 +432,9 @@ public class BallPhysics : MonoBehaviour
 
             var currentTime = 0f;
             GameObject lastCollidedObject = null;
-            // The loop bound is MAX_STEPS, not the steps argument, so passing a different steps
-            // value has no effect; at 0.02 s per step the path covers at most about 20 s of
-            // flight.
-            for (var step = 0; step < MAX_STEPS; step++)
+            // The loop runs the steps asked for; at 0.02 s per step, MAX_STEPS covers about 20 s
+            // of flight.
+            for (var step = 0; step < steps; step++)
             {
                 if (step == 0)
                 {

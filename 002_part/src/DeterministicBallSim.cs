@@ -305,20 +305,20 @@ public static class DeterministicBallSim
         {
             ref var goal = ref geo.goals[g];
             float frontX = goal.goalLineX;
-            // The test uses the ball's leading edge, so the crossing is flagged when the edge
-            // passes the line. A goal, however, counts only when the whole ball is over, which is
-            // the centre moving one radius beyond the line on the outer side.
+            // The test uses the ball's trailing edge, so the crossing is flagged only when the
+            // whole ball is over, which is the centre moving one radius beyond the line on the
+            // outer side.
             bool crossedFront = frontX > 0f
-                ? prev.x + BALL_RADIUS <= frontX && state.position.x + BALL_RADIUS > frontX
-                : prev.x - BALL_RADIUS >= frontX && state.position.x - BALL_RADIUS < frontX;
+                ? prev.x - BALL_RADIUS <= frontX && state.position.x - BALL_RADIUS > frontX
+                : prev.x + BALL_RADIUS >= frontX && state.position.x + BALL_RADIUS < frontX;
             if (!crossedFront) continue;
 
             float dx = state.position.x - prev.x;
             if (Mathf.Abs(dx) < 1e-6f) continue;
-            // This is the fraction of the step where the centre reaches frontX ∓ BALL_RADIUS. It
+            // This is the fraction of the step where the centre reaches frontX ± BALL_RADIUS. It
             // interpolates linearly between prev and the current position, so height and width are
             // judged at that moment.
-            float t = (frontX - (frontX > 0f ? BALL_RADIUS : -BALL_RADIUS) - prev.x) / dx;
+            float t = (frontX + (frontX > 0f ? BALL_RADIUS : -BALL_RADIUS) - prev.x) / dx;
             float hitZ = prev.z + t * (state.position.z - prev.z);
             float hitY = prev.y + t * (state.position.y - prev.y);
             int goalSide = frontX > 0f ? 1 : -1;

@@ -28,9 +28,8 @@ public class FPSDisplay : MonoBehaviour
     {
         while (true)
         {
-            // WaitForSeconds uses scaled time, so the refresh interval stretches as timeScale
-            // drops.
-            yield return new WaitForSeconds(1.0f);
+            // Real time, so the reading refreshes through a pause at timeScale zero.
+            yield return new WaitForSecondsRealtime(1.0f);
             fps = frameCount / elapsedTime;
             if (fpsText != null)
                 fpsText.text = $"{fps:0.} fps";

@@ -110,8 +110,7 @@ public class FieldMonitor : MonoBehaviour
         sliderObject.SetActive(false);
 
         // Registered after the initial value is set, so building the slider never writes back to
-        // the field. Later writes from Update do fire this listener and write the clamped value
-        // back.
+        // the field; Update sets the value without notifying, so only a drag writes the field.
         slider.onValueChanged.AddListener((value) => SetFieldValue(fieldInfo, obj, value));
     }
 
@@ -169,7 +168,7 @@ public class FieldMonitor : MonoBehaviour
                 if (fieldSliders.TryGetValue(sliderKey, out Slider fieldSlider))
                 {
                     var instance = monitoredObjects[sliderKey];
-                    fieldSlider.value = Convert.ToSingle(field.GetValue(instance));
+                    fieldSlider.SetValueWithoutNotify(Convert.ToSingle(field.GetValue(instance)));
                 }
             }
         }

@@ -30,7 +30,7 @@ public class FieldMonitorManager : MonoBehaviour
         var text = textObject.AddComponent<Text>();
         text.font = Resources.GetBuiltinResource<Font>("Arial.ttf");
         text.color = Color.black;
-        text.text = fieldName + ": " + config.GetValue().ToString();
+        text.text = fieldName + ": " + config.GetValue();
 
         if (config.Field.FieldType == typeof(float) || config.Field.FieldType == typeof(int))
         {
@@ -103,7 +103,7 @@ public class FieldMonitorManager : MonoBehaviour
                 var text = child.GetComponent<Text>();
                 if (text != null && text.name == config.Field.Name + "Text")
                 {
-                    text.text = config.Field.Name + ": " + config.GetValue().ToString();
+                    text.text = config.Field.Name + ": " + config.GetValue();
                 }
             }
         }

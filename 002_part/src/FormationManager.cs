@@ -130,7 +130,8 @@ public class FormationManager : MonoBehaviour
             // numbers restart from the defaults.
             formationData = new();
             jerseyNumbers = BuildDefaultJerseyNumbers();
-            var fileReader = new StreamReader(filePath);
+            // Closed at the end of this block even when a malformed line throws.
+            using var fileReader = new StreamReader(filePath);
             int lineCounter = 0;
             while (!fileReader.EndOfStream)
             {

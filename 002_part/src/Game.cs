@@ -1772,7 +1772,8 @@ public partial class Game : MonoBehaviour
         // Store actual stadium for refresh (Practice → PlayField handles it)
         m_currentStadiumName = stadiumName;
 
-        string toLoad = m_stadiumOverride ?? m_currentStadiumName;
+        // The inspector leaves an empty string in an unset override.
+        string toLoad = string.IsNullOrEmpty(m_stadiumOverride) ? m_currentStadiumName : m_stadiumOverride;
         loadStadium(toLoad);
     }
 
@@ -1850,7 +1851,9 @@ public partial class Game : MonoBehaviour
         m_stadiumHandle.Completed += (handle) => {
             if (handle.Status == AsyncOperationStatus.Succeeded)
             {
-                m_stadiumInstance = handle.Result;
+                // A load that a later load or ReleaseStadium overtook in flight is released here.
+                if (!handle.Equals(m_stadiumHandle)) Addressables.ReleaseInstance(handle.Result);
+                else m_stadiumInstance = handle.Result;
             }
             else
             {
@@ -1866,6 +1869,7 @@ public partial class Game : MonoBehaviour
             Addressables.ReleaseInstance(m_stadiumInstance);
             m_stadiumInstance = null;
         }
+        m_stadiumHandle = default;
     }
 
     // The ball object
@@ -2440,6 +2444,8 @@ public partial class Game : MonoBehaviour
     public void updateFreeze()
     {
         if (m_slowMotionEnabled == true) return; // don't touch timers while slow motion is active
+        // The save dialog keeps the game stopped until it closes.
+        if (m_saveStateUI != null && m_saveStateUI.IsOpen) return;
 
         // Real time drains the freeze. Timescale 0.05 slows play twentyfold and fixedDeltaTime
         // scales with it.

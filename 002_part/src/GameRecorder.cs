@@ -328,6 +328,8 @@ public static class GameRecorder
         // Skip while seeking: GameUpdate calls made by a seek can reach match end without it being
         // a real end.
         if (s_seeking) return;
+        // Read before the viewer below is left, which clears the mode.
+        bool wasReplay = IsReplay;
         if (IsActive)
         {
             // Race: match ended during viewing mode.
@@ -337,7 +339,7 @@ public static class GameRecorder
         }
         // A loaded replay is not re-exported at match end, so its source file is not overwritten
         // by a copy of itself.
-        if (!IsReplay)
+        if (!wasReplay)
         {
             ReplayUploader.Enqueue(ExportReplay());
         }
@@ -464,7 +466,8 @@ public static class GameRecorder
         // Demo games, games destroyed while viewing and a loaded replay being left are not exported.
         if (!isDemoGame && !IsActive && (s_replaySourcePath == null || HasPendingReplay))
             ReplayUploader.Enqueue(ExportReplay());
-        // Clear recording buffers so the next match starts fresh.
+        // Clear recording buffers, and the replay's truth table, so the next match starts fresh.
+        s_truthTable = null;
         s_kfCount = 0; s_kfWriteIdx = 0;
         s_inputCount = 0; s_inputWriteIdx = 0;
         s_recentCount = 0; s_recentWriteIdx = 0;
@@ -726,6 +729,7 @@ public static class GameRecorder
         // Quit / Exit
         if (SFInput.arcade1P(PlayerController.Mask.Start, HW))
         {
+            CloseTagPanel();
             if (IsReplay)
             {
                 ReExportWithUpdatedTags();
@@ -1592,6 +1596,8 @@ public static class GameRecorder
                 // plays.
                 var clip = AudioClip.Create("voice_tag", tag.audio.Length, 1, tag.audioFreq, false);
                 clip.SetData(tag.audio, 0);
+                // The previous tag's clip was made here too, and goes.
+                if (s_audioSource.clip != null) UnityEngine.Object.Destroy(s_audioSource.clip);
                 s_audioSource.clip = clip;
                 s_audioSource.Play();
                 break;

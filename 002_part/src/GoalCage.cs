@@ -19,13 +19,13 @@ public class GoalCage : MonoBehaviour
         GoalPost gp = Assets.Get<GoalPost>("Goal Post");
 
         // The second argument parents the copy to the prefab's own transform, so it is re-parented
-        // right after.
+        // right after, keeping its local placement, which puts it at the cage's origin.
         m_bar = Instantiate(gb, gb.transform);
-        m_bar.transform.parent = transform;
+        m_bar.transform.SetParent(transform, false);
         m_postN = Instantiate(gp, gp.transform);
-        m_postN.transform.parent = transform;
+        m_postN.transform.SetParent(transform, false);
         m_postS = Instantiate(gp, gp.transform);
-        m_postS.transform.parent = transform;
+        m_postS.transform.SetParent(transform, false);
 
         // Posts sit half a goal width either side of the cage origin along Z.
         m_postN.transform.position += new Vector3(0f, 0f, m_game.GOAL_WIDTH / 2f);

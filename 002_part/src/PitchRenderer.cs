@@ -23,6 +23,8 @@ public class PitchRenderer
 
             if (changed)
             {
+                // The texture of the previous size goes.
+                if (tex != null) Object.Destroy(tex);
                 tex = new Texture2D(texL, texH);
                 renderPitchTexture();
             }

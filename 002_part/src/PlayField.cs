@@ -9,6 +9,8 @@ using UnityEngine.Rendering;
 public class PlayField {
 
 	private GameObject practiceVisuals;
+	private Material gridMaterial;
+	private UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Material> netMaterialHandle;
 	private static PlayField s_active;
 
 	public Transform obstacles { get; private set; }
@@ -47,6 +49,15 @@ public class PlayField {
 			UnityEngine.Object.Destroy(pitch.gameObject);
 		if (practiceVisuals != null)
 			UnityEngine.Object.Destroy(practiceVisuals);
+		// The grid's texture and material are made in code and the net material is loaded, so
+		// they go with the field too.
+		if (gridMaterial != null)
+		{
+			UnityEngine.Object.Destroy(gridMaterial.mainTexture);
+			UnityEngine.Object.Destroy(gridMaterial);
+		}
+		if (netMaterialHandle.IsValid())
+			Addressables.Release(netMaterialHandle);
 	}
 
 	/// <summary>
@@ -122,7 +133,8 @@ public class PlayField {
 		float width = Game.Instance.GOAL_WIDTH;
 		float height = Game.Instance.GOAL_HEIGHT;
 		// Blocks until the material loads, so this call stalls the frame on a slow load.
-		Material netMat = Addressables.LoadAssetAsync<Material>("Goal Net Material").WaitForCompletion();
+		netMaterialHandle = Addressables.LoadAssetAsync<Material>("Goal Net Material");
+		Material netMat = netMaterialHandle.WaitForCompletion();
 
 		GameObject goal2 = GoalCageBuilder.Build(width, height, netMat);
 		goal2.name = "Goal2";
@@ -228,7 +240,7 @@ public class PlayField {
 		const int texH = 1600;
 		Texture2D tex = GenerateGridTexture(texW, texH, width, length);
 
-		Material mat = new Material(Shader.Find("Universal Render Pipeline/Lit"));
+		Material mat = gridMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit"));
 		mat.mainTexture = tex;
 		mat.SetFloat("_Smoothness", 0f);
 		ground.GetComponent<Renderer>().material = mat;

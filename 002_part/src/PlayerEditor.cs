@@ -46,7 +46,7 @@ public class PlayerEditor : MonoBehaviour
     void Start()
     {
         SoccerPlayer fakePlayer = null;
-        if (Game.Instance != null)
+        if (Game.Instance != null && Game.Instance.m_lastOwner != null)
         {
             fakePlayer = Game.Instance.m_lastOwner;
             // Reopened from a match, the editor starts on the last ball owner's team and slot.
@@ -148,7 +148,7 @@ public class PlayerEditor : MonoBehaviour
     public void quit()
     {
         // Destroys the preview player object created in Start.
-        Destroy(player);
+        Destroy(player.gameObject);
         player = null;
 
         // Static flag read outside this class to see the editor has closed.

@@ -78,7 +78,9 @@ public static class ReplayUploader
     /// <summary>Call from any MonoBehaviour Update. Processes one file at a time.</summary>
     public static void Tick(MonoBehaviour host)
     {
-        // Only one upload runs at a time; the flag stays set until the coroutine finishes.
+        // Only one upload runs at a time; the flag stays set until the coroutine finishes, or its
+        // host is destroyed, which ends it.
+        if (s_uploading && s_host == null) s_uploading = false;
         if (s_queue.Count == 0 || s_uploading) return;
         // A zero retry time means no wait.
         if (Time.realtimeSinceStartup < s_nextRetry) return;
@@ -114,7 +116,18 @@ public static class ReplayUploader
             yield break;
         }
 
-        byte[] data = File.ReadAllBytes(path);
+        byte[] data;
+        try { data = File.ReadAllBytes(path); }
+        catch (System.Exception e)
+        {
+            // A file that cannot be read now takes the retry path, as a failed request does.
+            Debug.LogWarning($"[ReplayUploader] Failed {fileName}: {e.Message} (will retry in {RETRY_INTERVAL}s)");
+            s_nextRetry = Time.realtimeSinceStartup + RETRY_INTERVAL;
+            LastError = e.Message;
+            CurrentState = State.Error;
+            s_uploading = false;
+            yield break;
+        }
 
         // Multipart form: file + game index + version + tester name
         var form = new List<IMultipartFormSection>

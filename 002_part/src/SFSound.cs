@@ -13,8 +13,7 @@ public class SFSound : MonoBehaviour
 
     public static SFSound Instance { get; private set; }
     /// <summary>
-    /// Created in Start, so play(SFX) called before the first Start would index a null array.
-    /// setSFXVolume checks for null instead.
+    /// Created in Awake, so a play(SFX) from another component's Start finds them.
     /// </summary>
     private static AudioSource[] channels;
     private static int currentChannel = 0;
@@ -38,21 +37,20 @@ public class SFSound : MonoBehaviour
             // Clips load synchronously here, so every later play call finds its clip already in
             // the dictionary.
             PreloadClips();
+            // Eight channels let up to eight overlapping one-shots start without one call competing
+            // for another's source.
+            channels = new AudioSource[8];
+            for (int i = 0; i < channels.Length; i++)
+            {
+                channels[i] = gameObject.AddComponent<AudioSource>();
+            }
+            bgmChannel = gameObject.AddComponent<AudioSource>();
         }
         else Destroy(gameObject);
     }
 
     void Start()
     {
-        // Eight channels let up to eight overlapping one-shots start without one call competing
-        // for another's source.
-        channels = new AudioSource[8];
-        for (int i = 0; i < channels.Length; i++)
-        {
-            channels[i] = gameObject.AddComponent<AudioSource>();
-        }
-        bgmChannel = gameObject.AddComponent<AudioSource>();
-
         if (PlayerPrefs.HasKey("SFX Volume"))
         {
             // The setting is saved as a string holding 0..10, so "7" gives 0.7. A non-integer

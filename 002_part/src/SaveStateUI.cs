@@ -270,9 +270,11 @@ public class SaveStateUI : MonoBehaviour
         if (g != null) g.dipSwitches = savedDipSwitches;
 
         pendingSnapshot = null;
-        // The callback is cleared after the call, so a second Close cannot fire it again.
-        onDone?.Invoke();
+        // The callback is cleared before the call, so a second Close cannot fire it again and a
+        // callback that reopens the dialog keeps the new one.
+        Action done = onDone;
         onDone = null;
+        done?.Invoke();
     }
 
     // ===== UI CONSTRUCTION =====

@@ -662,12 +662,14 @@ public class SelectScreen : MonoBehaviour
         player2Team.text = SKMain.Instance.playableTeams[currentPos2].teamName;
 
         // timer out — auto-confirm anyone who hasn't picked, force-done
-        // any per-team mode UI so the next scene loads cleanly.
-        if (timeLeft <= 0 && !selectionDone)
+        // any per-team mode UI so the next scene loads cleanly. In the cup
+        // the CPU's opponent is drawn below from the player's pick, and a
+        // draw already running finishes on its own.
+        if (timeLeft <= 0 && !selectionDone && !(isCupMode() && cupPhase == CupPhase.CpuCycle))
         {
             SFSound.play(SFX.CursorValidate);
             player1Selected = true;
-            player2Selected = true;
+            if (!isCupMode()) player2Selected = true;
             if (ModeStageEnabled())
             {
                 if (modeStage1 != ModeStage.Done) { ApplyModeChoice(1); modeStage1 = ModeStage.Done; }

@@ -227,14 +227,10 @@ public class SkinningConfig_Single : SkinningConfig {
 		Debug.Log("Listing materials for: "+name +" -> " + selectedValue);
 
 		try {
-		    // Reads the project folder on disk rather than loaded resources, so a missing folder
-		    // is caught and gives an empty list.
-		    DirectoryInfo d = new DirectoryInfo("Assets/Resources/"+getMaterialsPath());
-		    FileInfo[] files = d.GetFiles("*.mat");
-
-		    foreach(var file in files) {
-		    	// Strips the ".mat" extension so the name matches what Resources.Load expects.
-		    	result.Add(file.Name.Substring(0, file.Name.Length-4));
+		    // Reads the materials loaded from Resources, which a build holds too; a missing folder
+		    // gives an empty list.
+		    foreach(Material mat in Resources.LoadAll<Material>(getMaterialsPath().TrimEnd('/'))) {
+		    	result.Add(mat.name);
 		    }
 
 		}
@@ -253,10 +249,14 @@ public class SkinningConfig_Single : SkinningConfig {
 	public void refreshMaterialDropdown() {
 		var materials = getMaterialsList();
 		if(materials == null) {
+			// No options left, so no material of the previous item is read back.
+			materialDropdown.options.Clear();
 			materialDropdown.gameObject.SetActive(false);
 		} else {
 			materialDropdown.options.Clear();
 			materialDropdown.AddOptions(materials);
+			// The index stays within the new, maybe shorter, list.
+			materialDropdown.SetValueWithoutNotify(Mathf.Min(materialDropdown.value, materials.Count-1));
 			materialDropdown.gameObject.SetActive(true);
 		}
 	}
@@ -268,8 +268,9 @@ public class SkinningConfig_Single : SkinningConfig {
 	public void onItemChanged(int newItemId) {
 		onUIChanged(true);
 		// The material list depends on the chosen item, so it is rebuilt after the item values are
-		// read.
+		// read, and the material is read again from it.
 		refreshMaterialDropdown();
+		getValuesFromUI();
 	}
 
 	public override void unbindEvents() {
@@ -416,6 +417,11 @@ public class SkinningConfig_Optional : SkinningConfig {
 			}
 			toggles.Add(tog);
 			leftSide = !leftSide;
+		}
+
+		// A last row holding only a left toggle, or the label alone, takes its line too.
+		if(!leftSide || itemOptions.Count == 0) {
+			anchorPos.y -= 24;
 		}
 
 		return anchorPos;

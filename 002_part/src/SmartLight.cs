@@ -21,6 +21,8 @@ public class SmartLight : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
+        // Placed in the editor before a target is set, it waits for one.
+        if (target == null) return;
         Vector3 desiredVector = new Vector3(distance, 0, 0);
         Quaternion rotation = Quaternion.AngleAxis(angle, Vector3.up);
         this.transform.position = target.position + rotation * desiredVector;

@@ -94,8 +94,11 @@ public class SoccerCamera
                 Physics.IgnoreLayerCollision(BOUNDS_LAYER, i, true);
         }
         if (m_confiner == null)
-            m_confiner = virtualCamera.GetComponent<CinemachineConfiner>()
-                      ?? virtualCamera.gameObject.AddComponent<CinemachineConfiner>();
+        {
+            // Unity's == sees a missing component that ?? would take for one.
+            m_confiner = virtualCamera.GetComponent<CinemachineConfiner>();
+            if (m_confiner == null) m_confiner = virtualCamera.gameObject.AddComponent<CinemachineConfiner>();
+        }
         // Writes the mode, volume and damping every call, so a confiner already on the vcam is
         // overwritten too.
         m_confiner.m_ConfineMode = CinemachineConfiner.Mode.Confine3D;

@@ -1031,7 +1031,8 @@ public static class SoccerDebug
     {
         Game game = Game.Instance;
         float halfPitch = Game.PITCH_SIZE.y / 2;
-        // With no current owner, this does nothing and p below is null.
+        // With no current owner, team 1's first player takes the ball.
+        if (game.getBallOwner() == null) game.setBallOwner(game.team1.players[0]);
         PlaceOwner(0);
         SoccerPlayer p = game.getBallOwner();
         p.transform.position = new Vector3(0, 0, halfPitch - 2);

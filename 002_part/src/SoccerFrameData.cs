@@ -121,7 +121,8 @@ public class SoccerFrameData
             // The binder limits what the file may instantiate to frame records.
             bf.Binder = new DradaVexAssemblyBinder();
 
-            FileStream file = File.Open(savePath, FileMode.Open);
+            // Closed at the end of this block even when the file cannot be read back.
+            using FileStream file = File.Open(savePath, FileMode.Open);
             // The loaded list replaces the existing one outright; when the file is absent, frames
             // is left unchanged.
             frames = (List<SoccerFrame>)bf.Deserialize(file);

@@ -31,9 +31,11 @@ public class SoccerPitch : MonoBehaviour
 
         if (sizeChanged)
         {
-            // Integer division before the cast: a length of 105 scales to 10, not 10.5.
-            transform.localScale = new Vector3((float)(m_length / 10), 0.01f, (float)(m_width / 10));
+            // A length of 105 scales to 10.5.
+            transform.localScale = new Vector3(m_length / 10f, 0.01f, m_width / 10f);
 
+            // The texture of the previous size goes.
+            if (tex != null) Destroy(tex);
             tex = new Texture2D(texL, texH);
 
             renderPitchTexture();
@@ -68,9 +70,9 @@ public class SoccerPitch : MonoBehaviour
         int w = tex.width;
         int h = tex.height;
 
-        // Integer division, so texture-per-unit ratios are truncated whole numbers.
-        float wr = w / m_length;
-        float hr = h / m_width;
+        // Texels per unit, with their fractions.
+        float wr = (float)w / m_length;
+        float hr = (float)h / m_width;
 
         for (int i = 0; i < res; i++)
         {

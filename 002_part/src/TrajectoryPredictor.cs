@@ -51,6 +51,7 @@ public class TrajectoryPredictor : MonoBehaviour
     private DeterministicBallSim.Geometry simGeometry;
     private GameObject[] displaySpheres;
     private Material sphereMaterial;
+    private readonly System.Collections.Generic.List<Material> markerMaterials = new System.Collections.Generic.List<Material>();
     private Ball trackedBall;
     private bool initialized = false;
 
@@ -166,6 +167,7 @@ public class TrajectoryPredictor : MonoBehaviour
         mat.SetInt("_ZWrite", 0);
         mat.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
         mat.color = new Color(color.r, color.g, color.b, 0.8f);
+        markerMaterials.Add(mat);
 
         // Two diagonals in the YZ plane form an X that faces along the pitch's X axis, the
         // direction in which the ball crosses the lines.
@@ -543,5 +545,7 @@ public class TrajectoryPredictor : MonoBehaviour
     {
         if (sphereMaterial != null)
             Destroy(sphereMaterial);
+        foreach (Material mat in markerMaterials)
+            Destroy(mat);
     }
 }

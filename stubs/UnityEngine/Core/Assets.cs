@@ -110,6 +110,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result => m_result is TObject t ? t : default;
         public AsyncOperationStatus Status => !m_valid ? AsyncOperationStatus.None : m_failed ? AsyncOperationStatus.Failed : AsyncOperationStatus.Succeeded;
         public TObject WaitForCompletion() => Result;
+        public bool IsValid() => m_valid;
         public event Action<AsyncOperationHandle<TObject>> Completed { add => value(this); remove { } }
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> h) => new AsyncOperationHandle();
     }
@@ -150,5 +151,7 @@ namespace UnityEngine.AddressableAssets
             return h.Result == null ? h : Ok<GameObject>(Object.Instantiate(h.Result, parent, instantiateInWorldSpace));
         }
         public static bool ReleaseInstance(GameObject instance) { if (instance == null) return false; Object.Destroy(instance); return true; }
+        // Nothing is reference-counted here: a released asset stays registered.
+        public static void Release<T>(AsyncOperationHandle<T> handle) { }
     }
 }

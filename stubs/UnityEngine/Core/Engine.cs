@@ -35,6 +35,7 @@ namespace UnityEngine.StandIn
             s_live.Clear(); s_behaviours.Clear(); s_routines.Clear(); s_scenes.Clear(); s_ops.Clear(); s_destroy.Clear(); s_placeholders.Clear();
             s_active = s_loading = null; s_assetDepth = 0; s_fixedAcc = 0f; GUI.s_labels.Clear();
             Time.Reset();
+            Physics.gravity = new Vector3(0f, -9.81f, 0f);   // the project's setting, at each start
         }
 
         // ---- objects ----

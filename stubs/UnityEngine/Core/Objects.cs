@@ -90,6 +90,15 @@ namespace UnityEngine
         internal bool m_done;
     }
     public sealed class WaitForSeconds : YieldInstruction { internal float m_Seconds; public WaitForSeconds(float seconds) { m_Seconds = seconds; } }
+    // Waits in unscaled (simulated real) time, from its first check, as Unity's does.
+    public sealed class WaitForSecondsRealtime : IEnumerator
+    {
+        readonly float m_Seconds; float m_until = -1f;
+        public WaitForSecondsRealtime(float time) { m_Seconds = time; }
+        public bool MoveNext() { if (m_until < 0f) m_until = Time.realtimeSinceStartup + m_Seconds; return Time.realtimeSinceStartup < m_until; }
+        public object Current => null;
+        public void Reset() { m_until = -1f; }
+    }
 
     public class AsyncOperation : YieldInstruction
     {

@@ -32,6 +32,7 @@ namespace UnityEngine
         public static int Clamp(int value, int min, int max) { if (value < min) value = min; else if (value > max) value = max; return value; }
         public static float Clamp01(float value) => value < 0F ? 0F : value > 1F ? 1F : value;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0.0f;
     }
 }

@@ -81,6 +81,12 @@ namespace TMPro
                 m_OnValueChanged.Invoke(m_Value);
             }
         }
+        public void SetValueWithoutNotify(int input)
+        {
+            if (input == m_Value || m_Options.Count == 0) return;
+            m_Value = Mathf.Clamp(input, 0, m_Options.Count - 1);
+            RefreshShownValue();
+        }
         public void AddOptions(List<string> options) { foreach (string s in options) m_Options.Add(new OptionData(s)); RefreshShownValue(); }
         public void RefreshShownValue()
         {

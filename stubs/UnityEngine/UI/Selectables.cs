@@ -42,6 +42,7 @@ namespace UnityEngine.UI
         public float minValue { get => m_MinValue; set { if (m_MinValue != value) { m_MinValue = value; Set(m_Value); } } }
         public float maxValue { get => m_MaxValue; set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value); } } }
         public float value { get => m_Value; set => Set(value); }
+        public void SetValueWithoutNotify(float input) => m_Value = Mathf.Clamp(input, m_MinValue, m_MaxValue);
         internal override void OnPointerDrag(Vector2 pointer)
         {
             Rect r = EventSystem.ScreenRect((RectTransform)transform);
