@@ -164,6 +164,7 @@ public class ComponentsTests
         Keys.Tap("Space");
         Boot.Step(2);
         Assert.True(ball.useGravity);
+        Assert.Equal(-18f, Physics.gravity.y);            // the gravity the launch is computed for
         Assert.Equal(30f, ball.linearVelocity.y, 3);
         Assert.True(ball.linearVelocity.z > 0f && ball.linearVelocity.x == 0f);
     }

@@ -150,6 +150,60 @@ public class MatchTests
     }
 
     [Fact]
+    public void AKickedBallMovesAtOnceAndASlowBallRollingAwayFromAPlayerIsNotHis()
+    {
+        Game g = GameRun.StartMatch(7);
+        Boot.Step(60);
+        SoccerPlayer kicker = g.team1.players[3], mate = g.team1.players[4];
+        foreach (SoccerPlayer p in Team.allPlayers) p.forceTo(new Vector3(-40f + 2f * Team.allPlayers.IndexOf(p), 0f, -28f));
+        kicker.forceTo(new Vector3(-1f, 0f, 10f));
+        mate.forceTo(new Vector3(0f, 0f, 10f));
+        mate.initState(State.MOVE);
+        g.setBallOwner(null);
+        g.setBallPosition(new Vector3(0.2f, 0.2f, 10f));
+        Vector3 pass = new Vector3(5f, 0f, 0f);
+        g.kickBall(kicker, pass);
+        Assert.Equal(pass, g.getBallVelocity());
+        Boot.Step(20);
+        Assert.Null(g.getBallOwner());
+    }
+
+    // DeterministicBallSim: a goal counts once the whole ball is over the line, not its leading edge.
+    [Fact]
+    public void TheBallIsInTheGoalOnlyOnceWhollyOverTheLine()
+    {
+        var geo = DeterministicBallSim.BuildGeometry(50f, 30f, 7f, 2.4f);
+        var ball = new DeterministicBallSim.State { position = new Vector3(49.86f, 0.125f, 0f), velocity = new Vector3(3f, 0f, 0f), rotation = Quaternion.identity };
+        int steps = 0;
+        do { ball = DeterministicBallSim.Step(ball, geo, 1f / 60f); steps++; }
+        while (ball.ballEvent == DeterministicBallSim.BallEvent.None && steps < 30);
+        Assert.Equal(DeterministicBallSim.BallEvent.Goal, ball.ballEvent);
+        Assert.True(ball.position.x - 0.125f > 50f);
+    }
+
+    // BallPhysics: a path meets a box on the side it comes from, and past its last point the ball stays there.
+    [Fact]
+    public void ABallPhysicsPathMeetsABoxOnTheSideItComesFromAndEndsAfterTheStepsAskedFor()
+    {
+        GameRun.Start("SmartLight");
+        GameObject box = new GameObject("Box");
+        box.transform.SetParent(new GameObject("Obstacles").transform);
+        box.transform.position = new Vector3(0f, 0f, 5f);
+        box.AddComponent<BoxCollider>().size = new Vector3(4f, 4f, 0.1f);
+        GameObject ball = new GameObject("Ball");
+        ball.AddComponent<SphereCollider>().radius = 0.15f;
+        BallPhysics physics = ball.AddComponent<BallPhysics>();
+        Boot.Step();
+        Vector3 hit(Vector3 from, Vector3 velocity) => physics.ComputeTrajectory(from, velocity, 60).First(p => p.collidedObject == box).position;
+        Assert.Equal(4.85f, hit(Vector3.zero, new Vector3(0f, 0f, 10f)).z, 3);
+        Assert.Equal(5.15f, hit(new Vector3(0f, 0f, 10f), new Vector3(0f, 0f, -10f)).z, 3);
+
+        var path = physics.ComputeTrajectory(Vector3.zero, new Vector3(0f, 0f, 1f), 3);
+        Assert.Equal(3, path.Count);
+        Assert.Equal(path[2].position, physics.computeInterpolatedPosition(10f));
+    }
+
+    [Fact]
     public void TheHerosShotBecomesASuperFuryOnlyWithAFullMeter()
     {
         Game g = GameRun.StartMatch(7);

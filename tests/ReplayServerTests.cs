@@ -62,6 +62,10 @@ public class ReplayServerTests : IDisposable
     {
         StartServer();
         string replay = PlayMatch();
+        using (File.Open(replay, FileMode.Open, FileAccess.Read, FileShare.None))   // not readable on the first try
+            Boot.Step(2);
+        Assert.Equal(ReplayUploader.State.Error, ReplayUploader.CurrentState);
+        ReplayUploader.Retry();
         Assert.True(StepUntil(() => ReplayUploader.QueueCount == 0 && File.Exists(Stored(1)), 20));
         Assert.Equal(File.ReadAllBytes(replay), File.ReadAllBytes(Stored(1)));
     }

@@ -113,18 +113,21 @@ public class ReplayTests : System.IDisposable
         Press("F");
         Assert.True(GameRecorder.HasTagOnFramePublic(tagged, GameRecorder.QuickTags[0]));
         Assert.Contains(GameRecorder.Tags, t => t.frame == tagged && t.audio?.Length >= 16000 / 2);
+        Press("D");                                       // Start leaves with the tag panel open
         Press("Return");
         Assert.False(GameRecorder.IsActive);
+        Assert.DoesNotContain("TagPanel/", Boot.Screen());
 
         ToMatchEnd();
         string file = Directory.GetFiles(ReplayDir).Single();
         Assert.Matches(@"G001_\d{8}_\d{6}\.sfr$", file);
         Assert.Equal(1, PlayerPrefs.GetInt("GameIndex"));
 
-        // All of the match loads back, past the instant replay, with both tags.
+        // All of the match loads back, past the instant replay, with both tags once each.
         Assert.True(SKMain.Instance.playReplayFile(file));
         Reach(() => GameRecorder.IsReplay);
         Assert.True(GameRecorder.EntryFrame > entry + 300);
+        Assert.Equal(2, GameRecorder.Tags.Count);
         Assert.True(GameRecorder.HasTagOnFramePublic(tagged, GameRecorder.QuickTags[0]));
         Assert.Contains(GameRecorder.Tags, t => t.frame == tagged && t.audio?.Length >= 16000 / 2 && t.audio.Any(s => s != 0f));
         // R2 seeks to the next tag, where the voice tag plays.
@@ -146,6 +149,7 @@ public class ReplayTests : System.IDisposable
         SKMain.s_stadiumName = null;
         var errors = CaptureLog(LogType.Error);
 
+        GameRecorder.s_buildTruthTable = true;
         Assert.True(SKMain.Instance.playReplayFile(file));
         Reach(() => GameRecorder.IsReplay);
         Assert.Same(SKMain.Instance.playableTeams[team1], Game.Instance.team1.scriptableObject);
@@ -155,10 +159,13 @@ public class ReplayTests : System.IDisposable
         Reach(() => GameRecorder.CurrentFrame == GameRecorder.EntryFrame, 6000);
         Assert.Empty(errors);
 
+        GameRecorder.s_buildTruthTable = false;
+        Assert.True(GameRecorder.HasTruthTable);
         Press("Return");
         GameRun.Reach(SKMain.State.TitleScreen);
         Reach(() => !UnityEngine.SceneManagement.SceneManager.GetSceneByName("SKScene").isLoaded);
         Assert.False(GameRecorder.IsActive);
+        Assert.False(GameRecorder.HasTruthTable);          // the next match seeks without it
         Assert.Equal(file, Directory.GetFiles(ReplayDir).Single());
         Assert.Equal(written, File.GetLastWriteTimeUtc(file));
     }

@@ -19,6 +19,9 @@ public class SaveStateTests
         Tap("F1");
         Keys.Release("LeftShift");
         Assert.True(g.m_saveStateUI.IsOpen);
+        float clock = Game.s_remainingTime;               // play holds behind the dialog
+        Boot.Step(30);
+        Assert.Equal(clock, Game.s_remainingTime);
         Tap("Tab");
         Tap("Tab");
         Tap("Return");

@@ -39,6 +39,12 @@ public class ToolsTests
         Assert.Equal("DEBUG", ((SFMenu)game.ingamePauseMenu).pages[game.ingamePauseMenu.currentPageIndex].name);
         Press("RightArrow");                  // Stadium < Neo Tokyo >
         Assert.Equal(Game.STADIUM_NAMES[0], game.m_stadiumOverride);
+        Assert.NotNull(GameObject.Find("Neo Tokyo(Clone)"));
+        game.m_stadiumOverride = "";          // as the inspector leaves it: no override
+        game.initStadium();
+        Boot.Step();
+        Assert.NotNull(GameObject.Find(game.m_currentStadiumName + "(Clone)"));
+        game.m_stadiumOverride = Game.STADIUM_NAMES[0];
         Press("DownArrow");
         Press("LeftArrow");                   // Debug Switch List < Team 1 + Team 2 >
         Assert.Equal(Game.SwitchListDisplay.Both, Game.s_switchListDisplay);
@@ -81,6 +87,9 @@ public class ToolsTests
     public void PlayerEditorOpensOnRequestSavesEachChangeAndCloses()
     {
         Game game = GameRun.StartMatch(3);
+        // The hair items' materials, as Resources holds them.
+        foreach (string m in new[] { "HairShort/DefaultMaterial", "HairShort/Red", "HairLong/DefaultMaterial" })
+            AssetRegistry.Resource("Materials/Skinning/SGL_Hair/" + m, () => new Material(Shader.Find("Lit")) { name = m.Split('/')[1] });
         SoccerDebug.Execute("Toggle Player Editor");
         Assert.True(GameRun.StepUntil(() => PlayerEditor.Instance != null && PlayerEditor.Instance.player != null, 120));
         Boot.Step(2);
@@ -88,13 +97,18 @@ public class ToolsTests
 
         string file = Path.Combine(Application.streamingAssetsPath, "teams", "player_t1_p0.dat");   // the kicker's: BLUE's ace
         File.Delete(file);
-        TMP_Dropdown hair = Object.FindObjectsByType<TMP_Dropdown>(FindObjectsSortMode.None).First(d => d.captionText.text == "HairShort");
+        TMP_Dropdown[] dropdowns = Object.FindObjectsByType<TMP_Dropdown>(FindObjectsSortMode.None);
+        dropdowns.First(d => d.captionText.text == "DefaultMaterial").value = 1;
+        Boot.Step(2);
+        Assert.Contains("Red", File.ReadAllLines(file));
+        TMP_Dropdown hair = dropdowns.First(d => d.captionText.text == "HairShort");
         hair.value = 1;                                   // as a click on the second option
         Boot.Step(2);
         Transform skin = PlayerEditor.Instance.player.transform.Find("Skinning/SGL_Hair");
         Assert.True(skin.Find("HairLong").gameObject.activeSelf);
         Assert.False(skin.Find("HairShort").gameObject.activeSelf);
-        Assert.Contains("HairLong", File.ReadAllLines(file));
+        string[] lines = File.ReadAllLines(file);
+        Assert.Equal("DefaultMaterial", lines[System.Array.IndexOf(lines, "HairLong") + 1]);   // its own material
 
         SoccerDebug.Execute("Toggle Player Editor");
         Boot.Step(5);
@@ -102,6 +116,12 @@ public class ToolsTests
         Assert.Null(PlayerEditor.Instance);
         Assert.False(SceneManager.GetSceneByName("PlayerEditor").isLoaded);
         Assert.Equal(SceneManager.GetSceneByName("SKScene"), SceneManager.GetActiveScene());
+
+        // With no last ball owner (as before anyone has had the ball) it opens on the first team's first player.
+        SoccerDebug.Execute("Toggle Player Editor");
+        Assert.True(GameRun.StepUntil(() => { game.m_lastOwner = null; return PlayerEditor.Instance?.player != null; }, 120));
+        Assert.Equal("t0_p0", PlayerEditor.Instance.getFileName());
+        File.Delete(Path.Combine(Application.streamingAssetsPath, "teams", "player_t0_p0.dat"));
     }
 
     [Fact]
@@ -151,6 +171,9 @@ public class ToolsTests
         TestValues values = Object.FindAnyObjectByType<TestValues>();
         Slider health = Object.FindObjectsByType<Slider>(FindObjectsSortMode.None).First(s => s.GetComponentInChildren<TextMeshProUGUI>().text == "health");
         Assert.True(Mathf.Abs(values.health - health.value) < 0.11f);
+        values.distance = 150f;                           // past the slider's range, and kept
+        Boot.Step(1);
+        Assert.Equal(150f, values.distance);
     }
 
     [Fact]
@@ -160,11 +183,13 @@ public class ToolsTests
 
         FieldMonitorManager monitor = Object.FindAnyObjectByType<FieldMonitorManager>();
         monitor.AddFieldToMonitor(game, "GAME_TIME", "Game");
+        monitor.AddFieldToMonitor(game, "m_ballLauncher", "Game");   // unset
         Boot.Step(1);
         Assert.DoesNotContain("GAME_TIME", Boot.Screen());
         monitor.tabsContainer.GetComponentInChildren<Button>().onClick.Invoke();
         Boot.Step(1);
         Assert.Contains("Tools/Tab Content/GamePanel/GAME_TIMEText: \"GAME_TIME: 90\"", Boot.Screen());
+        Assert.Contains("Tools/Tab Content/GamePanel/m_ballLauncherText: \"m_ballLauncher: \"", Boot.Screen());
 
         Transform freeFly = GameObject.Find("Scene View Camera").transform;
         Vector3 start = freeFly.position;
@@ -172,6 +197,16 @@ public class ToolsTests
         Boot.Step(60);
         Keys.ReleaseAll();
         Assert.Equal(5f, Vector3.Distance(start, freeFly.position), 1);
+    }
+
+    [Fact]
+    public void TheSidelineShotTakesALooseBall()
+    {
+        Game game = GameRun.StartMatch(3);
+        game.setBallOwner(null);
+        SoccerDebug.Execute("Shoot At Sideline");
+        Assert.Same(game.team1.players[0], game.m_lastToTouch);
+        Assert.Equal(15f, game.getBallVelocity().z);
     }
 
     [Fact]

@@ -2444,8 +2444,6 @@ public partial class Game : MonoBehaviour
     public void updateFreeze()
     {
         if (m_slowMotionEnabled == true) return; // don't touch timers while slow motion is active
-        // The save dialog keeps the game stopped until it closes.
-        if (m_saveStateUI != null && m_saveStateUI.IsOpen) return;
 
         // Real time drains the freeze. Timescale 0.05 slows play twentyfold and fixedDeltaTime
         // scales with it.
