@@ -53,7 +53,7 @@ public static class GameRecorder
     static Game.DipSwitch s_dipSwitchesBeforeRewind;
     static float s_holdTimer;
     static int s_direction;
-    static int s_speedIndex = 1;
+    static int s_speedIndex = DEFAULT_SPEED_INDEX;
     static int s_currentFrame;
     static int s_entryFrame;
     public static int OldestFrame => s_oldestFrame;
@@ -288,7 +288,7 @@ public static class GameRecorder
         s_frameCount = 0;
         s_seeking = false;
         s_direction = 0;
-        s_speedIndex = 1;
+        s_speedIndex = DEFAULT_SPEED_INDEX;
         s_currentFrame = 0;
         s_entryFrame = 0;
         s_oldestFrame = 0;
@@ -620,12 +620,12 @@ public static class GameRecorder
         {
             case EntryBehavior.AutoPlay:
                 s_direction = 1;
-                s_speedIndex = 1;
+                s_speedIndex = DEFAULT_SPEED_INDEX;
                 playState = PlayState.Playing;
                 break;
             default:
                 s_direction = 0;
-                s_speedIndex = 1;
+                s_speedIndex = DEFAULT_SPEED_INDEX;
                 playState = PlayState.Paused;
                 break;
         }
