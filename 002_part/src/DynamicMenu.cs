@@ -148,7 +148,7 @@ public class DynamicMenu : MonoBehaviour
                 RectTransform parentRT = (RectTransform)transform.parent;
                 // When the parent has a Mask it is the visible window, so the parent is resized
                 // instead of this menu; otherwise this menu's own rect is used.
-                RectTransform pauseContainerRT = (parentRT != null && parentRT.GetComponent<UnityEngine.UI.Mask>() != null) ? parentRT : (RectTransform)GetComponent<RectTransform>();
+                RectTransform pauseContainerRT = (parentRT != null && parentRT.GetComponent<UnityEngine.UI.Mask>() != null) ? parentRT : GetComponent<RectTransform>();
 
                 float parentPercentage = pauseContainerRT.anchorMax.x - pauseContainerRT.anchorMin.x;
                 float grandParentCanvasWidth = pauseContainerRT.parent != null ? ((RectTransform)pauseContainerRT.parent).rect.width : 0f;
