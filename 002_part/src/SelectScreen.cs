@@ -252,9 +252,9 @@ public class SelectScreen : MonoBehaviour
             var auto = playerIdx == 1 ? modeAuto1 : modeAuto2;
             // Highlight the currently selected option with a bright gold
             if (auto)
-                options.text = $"{"<color=#FFD935>▶ AUTO</color>"}   {"<color=#FFFFFF59>PRO</color>"}";
+                options.text = "<color=#FFD935>▶ AUTO</color>   <color=#FFFFFF59>PRO</color>";
             else
-                options.text = $"{"<color=#FFFFFF59>AUTO</color>"}   {"<color=#FFD935>▶ PRO</color>"}";
+                options.text = "<color=#FFFFFF59>AUTO</color>   <color=#FFD935>▶ PRO</color>";
         }
     }
 
