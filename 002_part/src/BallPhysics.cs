@@ -417,7 +417,7 @@ public class BallPhysics : MonoBehaviour
         public List<TrajectoryPoint> ComputeTrajectory(
         Vector3 startPos,
         Vector3 initialVelocity,
-        int steps = 1000,
+        int steps = MAX_STEPS,
         float timeStep = 0.02f
     )
         {
