@@ -168,9 +168,9 @@ public class BallCollisionSystem
                 && ballPos.y < GRAB_MAX_HEIGHT)
             {
                 // Ball must be moving toward the player (positive velocity alignment)
-                Vector3 playerFlatPos = new Vector3(ballVel.x, 0, ballVel.z);
+                Vector3 ballVelFlat = new Vector3(ballVel.x, 0, ballVel.z);
                 Vector3 toBall = playerPos - ballTipPos;
-                float velocityDot = Vector3.Dot(playerFlatPos, toBall);
+                float velocityDot = Vector3.Dot(ballVelFlat, toBall);
 
                 if (velocityDot >= 0)
                 {
