@@ -315,7 +315,7 @@ public class Ball : MonoBehaviour
         // fxstate is written directly so no trail is triggered during rollback.
         powerLevel = (PowerLevel)s.powerLevel; fxstate = (FXState)s.fxState;
         // Decodes the 0/1/2 team id written by CaptureState.
-        elementTeam = s.elementTeamId == 1 ? (Team)game.team1 : (s.elementTeamId == 2 ? (Team)game.team2 : null);
+        elementTeam = s.elementTeamId == 1 ? game.team1 : (s.elementTeamId == 2 ? game.team2 : null);
         elementState = game.ResolveElement(s.elementStateName);
         previousElementState = game.ResolveElement(s.previousElementStateName);
     }
