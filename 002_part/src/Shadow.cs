@@ -32,7 +32,7 @@ public class Shadow : MonoBehaviour {
 
 	public static Shadow AddShadow(Shadow prefab, Transform p_transform, Vector3 p_shift, Vector3 p_scale) {
 
-		Shadow shadowObject = Instantiate(prefab, p_transform.position, Quaternion.identity) as Shadow;
+		Shadow shadowObject = Instantiate(prefab, p_transform.position, Quaternion.identity);
 
 		shadowObject.m_targetTransform = p_transform;
 
