@@ -189,7 +189,7 @@ public class DeadBall
     {
         // Ball stopped — brief pause then return to menu
         Game.Instance.m_camera.DisableTracking();
-        Curtain.Instance.fadeIn(36);
+        Curtain.Instance.fadeIn(Game.OUT_OF_BOUNDS_DURATION);
     }
 
     public void InitThrowIn()
@@ -247,7 +247,7 @@ public class DeadBall
         game.m_hud.setBigLabel("");
         SoccerPlayer.s_controlsActive = true;
 
-        Curtain.Instance.fadeOut(36);
+        Curtain.Instance.fadeOut(Game.OUT_OF_BOUNDS_DURATION);
     }
 
     public void InitCornerKick()
@@ -295,7 +295,7 @@ public class DeadBall
         game.directionSelector.transform.position = cornerKickPosition;
 
         game.m_camera.ForceTo(cornerKickPosition);
-        Curtain.Instance.fadeOut(36);
+        Curtain.Instance.fadeOut(Game.OUT_OF_BOUNDS_DURATION);
     }
 
     public void InitGoalKick()
@@ -330,7 +330,7 @@ public class DeadBall
         game.directionSelector.transform.position = target;
 
         game.m_camera.ForceTo(target);
-        Curtain.Instance.fadeOut(36);
+        Curtain.Instance.fadeOut(Game.OUT_OF_BOUNDS_DURATION);
     }
 
     public void InitGoalClearance()
@@ -390,7 +390,7 @@ public class DeadBall
     {
         var game = Game.Instance;
         // 36 frames, the same length as the curtain fade started when the ball went out.
-        if (game.m_stateTimer >= 36f * Game.DT)
+        if (game.m_stateTimer >= Game.OUT_OF_BOUNDS_DURATION * Game.DT)
         {
             // Kill the ball fx before entering the next state
             game.getBall().instantKillAllFx();
