@@ -50,9 +50,9 @@ public static class SaveStateManager
         GameSnapshotData data = JsonUtility.FromJson<GameSnapshotData>(json);
 
         // A mismatch only warns; the data is still returned.
-        if (data.version != 5)
+        if (data.version != GameSnapshotData.CURRENT_VERSION)
         {
-            Debug.LogWarning($"[SaveState] Version mismatch: file={data.version}, current={5}");
+            Debug.LogWarning($"[SaveState] Version mismatch: file={data.version}, current={GameSnapshotData.CURRENT_VERSION}");
         }
 
         return data;
