@@ -230,21 +230,21 @@ public class SaveStateUI : MonoBehaviour
 
     void DoSave()
     {
-        string saveType;
+        string saveName;
 
         // A blank or whitespace-only name falls back to the time of day. For example, 14:03:07
         // gives "save_140307".
         if (string.IsNullOrWhiteSpace(nameField.text))
         {
-            saveType = $"save_{DateTime.Now:HHmmss}";
+            saveName = $"save_{DateTime.Now:HHmmss}";
         }
         else
         {
-            saveType = nameField.text;
+            saveName = nameField.text;
         }
 
         // The comment is passed as typed and may be empty.
-        SaveStateManager.Save(pendingSnapshot, saveType, commentField.text);
+        SaveStateManager.Save(pendingSnapshot, saveName, commentField.text);
 
         // Close clears the snapshot and calls back, so it must run after Save has used
         // pendingSnapshot.
