@@ -65,7 +65,7 @@ public static class SaveStateManager
         if (!Directory.Exists(SaveDir)) return Array.Empty<SaveInfo>();
 
         string[] files = Directory.GetFiles(SaveDir, "*.json");
-        var infos = files.Select(path =>
+        return files.Select(path =>
         {
             try
             {
@@ -92,8 +92,6 @@ public static class SaveStateManager
         }).Where(info => info != null)
           .OrderByDescending(info => info.timestamp)
           .ToArray();
-
-        return infos;
     }
 
     /// <summary>Delete a save by name.</summary>
