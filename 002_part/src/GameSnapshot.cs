@@ -16,7 +16,7 @@ public static class GameSnapshot
         GameSnapshotData data = new GameSnapshotData();
         // Apply rejects any save whose version is not exactly 5, so this number must change
         // whenever the snapshot layout changes.
-        data.version = 5;
+        data.version = GameSnapshotData.CURRENT_VERSION;
         data.timestamp = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
         // Game state — if paused, capture the underlying state (not PAUSE/None)
@@ -227,9 +227,9 @@ public static class GameSnapshot
     /// </summary>
     public static bool Apply(Game game, GameSnapshotData data)
     {
-        if (data.version != 5)
+        if (data.version != GameSnapshotData.CURRENT_VERSION)
         {
-            Debug.LogError($"[SaveState] Version mismatch: save={data.version}, current={5}. Cannot load.");
+            Debug.LogError($"[SaveState] Version mismatch: save={data.version}, current={GameSnapshotData.CURRENT_VERSION}. Cannot load.");
             return false;
         }
 
