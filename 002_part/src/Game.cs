@@ -931,8 +931,8 @@ public partial class Game : MonoBehaviour
             kickingPlayer.transform.position = Vector3.zero;
 
             // Point the kicking player towards a teammate
-            SoccerPlayer team2_fwd = (this.getTeamByInteger(m_kickoffTeamId).players)[1];
-            kickingPlayer.lookAt(team2_fwd.m_position);
+            SoccerPlayer teammate = (this.getTeamByInteger(m_kickoffTeamId).players)[1];
+            kickingPlayer.lookAt(teammate.m_position);
 
             setBallOwner(kickingPlayer);
             foreach (var p in Team.allPlayers) {
