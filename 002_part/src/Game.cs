@@ -2489,9 +2489,9 @@ public partial class Game : MonoBehaviour
     public Vector2[] FORMATION = new Vector2[22];
 
     // Opposite penalty position from own goal position
-    public Vector3 getOpponentPenaltyPosition(int m_playerId){
+    public Vector3 getOpponentPenaltyPosition(int m_teamId){
         // Nine metres in front of the opponent's goal, towards the pitch centre.
-        return getOwnGoalPosition(m_playerId == 1 ? 2 : 1) + new Vector3(9 * (m_playerId == 1 ? -1 : 1), 0, 0);
+        return getOwnGoalPosition(m_teamId == 1 ? 2 : 1) + new Vector3(9 * (m_teamId == 1 ? -1 : 1), 0, 0);
     }
 
     public static void activatePlayers(){
