@@ -2024,7 +2024,7 @@ public partial class Game : MonoBehaviour
         if (val == "Infinite" || val == "Refill") return MAX_POWER;
         if (val == "Refill 5" || val == "Refill 10" || val == "Refill 20") return 0;
         int lvl;
-        if (int.TryParse(val, out lvl)) return lvl * 100;
+        if (int.TryParse(val, out lvl)) return lvl * METER_LEVEL;
         return 0;
     }
 
