@@ -698,23 +698,20 @@ public partial class Game : MonoBehaviour
     public Vector3 getGoalKickPosition(Team team){
         // Six metres in from the goal line on the side opposite team.forward, with a fixed z of
         // -2.
-        Vector3 ret = new Vector3((PITCH_SIZE.x / 2f - 6f) * -team.forward.x, 0, -2);
-        return ret;
+        return new Vector3((PITCH_SIZE.x / 2f - 6f) * -team.forward.x, 0, -2);
     }
 
     // Get position of goal
     public Vector3 getOwnGoalPosition(int m_teamId){
         // Team 1 defends the -x goal. Any other id defends +x.
-        Vector3 ret = new Vector3((m_teamId==1 ? -1 : 1)*PITCH_SIZE.x/2f,0,0);
-        return ret;
+        return new Vector3((m_teamId==1 ? -1 : 1)*PITCH_SIZE.x/2f,0,0);
     }
 
     /// <summary>
     /// Team 2 attacks -x. Any other id attacks +x.
     /// </summary>
     public Vector3 getTargetGoalPosition(int m_teamId){
-        Vector3 ret = new Vector3((m_teamId==2 ? -1 : 1)*PITCH_SIZE.x/2f,0,0);
-        return ret;
+        return new Vector3((m_teamId==2 ? -1 : 1)*PITCH_SIZE.x/2f,0,0);
     }
 
     
