@@ -1196,8 +1196,7 @@ public partial class Game : MonoBehaviour
             if (m_ballOwner != null)
             {
                 // Keeps the ball pinned in front of the owner until the kick.
-                Vector3 moveBall2 = m_ballOwner.m_position + m_ballOwner.forward*0.8f + Vector3.up*0.2f;
-                forceBallPosition(m_ballOwner, moveBall2);
+                forceBallPosition(m_ballOwner, m_ballOwner.m_position + m_ballOwner.forward*0.8f + Vector3.up*0.2f);
             }
             break;
 
