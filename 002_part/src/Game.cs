@@ -698,23 +698,20 @@ public partial class Game : MonoBehaviour
     public Vector3 getGoalKickPosition(Team team){
         // Six metres in from the goal line on the side opposite team.forward, with a fixed z of
         // -2.
-        Vector3 ret = new Vector3((PITCH_SIZE.x / 2f - 6f) * -team.forward.x, 0, -2);
-        return ret;
+        return new Vector3((PITCH_SIZE.x / 2f - 6f) * -team.forward.x, 0, -2);
     }
 
     // Get position of goal
     public Vector3 getOwnGoalPosition(int m_teamId){
         // Team 1 defends the -x goal. Any other id defends +x.
-        Vector3 ret = new Vector3((m_teamId==1 ? -1 : 1)*PITCH_SIZE.x/2f,0,0);
-        return ret;
+        return new Vector3((m_teamId==1 ? -1 : 1)*PITCH_SIZE.x/2f,0,0);
     }
 
     /// <summary>
     /// Team 2 attacks -x. Any other id attacks +x.
     /// </summary>
     public Vector3 getTargetGoalPosition(int m_teamId){
-        Vector3 ret = new Vector3((m_teamId==2 ? -1 : 1)*PITCH_SIZE.x/2f,0,0);
-        return ret;
+        return new Vector3((m_teamId==2 ? -1 : 1)*PITCH_SIZE.x/2f,0,0);
     }
 
     
@@ -931,8 +928,8 @@ public partial class Game : MonoBehaviour
             kickingPlayer.transform.position = Vector3.zero;
 
             // Point the kicking player towards a teammate
-            SoccerPlayer team2_fwd = (this.getTeamByInteger(m_kickoffTeamId).players)[1];
-            kickingPlayer.lookAt(team2_fwd.m_position);
+            SoccerPlayer teammate = (this.getTeamByInteger(m_kickoffTeamId).players)[1];
+            kickingPlayer.lookAt(teammate.m_position);
 
             setBallOwner(kickingPlayer);
             foreach (var p in Team.allPlayers) {
@@ -1199,8 +1196,7 @@ public partial class Game : MonoBehaviour
             if (m_ballOwner != null)
             {
                 // Keeps the ball pinned in front of the owner until the kick.
-                Vector3 moveBall2 = m_ballOwner.m_position + m_ballOwner.forward*0.8f + Vector3.up*0.2f;
-                forceBallPosition(m_ballOwner, moveBall2);
+                forceBallPosition(m_ballOwner, m_ballOwner.m_position + m_ballOwner.forward*0.8f + Vector3.up*0.2f);
             }
             break;
 
@@ -2024,7 +2020,7 @@ public partial class Game : MonoBehaviour
         if (val == "Infinite" || val == "Refill") return MAX_POWER;
         if (val == "Refill 5" || val == "Refill 10" || val == "Refill 20") return 0;
         int lvl;
-        if (int.TryParse(val, out lvl)) return lvl * 100;
+        if (int.TryParse(val, out lvl)) return lvl * METER_LEVEL;
         return 0;
     }
 
@@ -2489,9 +2485,9 @@ public partial class Game : MonoBehaviour
     public Vector2[] FORMATION = new Vector2[22];
 
     // Opposite penalty position from own goal position
-    public Vector3 getOpponentPenaltyPosition(int m_playerId){
+    public Vector3 getOpponentPenaltyPosition(int m_teamId){
         // Nine metres in front of the opponent's goal, towards the pitch centre.
-        return getOwnGoalPosition(m_playerId == 1 ? 2 : 1) + new Vector3(9 * (m_playerId == 1 ? -1 : 1), 0, 0);
+        return getOwnGoalPosition(m_teamId == 1 ? 2 : 1) + new Vector3(9 * (m_teamId == 1 ? -1 : 1), 0, 0);
     }
 
     public static void activatePlayers(){
