@@ -9,7 +9,7 @@ using UnityEngine;
 /// </summary>
 public class BallCollisionSystem
 {
-    // ---- Constants (migrated from SoccerPlayer.cs) ----
+    // ---- Constants ----
 
     private const float BALL_RADIUS = 0.22f;
     private const float IMPACT_RADIUS = 1.22f; // BALL_RADIUS + PLAYER_RADIUS(0.6) + ball slack

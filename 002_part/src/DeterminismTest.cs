@@ -41,10 +41,7 @@ public static class DeterminismTest
         s_currentBoneData = null;
     }
 
-    /// <summary>
-    /// Called from Game.FixedUpdate(). Add at top:
-    ///   if (DeterminismTest.Step(this)) return;
-    /// </summary>
+    /// <summary>Called from Game.GameUpdate; true when the test takes the frame.</summary>
     public static bool Step(Game game)
     {
         // Check if trigger file was touched (from test runner script)

@@ -60,9 +60,6 @@ public partial class Game : MonoBehaviour
 
     // --- Save states ---
     public SaveStateUI m_saveStateUI;
-    /// <summary>
-    /// Not read or written in the code shown here.
-    /// </summary>
     private float m_saveLoadCooldown;
     [HideInInspector]
     public bool m_snapshotAppliedThisFrame;

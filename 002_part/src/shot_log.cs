@@ -34,7 +34,7 @@ public static class GKShotLog
     }
     private static Rec r;
 
-    // ---- capture (called from patches) ------------------------------
+    // ---- capture ------------------------------
 
     public static void OnKick(Vector3 origin, Vector3 vel, Ball.PowerLevel power)
     {
