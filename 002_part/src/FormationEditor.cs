@@ -48,7 +48,7 @@ public void SetOptimalPosition(FLPlayer player) {
 
         formationManager = FormationManager.Instance;
 
-        formationManager.LoadFromJson();
+        formationManager.LoadFromFile();
 
 
         // Role follows array order, so blues and reds both need exactly as many entries as
@@ -118,7 +118,7 @@ public void SetOptimalPosition(FLPlayer player) {
 
             Debug.Log("Saving new pos for: " + player);
             // Rewrites the whole file on every reported move.
-            formationManager.SaveToJson();
+            formationManager.SaveToFile();
         }
 
 

@@ -71,7 +71,7 @@ public class FormationManager : MonoBehaviour
                     instance = obj.AddComponent<FormationManager>();
                     // Objects created here skip the path setup's effect on this call, since Awake
                     // runs during AddComponent and sets filePath first.
-                    instance.LoadFromJson();
+                    instance.LoadFromFile();
                 }
             }
             return instance;
@@ -97,7 +97,7 @@ public class FormationManager : MonoBehaviour
 
     }
      // Save formation data to file
-    public void SaveToJson()
+    public void SaveToFile()
     {
 
         // Plain comma-separated text; numbers use invariant culture so a comma decimal separator
@@ -121,7 +121,7 @@ public class FormationManager : MonoBehaviour
     }
 
     // Load formation data from file
-    public int LoadFromJson()
+    public int LoadFromFile()
     {
         Debug.Log("loading from JSON:" + filePath);
         if (File.Exists(filePath))
