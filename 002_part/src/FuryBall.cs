@@ -32,7 +32,7 @@ public class FuryBall : MonoBehaviour
             initialPos.y = floor;
 
         // Computes 1000 steps of 0.02 each, which is 20 units of time along the path.
-        physics.ComputeTrajectory(initialPos, newVelocity, 1000, 0.02f);
+        physics.ComputeTrajectory(initialPos, newVelocity, BallPhysics.MAX_STEPS, 0.02f);
         // Resetting the timer makes position and velocity read from the start of the new path.
         physics.timer = 0f;
         trajectoryMode = true;
