@@ -80,14 +80,14 @@ public class BallCollisionSystem
             s_detLogFrames--;
             try
             {
-                var g2 = Game.Instance;
-                string ownerPos = g2.m_ballOwner != null ? g2.m_ballOwner.transform.position.ToString("F4") : "n/a";
+                var game = Game.Instance;
+                string ownerPos = game.m_ballOwner != null ? game.m_ballOwner.transform.position.ToString("F4") : "n/a";
                 string line = string.Format("F{0} T={1} RNG={2} ball={3:F4} vel={4:F4} owner={5} ownerPos={6} state={7}\n",
                     180 - s_detLogFrames, Time.frameCount,
                     DeterministicRandom.GetState(),
-                    g2.getBallPosition(0), g2.getBallVelocity(),
-                    g2.m_ballOwner?.name ?? "none", ownerPos,
-                    g2.m_ballOwner?.m_state);
+                    game.getBallPosition(0), game.getBallVelocity(),
+                    game.m_ballOwner?.name ?? "none", ownerPos,
+                    game.m_ballOwner?.m_state);
                 System.IO.File.AppendAllText("Temp/determ_frames.log", line);
             }
             catch {}
