@@ -14,8 +14,8 @@ public static class GameSnapshot
     public static GameSnapshotData Capture(Game game)
     {
         GameSnapshotData data = new GameSnapshotData();
-        // Apply rejects any save whose version is not exactly 5, so this number must change
-        // whenever the snapshot layout changes.
+        // Apply rejects any save whose version is not exactly CURRENT_VERSION (5), so that constant
+        // must change whenever the snapshot layout changes.
         data.version = GameSnapshotData.CURRENT_VERSION;
         data.timestamp = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
